@@ -1,0 +1,8 @@
+namespace SolreVia.Common.MobileFileUpload
+{
+    public interface IShowDownloadLoading
+    {
+        void ShowDownloadLoading();
+        void HideDownloadLoading();
+    }
+}

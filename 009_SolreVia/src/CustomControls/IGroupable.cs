@@ -1,0 +1,11 @@
+using System;
+
+namespace SolreVia.CustomControls
+{
+    public interface IGroupable
+    {
+        Guid ID { get; }
+        Guid ParentID { get; set; }
+        bool IsGroup { get; set; }
+    }
+}

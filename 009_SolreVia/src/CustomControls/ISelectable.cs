@@ -1,0 +1,7 @@
+namespace SolreVia.CustomControls
+{
+    public interface ISelectable
+    {
+        bool IsSelected { get; set; }
+    }
+}

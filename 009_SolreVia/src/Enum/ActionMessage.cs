@@ -1,0 +1,8 @@
+namespace SolreVia.Enum
+{
+    public enum ActionMessage
+    {
+        HidenToolbar,
+        ShowToolbar
+    }
+}

@@ -1,0 +1,9 @@
+namespace SolreVia.Enum
+{
+    public enum BackgroundColorType
+    {
+        White,
+        Black,
+        Green
+    };
+}

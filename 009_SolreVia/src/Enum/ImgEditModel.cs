@@ -1,0 +1,8 @@
+namespace SolreVia.Enum
+{
+    public enum ImgEditModel
+    {
+        changeBrightNess,
+        changeContrast
+    }
+}

@@ -1,0 +1,9 @@
+namespace SolreVia.Enum
+{
+    public enum MediaType
+    {
+        picture,
+        video,
+        text
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace SolreVia.Enum
+{
+   public enum MoveDirection
+    {
+        leftToRight,
+        rightToLeft,
+        topToBotton,
+        bottonToTop
+    }
+}

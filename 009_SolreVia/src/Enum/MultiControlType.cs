@@ -1,0 +1,13 @@
+namespace SolreVia.Enum
+{
+    /// <summary>
+    /// 多屏类型
+    /// </summary>
+    public enum MultiControlType
+    {
+        Single,
+        Copy,
+        Extension,
+        ExtensionThumb
+    }
+}

@@ -1,0 +1,10 @@
+namespace SolreVia.Model
+{
+    /// <summary>
+    /// 热键类型
+    /// </summary>
+    public enum HotKeyType
+    {
+        SwitchInputDevice = 0
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace SolreVia.Services.IServices
+{
+    public interface IIMLoginService 
+    {
+        Task<bool> Login(); 
+    }
+}

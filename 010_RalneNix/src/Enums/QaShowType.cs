@@ -1,0 +1,30 @@
+/*
+ * Display modes numbered from 1: expand, collapse, hide, embedded and pop-up, each labeled by its
+ * Description.
+ */
+using System.ComponentModel;
+
+namespace RalneNix.Enums
+{
+    /// <summary>
+    /// 页面显示类型
+    /// </summary>
+    public enum QaShowType
+    {
+        [Description("展开")]
+        QaExpand = 1,
+
+        [Description("收缩")]
+        QaCollap = 2,
+
+        [Description("隐藏")]
+        QaHide = 3,
+
+        [Description("嵌入显示")]
+        QaInner = 4,
+
+        [Description("弹出显示")]
+        QaPop = 5
+
+    }
+}

@@ -1,0 +1,23 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+
+namespace CourseDesign.Controls
+{
+    /// <summary>
+    /// H5LoadingControl.xaml 的交互逻辑
+    /// </summary>
+    public partial class H5LoadingControl : UserControl
+    {
+        public H5LoadingControl()
+        {
+            InitializeComponent();
+            this.IsVisibleChanged += LoadIsVisibleChanged;
+        }
+
+        private void LoadIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            this.Img.Visibility = Visibility;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+using CourseDesign.Model.Transfer;
+
+namespace CourseDesign.Service.Transfer
+{
+    public delegate void NotifyHandel(TransferFactory transferFactory, NotifyArgs args);
+}

@@ -1,0 +1,17 @@
+/*
+ * Carries one received control element to handlers: parsed body, message key and raw body string.
+ */
+using System.Runtime.CompilerServices;
+using MobileControl.Enum;
+
+namespace MobileControl.Model
+{
+    public class FunctionContext
+    {
+        public string Key { get; set; }
+
+        public MobileControlDataInfo Data { get; set; }
+
+        public string DataStr { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+/*
+ * Optional status body for SendMessage replies: a numeric code and a success-or-error type.
+ */
+using System;
+using System.Runtime.CompilerServices;
+using MobileControl.Enum;
+
+namespace MobileControl.Model
+{
+    internal class StatusInfo
+    {
+        public int Status { get; set; }
+
+        public StatusType Type { get; set; }
+    }
+}
