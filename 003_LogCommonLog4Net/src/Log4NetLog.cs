@@ -22,7 +22,13 @@ namespace Log.Common.Log4Net
         #region 构造方法
         public Log4NetLog()
         {
-            _Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+            var type = MethodBase.GetCurrentMethod().DeclaringType;
+            if (!LogManager.GetRepository(type.Assembly).Configured)
+            {
+                log4net.Config.XmlConfigurator.Configure(LogManager.GetRepository(type.Assembly),
+                    new System.IO.FileInfo(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "log4net.config")));
+            }
+            _Log = LogManager.GetLogger(type);
         }
         #endregion
 

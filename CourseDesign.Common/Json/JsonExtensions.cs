@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System.IO;
 
-namespace JaldeLia.Unzip
+namespace CourseDesign.Common.Json
 {
     public static class JsonExtensions
     {

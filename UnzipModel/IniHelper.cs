@@ -1,7 +1,7 @@
 using System.Runtime.InteropServices;
 using System.Text;
 
-namespace JaldeLia.Unzip
+namespace UnzipModel
 {
     public class IniHelper
     {
