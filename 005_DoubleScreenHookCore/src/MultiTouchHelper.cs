@@ -75,7 +75,7 @@ namespace DoubleScreenHookCore
                 return;
             _hook?.SendMessage(new MessageInfo
             {
-                Type = MessageType.OnlyTouchDown
+                Type = MessageType.FourFingleDown
             });
         }
 
@@ -163,7 +163,7 @@ namespace DoubleScreenHookCore
             var data = GetImageData(rect);
             _hook?.SendMessage(new MessageInfo
             {
-                Type = MessageType.ShowWindowIamge,
+                Type = MessageType.ThreeFingleUp,
                 MoveWindowInfo = new MoveWindowInfo
                 {
                     IsRight = isRight,
@@ -261,7 +261,7 @@ namespace DoubleScreenHookCore
                 using (var ms = new MemoryStream())
                 {
                     bmp.Save(ms, ImageFormat.Png);
-                    return ms.GetBuffer();
+                    return ms.ToArray();
                 }
             }
         }
@@ -297,7 +297,7 @@ namespace DoubleScreenHookCore
                         {
                             _hook?.SendMessage(new MessageInfo
                             {
-                                Type = MessageType.TwoFingerMove,
+                                Type = MessageType.TowFingleMove,
                                 TwoFingerPoints = _dictPointer.Where(m => m.Value.TouchType != TouchType.Up).Select(m=>GetValidPoint(m.Value.LastMovePoint)).ToArray()
                             });
                         }
@@ -307,7 +307,7 @@ namespace DoubleScreenHookCore
                         _twoFingerType = TouchType.Up;
                         _hook?.SendMessage(new MessageInfo
                         {
-                            Type = MessageType.TwoFingerUp
+                            Type = MessageType.TowFingleUp
                         });
                         return true;
                     }
@@ -320,7 +320,7 @@ namespace DoubleScreenHookCore
                             _twoFingerType = TouchType.Move;
                             _hook?.SendMessage(new MessageInfo
                             {
-                                Type = MessageType.TwoFingerDown,
+                                Type = MessageType.TwoFingleDown,
                                 TwoFingerPoints = _dictPointer.Select(m=>GetValidPoint(m.Value.LastMovePoint)).ToArray()
                             });
                         }

@@ -55,37 +55,37 @@ namespace DoubleScreenHookCore.Hooks {
         public event Action<bool> MoveEvent;
         public event Action MoveMouseToMainScreen;
         /// <summary>
-        /// Holds the last MoveWindowStart message, whose WindowHwnd and MainScreenArea the poll
-        /// reads. Stopping never clears it, so a later MoveExScreenWindowToMainMonitorEventParam
+        /// Holds the last StartChangePoint message, whose WindowHwnd and MainScreenArea the poll
+        /// reads. Stopping never clears it, so a later ResumeChangePoint
         /// can restart the handling with the same info.
         /// </summary>
         public MessageInfo ChangePointMessageInfo { get; private set; }
         public override void NoticeMessage(MessageInfo info)
         {
             switch (info.Type) {
-                case MessageType.MoveWindowStart:
+                case MessageType.StartChangePoint:
                     StartupChangePoint(info);
                     break;
-                case MessageType.MoveWindowStop:
+                case MessageType.StopChangePoint:
                     StopChangePoint(info);
                     break;
-                case MessageType.PPTControlAreaNotice:
+                case MessageType.PptChangeControlVisible:
                     // A control-area notice that arrives before any start message is dropped.
                     if (ChangePointMessageInfo == null)
                         break;
                     ChangePointMessageInfo.PptControlArea = info.PptControlArea;
                     break;
-                case MessageType.MoveExScreenWindowToMainMonitorEventParam:
+                case MessageType.ResumeChangePoint:
                     // A restart is only possible after at least one start message has stored
                     // ChangePointMessageInfo.
                     if (ChangePointMessageInfo == null)
                         break;
                     StartupChangePointOnly();
                     break;
-                case MessageType.StartupPaint:
+                case MessageType.TouchDown:
                     IsPaint = true;
                     break;
-                case MessageType.StopPaint:
+                case MessageType.TouchUp:
                     IsPaint = false;
                     break;
                 case MessageType.IsNotSupportForwardMoveEvent:

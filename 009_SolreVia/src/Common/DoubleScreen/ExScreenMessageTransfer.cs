@@ -71,7 +71,7 @@ namespace SolreVia.Common.DoubleScreen
             IntPtr hwnd = new WindowInteropHelper(window).Handle;
             MessageInfo info = new MessageInfo()
             {
-                Type = isContinue? MessageType.AddNotSupportMoveWindow : MessageType.RemoveNotSupportMoveWindow,
+                Type = isContinue? MessageType.IsNotSupportForwardMoveEvent : MessageType.IsNotSupportForwardMoveEventV2,
                 NotSupportMoveHWnd = hwnd.ToInt64()
             };
             return SendMessage(info);

@@ -223,7 +223,7 @@ namespace SolreVia.Common.MultiTouch
                         if (_dict.Max(m => m.DownTime) + 500 < Environment.TickCount)
                         {
                             _twoFingerType = TouchType.Move;
-                            TwoFingerStatusChanged?.Invoke(_touchInfo, MessageType.TwoFingerStart, null);
+                            TwoFingerStatusChanged?.Invoke(_touchInfo, MessageType.TwoFingleDown, null);
                         }
                     }
                     else
@@ -237,13 +237,13 @@ namespace SolreVia.Common.MultiTouch
                         //这里投送时需要避免重复投送
                         if (GetCanMoveEvent())
                         {
-                            TwoFingerStatusChanged?.Invoke(_touchInfo, MessageType.TwoFingerMove, _dict.Select(m => m.Point).ToArray());
+                            TwoFingerStatusChanged?.Invoke(_touchInfo, MessageType.TowFingleMove, _dict.Select(m => m.Point).ToArray());
                         }
                     }
                     else
                     {
                         _twoFingerType = TouchType.Up;
-                        TwoFingerStatusChanged?.Invoke(_touchInfo, MessageType.TwoFingerEnd, null);
+                        TwoFingerStatusChanged?.Invoke(_touchInfo, MessageType.TowFingleUp, null);
                     }
                     break;
                 case TouchType.Up:

@@ -1,0 +1,46 @@
+using System;
+using System.Windows;
+using Autofac;
+using Autofac.Extras.CommonServiceLocator;
+using CommonServiceLocator;
+using DoubleScreenHookCore.Hooks;
+using DoubleScreenHookCore.Model;
+using DoubleScreenTransferModel;
+using Gma.System.MouseKeyHook;
+
+namespace DoubleScreenHookCore
+{
+    /// <summary>
+    /// 启动：DoubleScreenHookCore.exe &lt;白板进程ID&gt;
+    /// </summary>
+    public static class Program
+    {
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            var app = new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
+            app.Startup += (sender, e) => Start(args);
+            app.Run();
+        }
+
+        /// <summary>
+        /// 注册配置与钩子，启动管道服务，然后创建触摸窗口（TouchHook 需要 WPF Application）
+        /// </summary>
+        public static IContainer Start(string[] args)
+        {
+            var builder = new ContainerBuilder();
+            builder.RegisterInstance(new ConfigInfo { ParentProcessId = int.Parse(args[0]) });
+            builder.RegisterType<MessageTransfer>().AsSelf().As<IMessageTransfer>().SingleInstance();
+            builder.RegisterInstance(Hook.GlobalEvents()).As<IMouseEvents>();
+            builder.RegisterType<MoveHook>().SingleInstance();
+            builder.RegisterType<MultiTouchHelper>().SingleInstance();
+            builder.RegisterType<TouchHook>().SingleInstance();
+            var container = builder.Build();
+            ServiceLocator.SetLocatorProvider(() => new AutofacServiceLocator(container));
+            container.Resolve<MessageTransfer>().StartTransfer();
+            container.Resolve<MultiTouchHelper>();
+            container.Resolve<TouchHook>();
+            return container;
+        }
+    }
+}
