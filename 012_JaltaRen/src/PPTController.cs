@@ -4,13 +4,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using Microsoft.Office.Core;
 using System.Drawing;
 using System.Threading;
 using System.IO;
 using JaltaRen.Properties;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
+using Log.Common;
+using PowerPoint = Microsoft.Office.Interop.PowerPoint;
 
 namespace JaltaRen
 {
