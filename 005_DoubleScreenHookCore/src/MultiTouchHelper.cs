@@ -26,6 +26,10 @@ namespace DoubleScreenHookCore
         private TouchType _twoFingerType = TouchType.Up;
         private readonly MoveHook _hook;
         private ConfigInfo _configInfo;
+        /// <summary>
+        /// 显示器个数（WinForms Screen；测试时替换）
+        /// </summary>
+        internal static Func<int> ScreenCount = () => Screen.AllScreens.Length;
 
         public MultiTouchHelper(MoveHook hook)
         {
@@ -107,7 +111,7 @@ namespace DoubleScreenHookCore
             }
             if (minX < 100)
                 return;
-            if (Screen.AllScreens.Length < 2)
+            if (ScreenCount() < 2)
                 return;
             try
             {
