@@ -26,7 +26,7 @@ namespace DoubleScreenHookCore
         /// <summary>
         /// 注册配置与钩子，启动管道服务，然后创建触摸窗口（TouchHook 需要 WPF Application）
         /// </summary>
-        public static IContainer Start(string[] args)
+        private static void Start(string[] args)
         {
             var builder = new ContainerBuilder();
             builder.RegisterInstance(new ConfigInfo { ParentProcessId = int.Parse(args[0]) });
@@ -40,7 +40,6 @@ namespace DoubleScreenHookCore
             container.Resolve<MessageTransfer>().StartTransfer();
             container.Resolve<MultiTouchHelper>();
             container.Resolve<TouchHook>();
-            return container;
         }
     }
 }
