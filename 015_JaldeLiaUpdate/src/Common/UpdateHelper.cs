@@ -314,7 +314,7 @@ namespace JaldeLia.Update.Common
         /// </summary>
 	    public static string GetUpdateDir()
 	    {
-	        return Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+	        return Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory);
 	    }
 
         /// <summary>
@@ -328,7 +328,7 @@ namespace JaldeLia.Update.Common
         /// <summary>
         /// 获得要显示的版本号
         /// </summary>
-	    public static string GetVersionShow(string version)
+	    public static string GetVersionShow(this string version)
 	    {
 	        string showVersion = string.Empty;
 	        if (string.IsNullOrEmpty(version))
@@ -359,7 +359,7 @@ namespace JaldeLia.Update.Common
 	        return showVersion;
 	    }
 
-	    public static string GetByteSizeStr(long? fileSize)
+	    public static string GetByteSizeStr(this long? fileSize)
 	    {
 	        string fileSizeStr = "";
 	        double size = fileSize??0;

@@ -43,7 +43,7 @@ namespace JaldeLia.Update.Common
         /// <summary>
         /// Get
         /// </summary>
-        public static async Task<string> QueryStrGetWebService(string url, Action<string> actionUrl = null)
+        public static async Task<string> QueryStrGetWebService(this string url, Action<string> actionUrl = null)
         {
             try
             {

@@ -6,6 +6,7 @@ using System.IO.Pipes;
 using System.Text;
 using System.Threading.Tasks;
 using JaldeLia.Update.Common;
+using CourseDesign.Common.Json;
 using UnzipModel;
 
 namespace JaldeLia.Update.Unzip

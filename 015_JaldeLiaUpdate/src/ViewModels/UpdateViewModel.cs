@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using CourseDesign.Common.Json;
 using Log.Common;
 using Mvvm.Common;
 using Mvvm.Common.Commands;

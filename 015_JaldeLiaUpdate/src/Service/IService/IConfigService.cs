@@ -13,7 +13,7 @@ namespace JaldeLia.Update.Service.IService
         /// <summary>
         /// 修改应用程序的版本号
         /// </summary>
-        Task<(bool,string)> ChangeVersion(string newVersion);
+        Task<(bool isSuccess, string errorMsg)> ChangeVersion(string newVersion);
 
         /// <summary>
         /// 获得下载后的文件信息
