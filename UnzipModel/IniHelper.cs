@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -37,14 +41,78 @@ namespace UnzipModel
 
         public void IniWriteValue(string section, string key, string iValue)
         {
-            WritePrivateProfileString(section, key, iValue, path);
+            try
+            {
+                WritePrivateProfileString(section, key, iValue, path);
+            }
+            catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+            {
+                ManagedWriteValue(path, section, key, iValue);// 没有kernel32（如Mono）时按同样的格式读写
+            }
         }
 
         public string IniReadValue(string section, string key)
         {
             StringBuilder temp = new StringBuilder(1024);
-            GetPrivateProfileString(section, key, "", temp, 1024, path);
+            try
+            {
+                GetPrivateProfileString(section, key, "", temp, 1024, path);
+            }
+            catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+            {
+                return ManagedReadValue(path, section, key);
+            }
             return temp.ToString();
+        }
+
+        private static bool IsSection(string line, string section)
+        {
+            return line.StartsWith("[") && line.EndsWith("]")
+                && (section == null || string.Equals(line.Substring(1, line.Length - 2).Trim(), section, StringComparison.OrdinalIgnoreCase));
+        }
+
+        private static bool IsKey(string line, string key)
+        {
+            var index = line.IndexOf('=');
+            return index > 0 && string.Equals(line.Substring(0, index).Trim(), key, StringComparison.OrdinalIgnoreCase);
+        }
+
+        private static string ManagedReadValue(string filePath, string section, string key)
+        {
+            if (!File.Exists(filePath))
+            {
+                return string.Empty;
+            }
+            var line = File.ReadAllLines(filePath).Select(l => l.Trim())
+                .SkipWhile(l => !IsSection(l, section)).Skip(1).TakeWhile(l => !IsSection(l, null))
+                .FirstOrDefault(l => IsKey(l, key));
+            return line == null ? string.Empty : line.Substring(line.IndexOf('=') + 1).Trim();
+        }
+
+        private static void ManagedWriteValue(string filePath, string section, string key, string value)
+        {
+            var lines = File.Exists(filePath) ? File.ReadAllLines(filePath).ToList() : new List<string>();
+            int start = lines.FindIndex(l => IsSection(l.Trim(), section));
+            if (start < 0)
+            {
+                lines.Add("[" + section + "]");
+                lines.Add(key + "=" + value);
+            }
+            else
+            {
+                int end = lines.FindIndex(start + 1, l => IsSection(l.Trim(), null));
+                end = end < 0 ? lines.Count : end;
+                int index = lines.FindIndex(start + 1, end - start - 1, l => IsKey(l.Trim(), key));
+                if (index < 0)
+                {
+                    lines.Insert(end, key + "=" + value);
+                }
+                else
+                {
+                    lines[index] = key + "=" + value;
+                }
+            }
+            File.WriteAllLines(filePath, lines);
         }
         public byte[] IniReadValues(string section, string key)
         {

@@ -314,7 +314,7 @@ namespace JaldeLia.Update.Common
         /// </summary>
 	    public static string GetUpdateDir()
 	    {
-	        return Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory);
+	        return AppDomain.CurrentDomain.BaseDirectory;
 	    }
 
         /// <summary>
