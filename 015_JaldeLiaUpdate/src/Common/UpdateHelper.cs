@@ -314,7 +314,7 @@ namespace JaldeLia.Update.Common
         /// </summary>
 	    public static string GetUpdateDir()
 	    {
-	        return AppDomain.CurrentDomain.BaseDirectory;
+	        return AppDomain.CurrentDomain.BaseDirectory;// 程序所在目录（Mono下主模块是运行时本身）
 	    }
 
         /// <summary>
