@@ -18,7 +18,7 @@ using System.Drawing;
 using System.Windows.Resources;
 using Image = System.Windows.Controls.Image;
 
-namespace SolreVia.CustomControls
+namespace Common.CustomControls
 {
     /// <summary>
     /// 用来解决gif闪烁问题

@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+
+namespace Common.CommonLibrary.FunctionControl
+{
+    /// <summary>
+    /// 功能实体（功能窗口等），可被程序关闭
+    /// </summary>
+    public interface IFunctionEntity
+    {
+        void CloseEntity();
+    }
+
+    /// <summary>
+    /// 打开中的功能实体；独占的实体加入时关闭其他独占的实体
+    /// </summary>
+    public class FunctionEntityManager
+    {
+        private readonly List<IFunctionEntity> _entities = new List<IFunctionEntity>();
+        private readonly HashSet<IFunctionEntity> _exclusive = new HashSet<IFunctionEntity>();
+
+        public Task<bool> AddEntity(IFunctionEntity entity, bool exclusive = false)
+        {
+            if (entity == null || _entities.Contains(entity)) return Task.FromResult(false);
+            if (exclusive)
+            {
+                foreach (var other in _exclusive.ToList())
+                {
+                    RemoveEntity(other);
+                    other.CloseEntity();
+                }
+                _exclusive.Add(entity);
+            }
+            _entities.Add(entity);
+            return Task.FromResult(true);
+        }
+
+        public Task RemoveEntity(IFunctionEntity entity)
+        {
+            _entities.Remove(entity);
+            _exclusive.Remove(entity);
+            return Task.CompletedTask;
+        }
+    }
+
+    /// <summary>
+    /// 把窗口作为功能实体：打开时加入，关闭后移除；被关闭时先调用beginClosing
+    /// </summary>
+    public class WindowFunctionEntity : IFunctionEntity
+    {
+        private readonly FunctionEntityManager _manager;
+        private Window _window;
+        private Action<Window> _beginClosing;
+
+        public WindowFunctionEntity(FunctionEntityManager manager)
+        {
+            _manager = manager;
+        }
+
+        public void SetWindow(Window window, Action<Window> beginClosing)
+        {
+            _window = window;
+            _beginClosing = beginClosing;
+            _manager.AddEntity(this);
+            window.Closed += (sender, args) => _manager.RemoveEntity(this);
+        }
+
+        public void CloseEntity()
+        {
+            _beginClosing?.Invoke(_window);
+            _window?.Close();
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+
+namespace DialogView
+{
+    /// <summary>
+    /// 显示的按钮：左按钮显示第一段文字，右按钮显示第二段文字；单按钮（确定）即右按钮
+    /// </summary>
+    [Flags]
+    public enum ShowButtonFlag
+    {
+        Left = 1,
+        Right = 2,
+        OK = Right,
+        Ok = Right,
+        BtnOk = Right,
+        OnlyYes = Right
+    }
+
+    /// <summary>
+    /// 点击的按钮（None：直接关闭了对话框）
+    /// </summary>
+    public enum ShowDialogResult
+    {
+        None,
+        Left,
+        Right
+    }
+}
