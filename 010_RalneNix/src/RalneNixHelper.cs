@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Autofac;
-using CefSharp;
 using Common.CommonLibrary.FunctionControl;
 using Common.Mvvm.Extensions;
 using Common.ServiceLocator;
@@ -293,7 +292,7 @@ namespace RalneNix {
                 viewModel.IsShowClassSelect = true;
                 viewModel.IsShowCheckForOpenCourse = false;
                 courseClassWin.ShowDialog();
-                if (viewModel.QaDialogResult == CourseClassDialogResult.Sure)
+                if (viewModel.QaDialogResult == QaDialogResult.OK)
                 {
                     if (viewModel.SelectCourseVersion != null)
                     {
@@ -606,7 +605,7 @@ namespace RalneNix {
             viewModel.IsShowCheckForOpenCourse = false;
             viewModel.SelectCompletedCheck = completedCheck;
             courseClassWin.ShowDialog(); 
-            if (viewModel.QaDialogResult == CourseClassDialogResult.Sure)
+            if (viewModel.QaDialogResult == QaDialogResult.OK)
             {
                 if (viewModel.SelectCourseVersion != null)
                 {

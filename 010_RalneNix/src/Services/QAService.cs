@@ -182,7 +182,7 @@ namespace RalneNix.Services
             {
                 {"isAutoEnd", isAutoEnd}
             };
-            string url = "/classqa/end/" + classQATaskId;
+            string url = "classqa/end/" + classQATaskId;
             var response = await _serviceClient.Get<JsonResponseBase>(url, data);
             return ((int)response.Status == 200);
         }

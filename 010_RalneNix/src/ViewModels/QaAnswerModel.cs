@@ -65,7 +65,7 @@ namespace RalneNix.ViewModels
             get { return qashowtypepop; }
             set { Set("Qashowtypepop", ref qashowtypepop, value); }
         }
-        private Enums.QaShowType qashowtypepop = Enums.QaShowType.QaInner;
+        private Enums.QaShowType qashowtypepop = Enums.QaShowType.QaPop;
 
 
 
@@ -435,7 +435,7 @@ namespace RalneNix.ViewModels
             //set selcount
             Qacounttype = (Enums.QaCountType)item.AnswerOptions.Count;
 
-            TimerLimit = item.EndTime.Value;
+            TimerLimit = (long)(ConvertLongToDateTime(item.EndTime.Value) - AutofacLocator.Current.Resolve<SystemTimeService>().GetSystemDateTime()).TotalSeconds;
 
             TimerCur = 0;
 
@@ -649,6 +649,7 @@ namespace RalneNix.ViewModels
 
         public void QaDealShowType(Enums.QaShowType type)
         {
+            Qashowtypepop = type;
         }
 
 

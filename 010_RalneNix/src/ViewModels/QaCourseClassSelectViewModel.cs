@@ -13,7 +13,6 @@ using System.Windows.Media;
 using RalneNix.Enums;
 using RalneNix.Models;
 using Common.CustomControls.MultiComboBox;
-using Common.CustomControls.MessageBox;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using RalneNix.Services;
@@ -452,6 +451,7 @@ namespace RalneNix.ViewModels
 					RalneNixHelper.SelectCourseClassInfo.ClassInfos = new List<ClassInfo>();
 				}
 				RalneNixHelper.SelectCourseClassInfo.ClassInfos?.Clear();
+				RalneNixHelper.ClassIds.Clear();
 				foreach (var item in SelectClasses)
 				{
 					ClassInfo classInfo = new ClassInfo()

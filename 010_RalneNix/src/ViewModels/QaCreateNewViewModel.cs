@@ -188,7 +188,7 @@ namespace RalneNix.ViewModels
             viewModel.WinTitle = "选择发布班级";
             viewModel.IsTbWin = false;
             classView.ShowDialog();
-            if (viewModel.QaDialogResult == DialogResult.Ok)
+            if (viewModel.QaDialogResult == QaDialogResult.OK)
             {
                 if(viewModel.SelectCourseVersion != null)
                 {

@@ -62,7 +62,7 @@ namespace RalneNix.ViewModels
             viewModel.IsShowClassSelect = true;  //显示类别选择框
             viewModel.IsShowCheckForOpenCourse = false; //不展示必选章节
             classView.ShowDialog();
-            if (viewModel.QaDialogResult == DialogResult.Ok)
+            if (viewModel.QaDialogResult == QaDialogResult.OK)
             {
                 if (viewModel.SelectCourseVersion != null)
                 {

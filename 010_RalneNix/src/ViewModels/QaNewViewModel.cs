@@ -235,7 +235,7 @@ namespace RalneNix.ViewModels
             viewModel.IsShowClassSelect = true;
             viewModel.IsShowCheckForOpenCourse = false;
             view.ShowDialog();
-            if (viewModel.QaDialogResult == QaDialogResult.Save)
+            if (viewModel.QaDialogResult == QaDialogResult.OK)
             {
                 if (viewModel.SelectCourseVersion != null)
                 {

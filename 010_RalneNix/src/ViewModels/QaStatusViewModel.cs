@@ -293,8 +293,8 @@ namespace RalneNix.ViewModels
         private void FinishTaskClick(object obj)
         {
             var ownerWindow = GetWindow();
-            var result = DialogView.DialogHelper.ShowDialog("结束后学生不能再作答，您确定结束？", ShowButtonFlag.Right, "立即结束", "取消", ownerWindow);
-            if (result == ShowDialogResult.Ok)
+            var result = DialogView.DialogHelper.ShowDialog("结束后学生不能再作答，您确定结束？", ShowButtonFlag.Left | ShowButtonFlag.Right, "立即结束", "取消", ownerWindow);
+            if (result == ShowDialogResult.Left)
             {
                 EndTaskId(false);
             }

@@ -2,10 +2,8 @@ using Autofac;
 using CommonLibrary.CefSharp.Controls;
 using Common.CommonLibrary.Extensions;
 using Common.CommonLibrary.FunctionControl;
-using Common.CommonLibrary.Model;
 using Common.IM;
 using Common.IM.Enums;
-using Common.IM.Model;
 using Common.ServiceLocator;
 using System;
 using System.Threading.Tasks;
@@ -48,14 +46,14 @@ namespace RalneNix.Views
             {
                 try
                 {
-                    if (message.ConvType != Common.IM.TIMEnum.TIMConvType.GROUP) return;
+                    if (message.ConvType != Common.IM.TIMEnum.TIMConvType.Group) return;
                     foreach (var item in message.Elems)
                     {
-                        if (item.Type == Common.IM.TIMEnum.TIMElemType.CUSTOM)
+                        if (item.Type == Common.IM.TIMEnum.TIMElemType.Custom)
                         {
                             var customMsg = (item as Common.IM.TIMEntity.Message.Elem.CustomElem).GetData();
                             if (customMsg == null) return;
-                            if (customMsg.Type == CustomDataType.SYSTEM)
+                            if (customMsg.Type == CustomDataType.System)
                             {
                                 QaTaskStatusMsg msgBody = null;
                                 var commonMsg = customMsg.GetBody<Common.IM.TIMEntity.SysMsg.IMSysCustomMsg>();

@@ -1,0 +1,38 @@
+using Newtonsoft.Json;
+
+namespace CommonLibrary.CefSharp.Model
+{
+    /// <summary>
+    /// 页面请求打开窗口：{type, url, data}
+    /// </summary>
+    public class OpenWindowParam
+    {
+        [JsonProperty("type")]
+        public OpenWindowType Type { get; set; }
+
+        [JsonProperty("url")]
+        public string Url { get; set; }
+
+        [JsonProperty("data")]
+        public object Data { get; set; }
+    }
+
+    public enum OpenWindowType
+    {
+        /// <summary>系统浏览器打开</summary>
+        System,
+        /// <summary>外部浏览器打开</summary>
+        External,
+        /// <summary>程序内窗口</summary>
+        Native
+    }
+
+    /// <summary>
+    /// 程序内窗口的参数：{key}
+    /// </summary>
+    public class OpenWindowData
+    {
+        [JsonProperty("key")]
+        public string Key { get; set; }
+    }
+}
