@@ -21,10 +21,10 @@ namespace CommonLibrary.CefSharp.Model
     {
         /// <summary>系统浏览器打开</summary>
         System,
-        /// <summary>外部浏览器打开</summary>
-        External,
         /// <summary>程序内窗口</summary>
-        Native
+        Native,
+        /// <summary>外部（系统）浏览器打开</summary>
+        External = System
     }
 
     /// <summary>
