@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 
@@ -15,25 +14,18 @@ namespace Common.CommonLibrary.FunctionControl
     }
 
     /// <summary>
-    /// 打开中的功能实体；独占的实体加入时关闭其他独占的实体
+    /// 打开中的功能实体（程序退出登录时一起关闭）
     /// </summary>
     public class FunctionEntityManager
     {
         private readonly List<IFunctionEntity> _entities = new List<IFunctionEntity>();
-        private readonly HashSet<IFunctionEntity> _exclusive = new HashSet<IFunctionEntity>();
 
-        public Task<bool> AddEntity(IFunctionEntity entity, bool exclusive = false)
+        /// <summary>
+        /// 加入功能实体；isNeedIM：该功能需要IM连接（由IM连接管理登录）
+        /// </summary>
+        public Task<bool> AddEntity(IFunctionEntity entity, bool isNeedIM = false)
         {
             if (entity == null || _entities.Contains(entity)) return Task.FromResult(false);
-            if (exclusive)
-            {
-                foreach (var other in _exclusive.ToList())
-                {
-                    RemoveEntity(other);
-                    other.CloseEntity();
-                }
-                _exclusive.Add(entity);
-            }
             _entities.Add(entity);
             return Task.FromResult(true);
         }
@@ -41,7 +33,6 @@ namespace Common.CommonLibrary.FunctionControl
         public Task RemoveEntity(IFunctionEntity entity)
         {
             _entities.Remove(entity);
-            _exclusive.Remove(entity);
             return Task.CompletedTask;
         }
     }
@@ -60,7 +51,7 @@ namespace Common.CommonLibrary.FunctionControl
             _manager = manager;
         }
 
-        public void SetWindow(Window window, Action<Window> beginClosing)
+        public void SetWindow(Window window, Action<Window> beginClosing = null)
         {
             _window = window;
             _beginClosing = beginClosing;
