@@ -24,7 +24,7 @@ namespace DoubleScreenHookCore
         }
 
         /// <summary>
-        /// 注册配置与钩子，启动管道服务，然后创建触摸窗口（TouchHook 需要 WPF Application）
+        /// 注册配置与钩子，创建手势识别和触摸窗口（TouchHook 需要 WPF Application），然后启动管道服务
         /// </summary>
         private static void Start(string[] args)
         {
@@ -37,9 +37,9 @@ namespace DoubleScreenHookCore
             builder.RegisterType<TouchHook>().SingleInstance();
             var container = builder.Build();
             ServiceLocator.SetLocatorProvider(() => new AutofacServiceLocator(container));
-            container.Resolve<MessageTransfer>().StartTransfer();
             container.Resolve<MultiTouchHelper>();
             container.Resolve<TouchHook>();
+            container.Resolve<MessageTransfer>().StartTransfer();
         }
     }
 }

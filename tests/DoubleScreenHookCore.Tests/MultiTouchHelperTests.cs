@@ -93,13 +93,14 @@ namespace DoubleScreenHookCore.Tests
         }
 
         [Theory]
-        [InlineData(300, 200)]   // two fingers put down too far apart
-        [InlineData(900, 0)]     // lifted before they were held
-        public void Two_fingers_apart_or_not_held_give_no_two_finger_gesture(int distance, int holdMs)
+        [InlineData(1000, 600)]  // two fingers put down too far apart
+        [InlineData(200, 0)]     // moved and lifted before they were held
+        public void Two_fingers_apart_or_not_held_give_no_two_finger_gesture(int apart, int holdMs)
         {
-            _helper.Add(Frame(PointerFlags.Down, (1, 100, 100), (2, 100 + distance * 3, 100)));
-            Thread.Sleep(holdMs + 50);
-            _helper.Add(Frame(PointerFlags.Up, (1, 100, 100), (2, 100 + distance * 3, 100)));
+            _helper.Add(Frame(PointerFlags.Down, (1, 100, 100), (2, 100 + apart, 100)));
+            Thread.Sleep(holdMs);
+            _helper.Add(Frame(PointerFlags.Update, (1, 120, 100), (2, 120 + apart, 100)));
+            _helper.Add(Frame(PointerFlags.Up, (1, 120, 100), (2, 120 + apart, 100)));
             Assert.False(_whiteboard.Sent.TryTake(out var info, 500), info?.Type.ToString());
         }
 
