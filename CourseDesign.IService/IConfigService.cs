@@ -8,5 +8,8 @@ namespace CourseDesign.IService
     public interface IConfigService
     {
         AppSettingInfo GetConfig();
+
+        /// <summary> ffmpeg.exe 的完整路径 </summary>
+        string GetFFmpegPath();
     }
 }

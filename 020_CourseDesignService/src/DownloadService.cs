@@ -25,7 +25,7 @@ namespace CourseDesign.Service
             if (File.Exists(resultInfo.RecordInfo.FilePath))
                 startPosition = new FileInfo(resultInfo.RecordInfo.FilePath).Length;
             resultInfo.TotalSize = resultInfo.RecordInfo.FileInfo.FileSize ?? 0;
-            if (startPosition >= resultInfo.TotalSize)
+            if (resultInfo.TotalSize > 0 && startPosition >= resultInfo.TotalSize)
             {
                 resultInfo.Result = TransferResult.Success;
                 _recordService.RemoveRecord(resultInfo.GetId());

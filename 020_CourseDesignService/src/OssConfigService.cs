@@ -21,9 +21,9 @@ namespace CourseDesign.Service
             bool isInput;
             switch (fileType)
             {
-                case OssFileType.VoideToM3u8:
-                case OssFileType.VoideToMp4:
-                case OssFileType.Other:
+                case OssFileType.M3u8:
+                case OssFileType.M3u8Ts:
+                case OssFileType.CoverImg:
                     isInput = false;
                     break;
                 default:

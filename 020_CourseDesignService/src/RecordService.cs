@@ -6,7 +6,6 @@ using System.Linq;
 using CourseDesign.Common.Json;
 using CourseDesign.IService;
 using CourseDesign.Model;
-using CourseDesign.Model.Ali;
 using CourseDesign.Model.Transfer;
 using Log.Common;
 using Newtonsoft.Json;

@@ -102,6 +102,19 @@ namespace CourseDesign.Common.Json
         }
 
         /// <summary>
+        /// 从对象（如 JObject）转换为指定类型
+        /// </summary>
+        static public T JsonFromObject<T>(this object obj)
+        {
+            if (obj == null)
+            {
+                return default;
+            }
+
+            return obj.JsonToString().JsonFromString<T>();
+        }
+
+        /// <summary>
         /// 从流反序列化
         /// </summary>
         /// <typeparam name="T"></typeparam>

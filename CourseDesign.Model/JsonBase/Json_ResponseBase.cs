@@ -30,4 +30,11 @@ namespace CourseDesign.Model.JsonBase
     {
         public T Result { get; set; }
     }
+
+    /// <summary>
+    /// 接口返回 {status, message, result:"..."}
+    /// </summary>
+    public class Json_ResponseResultString : Json_ResponseResultBase<string>
+    {
+    }
 }

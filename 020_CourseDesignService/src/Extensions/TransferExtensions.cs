@@ -1,5 +1,4 @@
 using System;
-using CourseDesign.Common.Extensions;
 using CourseDesign.Common.Json;
 using CourseDesign.Model;
 using CourseDesign.Model.Transfer;
@@ -26,21 +25,21 @@ namespace CourseDesign.Service.Extensions
         {
             switch (upload.OssFileType)
             {
-                case OssFileType.VideoVideo:
+                case OssFileType.Resource:
                     fileInfo.FilePath = upload.OssFilePath;
                     fileInfo.OssObjectName = upload.OssObjectName;
                     break;
-                case OssFileType.VideoCover:
+                case OssFileType.M3u8:
                     fileInfo.ConvertFilePath = upload.OssFilePath;
                     fileInfo.Duration = await getDuration.Invoke();
                     break;
                 case OssFileType.AudioCover:
                     fileInfo.ConvertFilePath = upload.OssFilePath;
                     break;
-                case OssFileType.ResourceCover:
+                case OssFileType.CoverImg:
                     fileInfo.CoverImagePath = upload.OssFilePath;
                     break;
-                case OssFileType.Temp:
+                case OssFileType.M3u8Ts:
                     break;
             }
         }
@@ -160,7 +159,7 @@ namespace CourseDesign.Service.Extensions
             {
                 return (null, null);
             }
-            if (result == TransferResult.NotExist)
+            if (result == TransferResult.FileNotFound)
             {
                 return (TransferStatus.Error, "文件不存在");
             }

@@ -57,7 +57,7 @@ namespace CourseDesign.Service.Transfer
             {
                 return false;
             }
-            if (resultInfo.Result == TransferResult.Canceled)
+            if (resultInfo.Result == TransferResult.Cancel)
             {
                 //在取消时可能文件需要进行删除操作。删除操作是无法撤回的 所以需要进行下载时进行判断
                 var filePath = resultInfo.RecordInfo.FilePath;
