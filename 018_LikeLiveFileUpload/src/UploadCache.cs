@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 
 using Log.Common;
@@ -5,7 +6,6 @@ using Log.Common;
 using CourseDesign.Common;
 using CourseDesign.IService;
 using CourseDesign.Model;
-using CourseDesign.Model.Results;
 using CourseDesign.Model.Transfer;
 using CourseDesign.Service.Transfer;
 
@@ -68,7 +68,7 @@ class UploadCache
     
     private Task LoadTransferFiles()
     {
-        return _transferFactory.GetAndTransferFiles();
+        return _transferFactory.GetAndTransferFiles(null);
     }
 
     
@@ -79,7 +79,7 @@ class UploadCache
     /// </summary>
     private void GetFileList(TransferSource source, LikeLiveTransferParam param)
     {
-        _transferFactory.GetUploadingFiles(source, TransferType.Upload);
+        _transfer.NotifySuccess(param.Seq, param.ParamType, param.Key, _transferFactory.GetUploadingFiles(source, TransferType.Upload));
     }
 
     private void CancelUploadFile(string options)
@@ -132,6 +132,7 @@ class UploadCache
     /// </summary>
     private void Exit()
     {
+        Environment.Exit(0);
     }
 
     private string GetId(string options)

@@ -20,6 +20,7 @@ namespace ServiceWeb.Tests
             readonly string _url;
             public Config(string url) => _url = url;
             public AppSettingInfo GetConfig() => new AppSettingInfo { ServiceUrl = _url };
+            public string GetFFmpegPath() => null;
         }
 
         static ServiceClientToken Client(LoopbackServer server, string token = "tk1") =>
