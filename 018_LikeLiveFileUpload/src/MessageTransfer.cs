@@ -50,8 +50,16 @@ class MessageTransfer
     private void StartPipeServer(string pipeName)
     {
         var sec = new PipeSecurity();
-        var currentUser = WindowsIdentity.GetCurrent().User;
-        sec.SetAccessRule(new PipeAccessRule(currentUser, PipeAccessRights.ReadWrite, AccessControlType.Allow));
+        try
+        {
+            var currentUser = WindowsIdentity.GetCurrent().User;
+            sec.SetAccessRule(new PipeAccessRule(currentUser, PipeAccessRights.ReadWrite, AccessControlType.Allow));
+        }
+        catch (NotImplementedException)
+        {
+            // Mono has no Windows user to grant the pipe to: it opens without the rule
+            sec = null;
+        }
             
         _server = new NamedPipeServer<string>(pipeName,sec);
         _server.ClientMessage += ServerOnClientMessage;

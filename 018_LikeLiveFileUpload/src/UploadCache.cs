@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Log.Common;
 
 using CourseDesign.Common;
+using CourseDesign.Common.Json;
 using CourseDesign.IService;
 using CourseDesign.Model;
 using CourseDesign.Model.Transfer;
