@@ -82,6 +82,8 @@ class Program
             {
                 var process = Process.GetProcessById(mainProcessId);
                 process.WaitForExit();
+                // Mono returns from WaitForExit at once for a process it did not start: wait until it has really gone
+                while (!process.HasExited) System.Threading.Thread.Sleep(1000);
             }
             catch (Exception)
             {
