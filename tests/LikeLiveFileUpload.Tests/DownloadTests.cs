@@ -76,5 +76,32 @@ namespace LikeLiveFileUpload.Tests
                 Assert.Equal(data, File.ReadAllBytes(path));
             }
         }
+
+        [Fact]
+        public async Task Cancelled_download_drops_its_file_and_record()
+        {
+            using (var host = new TransferHost())
+            {
+                var (_, info) = Served(host, 300000);
+                var reply = new TaskCompletionSource<bool>();
+                var asked = new TaskCompletionSource<bool>();
+                host.Server.BeforeReply = route =>
+                {
+                    if (!route.StartsWith("GET /files/"))
+                        return Task.CompletedTask;
+                    asked.TrySetResult(true);
+                    return reply.Task;
+                };
+                var path = host.LocalPath("cancelled.pdf");
+                await host.Factory.StartDownload(TransferSource.Teacher, info, path);
+                await asked.Task;
+
+                host.Factory.CancelDownloadFile(info.Id);
+                reply.SetResult(true);
+                await host.WaitFor(n => n.Id == info.Id && n.Status == TransferStatus.Error);
+                Assert.False(File.Exists(path));
+                Assert.Null(host.Records.GetRecordInfo(info.Id));
+            }
+        }
     }
 }

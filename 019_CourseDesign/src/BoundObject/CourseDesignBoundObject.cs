@@ -152,7 +152,7 @@ namespace CourseDesign.BoundObject
         public void CancelDownloadFile(string options, IJavascriptCallback callback)
         {
             var id = GetId(options);
-            _transferFactory.CancelUploadFile(id);
+            _transferFactory.CancelDownloadFile(id);
             // Success is reported straight after the factory call, without any result from it.
             callback.NotifySuccess();
         }
@@ -287,11 +287,11 @@ namespace CourseDesign.BoundObject
                 var flag = _catalogTreeService.Import(ofd.FileName, out info);
                 if (flag)
                 {
-                    callback.NotifySuccess(info, "导出成功");
+                    callback.NotifySuccess(info, "导入成功");
                 }
                 else
                 {
-                    callback.NotifyFail(null, "导出失败");
+                    callback.NotifyFail(null, "导入失败");
                 }
             });
         }

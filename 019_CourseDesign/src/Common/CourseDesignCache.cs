@@ -32,6 +32,7 @@ namespace CourseDesign.Common
                                     new List<CourseDesignCacheInfo>();
                 cacheInfoList.RemoveAll(m => m.Key == cacheInfo.Key);
                 cacheInfoList.Add(cacheInfo);
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(_cacheFilePath));
                 cacheInfoList.JsonToFile(_cacheFilePath);
             }
             catch (Exception e)

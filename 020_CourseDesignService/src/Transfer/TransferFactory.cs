@@ -224,6 +224,15 @@ namespace CourseDesign.Service.Transfer
 			transfer.Cancel(id);
 		}
 
+		/// <summary> 取消下载文件 </summary>
+		public void CancelDownloadFile(string id)
+		{
+			//获取传输
+			var transfer = GetTransfer(TransferType.Download);
+			//取消传输
+			transfer.Cancel(id);
+		}
+
 		/// <summary> 重新上传 </summary>
 		public void ReUploadFile(string id)
 		{
