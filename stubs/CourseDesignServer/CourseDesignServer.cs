@@ -54,9 +54,7 @@ namespace CourseDesignServer
             using (var server = new CourseDesignServer(port, ossDir))
             {
                 Console.WriteLine(server.Address);
-                while (Console.ReadLine() != null)
-                {
-                }
+                System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
             }
         }
 
