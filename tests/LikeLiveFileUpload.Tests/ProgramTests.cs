@@ -68,7 +68,7 @@ namespace LikeLiveFileUpload.Tests
                         var options = new JObject { ["business"] = "{\"liveId\":\"L1\",\"subject\":\"math\"}", ["userIdentity"] = 2 };
                         client.PushMessage(new JObject
                         {
-                            ["key"] = "upload-1", ["seq"] = 1, ["paramType"] = 4, ["options"] = options.ToString(), ["filePath"] = file,
+                            ["key"] = "upload-1", ["seq"] = 1, ["paramType"] = 6, ["options"] = options.ToString(), ["filePath"] = file,
                         }.ToString());
 
                         JObject done = null;
@@ -89,6 +89,15 @@ namespace LikeLiveFileUpload.Tests
                         Assert.Equal(data, File.ReadAllBytes(Path.Combine(dir, "oss", url.Host.Split('.')[0], url.AbsolutePath.TrimStart('/'))));
                         var records = Path.Combine(dir, "config", "ElleTia", "MicroLecturer", "LikeLiveUploadTemp");
                         Assert.False(Directory.Exists(records) && Directory.EnumerateFileSystemEntries(records).Any());
+
+                        // the live file list answers the request's seq
+                        client.PushMessage(new JObject { ["key"] = "list", ["seq"] = 2, ["paramType"] = 0 }.ToString());
+                        JObject listed = null;
+                        for (var i = 0; i < 100 && listed == null; i++, await Task.Delay(100))
+                            listed = messages.FirstOrDefault(m => (long)m["seq"] == 2);
+                        Assert.NotNull(listed);
+                        var listedFile = Assert.Single(JObject.Parse((string)listed["notifyStr"])["data"]);
+                        Assert.Equal("live.mp3", (string)listedFile["fileName"]);
                     }
                     finally
                     {
