@@ -1,10 +1,10 @@
 namespace Common.IM.Enums
 {
     /// <summary>自定义消息数据类型（dataType）</summary>
-    public enum CustomDataType { NormalMessage, LiveData, IMSysCustomMsg, IMSysMsg, MobileControl, MobileControlData, Validation, TextCommand }
+    public enum CustomDataType { NormalMessage, LiveData, IMSysCustomMsg, IMSysMsg, MobileControl, MobileControlData, Validation, TextCommand, System }
 
     /// <summary>服务端命令类型</summary>
-    public enum ServerCommandType { None, OpenScanSignIn }
+    public enum ServerCommandType { OpenScanSignIn }
 
     /// <summary>文件传输状态</summary>
     public enum FileTransferStatus { None, Sending, SendComplete, SendFail, Receiving, ReceiveComplete, ReceiveFail }

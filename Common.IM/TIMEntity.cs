@@ -52,9 +52,8 @@ namespace Common.IM.TIMEntity.SysMsg
         [JsonProperty("customContent")]
         public string CustomContent { get; set; }
 
-        [JsonIgnore]
-        public ServerCommandType CommandType =>
-            Enum.TryParse(Command, true, out ServerCommandType type) ? type : ServerCommandType.None;
+        [JsonProperty("commandType")]
+        public ServerCommandType CommandType { get; set; }
     }
 }
 
