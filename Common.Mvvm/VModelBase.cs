@@ -7,7 +7,7 @@ namespace Common.Mvvm
     /// <summary>
     /// 视图模型基类：构造时注册命令（RegisterEvent）并初始化（Initialize）
     /// </summary>
-    public abstract class VModelBase : ViewModelBase
+    public abstract partial class VModelBase : ViewModelBase
     {
         protected VModelBase()
         {
