@@ -4,11 +4,9 @@ using Common.CommonLibrary.Extensions;
 
 using Common.IM;
 
-using Common.IM.Event;
 
 using Common.IM.IService;
 
-using Common.IM.Manager;
 
 using Common.IM.Model;
 
@@ -20,7 +18,6 @@ using Common.IM.TIMEntity.Message.Elem;
 
 using Common.IM.TIMEntity.UserProfile;
 
-using Common.IM.TIMEntity.Video;
 
 using Common.IM.TIMEnum;
 
@@ -38,7 +35,6 @@ using GalaSoft.MvvmLight.Messaging;
 
 using IMControl.Helper;
 
-using IMControl.Interface;
 
 using IMControl.Model;
 

@@ -74,7 +74,7 @@ namespace MicroLecturer.ViewModel.Chat
         {
             get
             {
-                return this.roleType.Equals("Owner");
+                return this.roleType == TIMGroupMemberRole.Owner;
             }
         }
         public int UserType { get; set; }
