@@ -17,7 +17,6 @@ namespace IMControl
     public partial class IMChatControl : UserControl
     {
         readonly ImageSendProcess imageSendProcess;
-        ObservableCollection<Message> viewItemSource;
         IMUIInputMsgType inputMessageType;
 
         /// <summary>点击发送</summary>
@@ -33,14 +32,15 @@ namespace IMControl
             Unloaded += (s, e) => imageSendProcess.Dispose();
         }
 
+        public static readonly DependencyProperty ViewItemSourceProperty = DependencyProperty.Register(
+            "ViewItemSource", typeof(ObservableCollection<Message>), typeof(IMChatControl),
+            new PropertyMetadata(null, (d, e) => ((IMChatControl)d).messageList.ItemsSource = (ObservableCollection<Message>)e.NewValue));
+
+        /// <summary>显示的消息</summary>
         public ObservableCollection<Message> ViewItemSource
         {
-            get => viewItemSource;
-            set
-            {
-                viewItemSource = value;
-                messageList.ItemsSource = value;
-            }
+            get => (ObservableCollection<Message>)GetValue(ViewItemSourceProperty);
+            set => SetValue(ViewItemSourceProperty, value);
         }
 
         public IMUIInputMsgType InputMessageType

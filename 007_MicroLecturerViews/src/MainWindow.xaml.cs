@@ -47,7 +47,7 @@ namespace MicroLecturer.Views
 				ServerTime = 1605008440,
 				IsFromSelf = true,
 				SenderProfile = new UserProfile () { NickName = "张三" },
-				Elems = new Elem[] { new TextElem () { Content = "{\"Content\":\"[微笑][微笑][微笑]是一个树形[委屈]列表，右边[酷]\"}", Type = TIMElemType.kTIMElem_Text } }
+				Elems = new Elem[] { new TextElem () { Content = "{\"Content\":\"[微笑][微笑][微笑]是一个树形[委屈]列表，右边[酷]\"}", Type = TIMElemType.Text } }
 			};
 
 			// The embedded '\n' tests how a line break inside one text element is shown; Type is

@@ -1,11 +1,9 @@
 namespace MicroLecturer.Views
 {
-    using CommonLibrary.CefSharp.Model;
     using GalaSoft.MvvmLight; 
     using GalaSoft.MvvmLight.Command;  
     using GalaSoft.MvvmLight.Messaging;  
     using MicroLecturer.Model;  
-    using MicroLecturerLive.Models;    
     using System.Windows; 
     using System.Windows.Media.Effects;
      

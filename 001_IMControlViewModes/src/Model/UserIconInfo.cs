@@ -34,6 +34,11 @@ namespace IMControl.Model
 
         public string StatusText { get => statusText; set => Set(ref statusText, value); }
     }
+}
+
+namespace IMControl.MsgElems
+{
+    using IMControl.Model;
 
     /// <summary>界面上的一条消息：IM 消息与其文件传输</summary>
     public class IMMessageModel

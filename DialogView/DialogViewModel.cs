@@ -1,0 +1,19 @@
+namespace DialogView
+{
+    /// <summary>对话框是否需要用户操作</summary>
+    public enum DailogInteractiveType
+    {
+        NoInterActive,
+        InterActive,
+    }
+
+    /// <summary>
+    /// 对话框（提示）的内容，提示窗口绑定 Title、Message
+    /// </summary>
+    public class DialogViewModel
+    {
+        public string Title { get; set; }
+        public string Message { get; set; }
+        public DailogInteractiveType InteractiveType { get; set; }
+    }
+}
