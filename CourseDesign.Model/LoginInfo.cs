@@ -38,5 +38,11 @@ namespace CourseDesign.Model
         public string Id { get; set; }
 
         public string Name { get; set; }
+
+        /// <summary>IM 帐号</summary>
+        public string ImId { get; set; }
+
+        /// <summary>头像地址</summary>
+        public string ImagePath { get; set; }
     }
 }

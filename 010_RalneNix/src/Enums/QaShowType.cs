@@ -24,7 +24,13 @@ namespace RalneNix.Enums
         QaInner = 4,
 
         [Description("弹出显示")]
-        QaPop = 5
+        QaPop = 5,
+
+        [Description("主窗口最小化")]
+        MainFormMin = 6,
+
+        [Description("主窗口遮挡")]
+        MainFormMask = 7
 
     }
 }

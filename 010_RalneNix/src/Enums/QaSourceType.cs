@@ -11,6 +11,7 @@ namespace RalneNix.Enums
         MoreModel,
         WiteBoard,
         Live,
-        DoubleTeach
+        DoubleTeach,
+        TORDENEX
     }
 }

@@ -1,6 +1,5 @@
 using Autofac;
 using Common.CommonLibrary.Utils;
-using Common.IM.Enum;
 using Common.IM.IService;
 using Common.IM.Model;
 using Common.IM.TIMEntity.Message;
@@ -31,14 +30,13 @@ using Common.Model.Login;
 using RalneNix;
 using RalneNix.Enums;
 using RalneNix.ViewModels;
-using Common.Model.Param;
 
 namespace MicroLecturer.ViewModel
 {
     /// <summary>
     /// MainView的模型
     /// </summary>
-    public class MainViewModel : VModelBase, IViewClose, IViewCloseCompleted
+    public class MainViewModel : VModelBase, IViewLoaded, IViewClose, IViewCloseCompleted
     {
         private readonly ITIMServercs _iIMServercs;
         private readonly IIMService _iTestIMServercs;
@@ -49,6 +47,13 @@ namespace MicroLecturer.ViewModel
         private AppModelBarViewModel _appModelViewModel;
         private bool _isMessageModel = false;//是否为聊天主界面
         private bool? isInitCompleted = null;
+
+        public MainViewModel(ITIMServercs iIMServercs, IIMService iTestIMServercs)
+        {
+            _iIMServercs = iIMServercs;
+            _iTestIMServercs = iTestIMServercs;
+            RegistIMEvent();
+        }
 
         /// <summary>
         /// 问答模型
@@ -452,7 +457,7 @@ namespace MicroLecturer.ViewModel
         /// <param name="msg"></param>
         private void IMBase_ReceiveMessage(Message msg)
         {
-            Application.Current.Dispatcher.InvokeAsync(() =>
+            DispatcherHelper.InvokeAsync(() =>
             {
                 try
                 {
@@ -546,7 +551,7 @@ namespace MicroLecturer.ViewModel
             ComLogHelper.Debug(GetType(), $"#NetworkStatusChanged## status={obj}");
             switch (obj)
             {
-                case TIMNetworkStatus.Local:
+                case TIMNetworkStatus.OnConnect:
                     OnLineUI();
                     break;
                 default:
