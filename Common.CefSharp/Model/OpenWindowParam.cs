@@ -33,6 +33,21 @@ namespace CommonLibrary.CefSharp.Model
     public class OpenWindowData
     {
         [JsonProperty("key")]
-        public string Key { get; set; }
+        public OpenWindowDataKey Key { get; set; }
+
+        [JsonProperty("liveId")]
+        public string LiveId { get; set; }
+    }
+
+    /// <summary>
+    /// 页面请求打开的内嵌窗口
+    /// </summary>
+    public enum OpenWindowDataKey
+    {
+        None,
+        RoomClass,
+        RoomVote,
+        RoomQuestion,
+        RoomBrainStorm,
     }
 }
