@@ -28,6 +28,9 @@ namespace MicroLecturer.Views
             // registration of a service by default, so the ITIMServercs line below wins over any
             // scanned type exposing the same interface.
             builder.SetAotoLoadIService();
+            // IM 连接与客户端（同一连接）
+            builder.RegisterType<Common.IM.IMApi.IMBase>().SingleInstance();
+            builder.RegisterType<Common.IM.IMClient>().SingleInstance();
             
             // 即时通讯接口服务
             builder.RegisterType<Services.TIMServercs>().As<IServices.ITIMServercs>().SingleInstance();
@@ -50,13 +53,13 @@ namespace MicroLecturer.Views
             // 聊呗左侧，系统通知会话列表视图模型
             builder.RegisterType<ViewModel.SysMessageListViewModel>();
             // 聊呗主界面视图模型
-            builder.RegisterType<ViewModel.MainViewModel>();
+            builder.RegisterType<ViewModel.MainViewModel>().PropertiesAutowired();
             // 聊呗主界面
             builder.RegisterType<IMMsgMainView>();
 
             // This has no lifetime set, so every resolve creates a new tray icon. The main window
             // takes one through its constructor.
-            builder.RegisterType<Hardcodet.Wpf.TaskbarNotification.TaskbarIcon>();
+            builder.RegisterType<H.NotifyIcon.TaskbarIcon>();
 
             // After construction, Autofac fills the object's public settable properties that it
             // can resolve.

@@ -15,7 +15,7 @@ using Common.Mvvm.Extensions;
 using Common.ServiceLocator;
 using DialogView;
 using GalaSoft.MvvmLight.Messaging;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using MicroLecturer.Model;
 using MicroLecturer.Model.Base;
 using MicroLecturer.Model.Common.Enum;
@@ -35,8 +35,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Media.Animation;
 using RalneNix.Enums;
-using IMControl.Adapters;
-using MicroLecturer.Views.AdapterFactory;
 using System.Windows.Interop;
 /// <summary>
 /// 主窗体

@@ -1,0 +1,19 @@
+using System;
+using System.Threading.Tasks;
+using System.Windows;
+
+namespace DialogView
+{
+    public static partial class DialogHelper
+    {
+        /// <summary>
+        /// 对话框；onCreated 在显示前拿到对话框的内容
+        /// </summary>
+        public static Task<ShowDialogResult> ShowDialogAsync(string msg, ShowButtonFlag showButtonFlag, string okButtonText,
+            string cancelButtonText, Window owner, string topic, Action<DialogViewModel> onCreated)
+        {
+            onCreated?.Invoke(new DialogViewModel { Title = topic, Message = msg, InteractiveType = DailogInteractiveType.InterActive });
+            return ShowDialogAsync(msg, showButtonFlag, okButtonText, cancelButtonText, owner, topic);
+        }
+    }
+}
