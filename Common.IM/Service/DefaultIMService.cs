@@ -2,13 +2,12 @@ using Common.IM.IService;
 using Common.IM.Model;
 using Common.Model.JsonBase;
 using Common.ServiceWeb;
-using CourseDesign.Model.JsonBase;
 using System.Collections;
 using System.Threading.Tasks;
 
 namespace Common.IM.Service
 {
-    /// <summary>产品服务端的 IM 接口：im/config（IM 配置）、im/user-sign（用户签名）</summary>
+    /// <summary>产品服务端的 IM 接口：im/config（IM 配置）、im/user-sign（用户签名）；status 200 为成功</summary>
     public class DefaultIMService : IIMService
     {
         private readonly DefaultServiceClient _client;
@@ -22,14 +21,14 @@ namespace Common.IM.Service
         public async Task<IMConfigInfo> GetConfigInfo()
         {
             var res = await _client.Get<JsonResponseResultBase<IMConfigInfo>>("im/config");
-            return res.Status == ResponseStatus.Success ? res.Result : null;
+            return (int)res.Status == 200 ? res.Result : null;
         }
 
         /// <summary>用户签名；失败为 null</summary>
         public async Task<string> GetUserSign(string imId)
         {
             var res = await _client.Get<JsonResponseResultBase<string>>("im/user-sign", new Hashtable { { "imId", imId } });
-            return res.Status == ResponseStatus.Success ? res.Result : null;
+            return (int)res.Status == 200 ? res.Result : null;
         }
     }
 }
