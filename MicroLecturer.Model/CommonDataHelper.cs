@@ -1,3 +1,6 @@
+using Autofac;
+using Common.ServiceLocator;
+using CourseDesign.IService;
 using MicroLecturer.Model.Common.Enum;
 using System.Collections.Concurrent;
 using System.IO;
@@ -22,7 +25,14 @@ namespace MicroLecturer.Model
         /// <summary>用户设置文件（在用户数据目录下）</summary>
         public static string iniFile => Path.Combine(UserDataSaveDir, "setting.ini");
 
-        public static string H5Url { get; set; } = "";
+        static string h5Url;
+
+        /// <summary>H5 地址；未设置时取程序配置（IConfigService）</summary>
+        public static string H5Url
+        {
+            get => h5Url ?? AutofacLocator.Current?.ResolveOptional<IConfigService>()?.GetConfig()?.H5Url ?? "";
+            set => h5Url = value;
+        }
 
         public static IMUseType IMUseType { get; set; }
 

@@ -36,9 +36,9 @@ namespace MicroLecturer.Views.UserControls
         public void Init(AppModel md)
         {
             // Every "/index.html" in H5Url is removed, then "/student/index.html#/live" is
-            // appended for Teaching and "#/learn" for any other mode, so only the hash route
+            // appended for Live and "#/learn" for any other mode (Project), so only the hash route
             // differs.
-            string str = CommonDataHelper.H5Url.Replace("/index.html", "") + ((md == AppModel.Teaching) ? "/student/index.html#/live" : "/student/index.html#/learn");
+            string str = CommonDataHelper.H5Url.Replace("/index.html", "") + ((md == AppModel.Live) ? "/student/index.html#/live" : "/student/index.html#/learn");
             this.H5Control.Browser.Address = str;
         }
 
