@@ -40,7 +40,7 @@ namespace MicroLecturer.Views
             // Hide is used instead of Close, so OnClosing does not run and
             // AllApplicationCloseEnabled is not sent.
             this.Hide();
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send("重新登录", Model.MessengTokenOfUI.LoginOut); 
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<object>("重新登录", Model.MessengTokenOfUI.LoginOut); 
         }
     }
 }
