@@ -3,7 +3,7 @@ using Common.IM.TIMEnum;
 namespace Common.IM.Model
 {
     /// <summary>接口调用结果</summary>
-    public class CommResultInfo
+    public partial class CommResultInfo
     {
         public TIMErrCode ErrCode { get; set; }
         public string ErrDesc { get; set; }
