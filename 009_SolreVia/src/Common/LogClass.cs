@@ -11,7 +11,6 @@ using SolreVia.Common;
 using SolreVia.Services;
 using SolreVia.Enum;
 using System.Windows;
-using SolreVia.Message;
 using System.Web;
 using Newtonsoft.Json;
 

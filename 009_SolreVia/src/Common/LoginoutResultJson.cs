@@ -3,8 +3,6 @@
  * reply it has no ok flag.
  */
 using System.Windows;
-using SolreVia.Message;
-using SolreVia.Properties;
 using SolreVia.ViewModel;
 
 namespace SolreVia.Common

@@ -4,9 +4,6 @@
  */
 using Newtonsoft.Json.Linq;
 using System.Web;
-using SolreVia.CommLog;
-using SolreVia.MessageUtil;
-using SolreVia.Properties;
 using SolreVia.ViewModel;
 
 namespace SolreVia.Common

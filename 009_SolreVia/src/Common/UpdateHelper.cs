@@ -10,7 +10,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Windows;
-using SolreVia.Message;
 
 namespace SolreVia.Common
 {

@@ -2,12 +2,10 @@
  * Reply envelope for login, holding an integer code, a message, an ok flag and the signed-in
  * user's record, which includes the session token and the school and role ids.
  */
-using SolreVia.Properties;
 using SolreVia.ViewModel;
 using Newtonsoft.Json;
 using System.Windows;
 using Common.Model;
-using SolreVia.Message;
 
 
 namespace SolreVia.Common

@@ -8,10 +8,7 @@ using System.Windows.Media.Imaging;
 using SolreVia.Enum;
 using System.Windows;
 using SolreVia.Services;
-using SolreVia.Properties;
-using SolreVia.CommLog;
 using SolreVia.ViewModel;
-using SolreVia.MessageUtil;
 using Common.Model;
 
 namespace SolreVia.Common

@@ -80,7 +80,7 @@ namespace SolreVia.Model
         {
             this.defalutHotKey = null;
         }
-        public HotKeyValue(SolreVia.Enum.HotKeyType hotKeyType, HotKeyValue defalutHotKey)
+        public HotKeyValue(SolreVia.Model.HotKeyType hotKeyType, HotKeyValue defalutHotKey)
         {
             this.defalutHotKey = defalutHotKey;
             this.HotKeyType = hotKeyType;
@@ -93,7 +93,7 @@ namespace SolreVia.Model
             this.Key = key;
             this.IsNull = false;
         }
-        public SolreVia.Enum.HotKeyType HotKeyType { get; set; }
+        public SolreVia.Model.HotKeyType HotKeyType { get; set; }
         public bool IsNull { get; set; }
         public bool IsCtrl { get; set; }
         public bool IsAlt { get; set; }
