@@ -13,6 +13,8 @@ namespace SolreVia.Enum
         Old,
         Wrong,
         Extremely,
-        Else
+        Else,
+        GeneralUser,
+        QuestionPanel
     };
 }
