@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Autofac;
 using Common.Model.Login;
 using Common.ServiceLocator;
@@ -9,6 +10,8 @@ namespace SolreVia
         /// <summary>
         /// 当前登录结果：登录写在容器的 LoginInfo.Param，注销时清空
         /// </summary>
+        public static List<UserOrgInfo> ListUserOrg = new List<UserOrgInfo>();
+
         public static LoginResultParam LoginParam => AutofacLocator.Current?.Resolve<LoginInfo>().Param as LoginResultParam;
     }
 }

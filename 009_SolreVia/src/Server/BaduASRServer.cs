@@ -1,6 +1,6 @@
 using Autofac;
 using Common.Model;
-using MicroLecturerLive.Views.Utils;
+using MicroLecturerLive.IServices;
 using Newtonsoft.Json.Linq;
 using System;
 using System.IO;

@@ -1,5 +1,4 @@
 using Common.Model;
-using MicroLecturerLive.Views.Utils;
 using System;
 using System.IO;
 using System.Threading;
