@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Input;
-using System.Windows.Media;
 using SolreVia.Common;
 using SolreVia.Enum;
 using SolreVia.Model;
@@ -82,12 +78,7 @@ namespace SolreVia
         public static Dictionary<BackgroundColorType, string> colorValues = new Dictionary<BackgroundColorType, string> { { BackgroundColorType.White, "White" }, { BackgroundColorType.Black, "Black" }, { BackgroundColorType.Green, "Green" } };
         public static PencilColorType pencilColorType = PencilColorType.Black, bordPencilColorType = PencilColorType.Black, screenPencilColorType = PencilColorType.Black;
         public static PencilLineType pencilLineType = PencilLineType.Medium, bordPencilLineType = PencilLineType.Medium, screenPencilLineType = PencilLineType.Medium;
-        public static Color pencilColor = Colors.Black, bordPencilColor = Colors.Black, screenPencilColor = Colors.Black, fontColor = Colors.Black;
         public static double pencilLine = 3, bordPencilLine = 3, screenPencilLine = 3;
-        public static DrawingAttributes curDrawAttr;
-        public static Cursor penCursor;
-        public static Cursor eraserCur;
-        public static InkCanvas exInk;
         public static double DragThumbLeft = -100;
         public static double DragThumbTop = -100;
         public static double DesigenPanelGridWith, DesigenPanelGridHeight, DesigenPanelGridLeft = -1000, DesigenPanelGridTop = -1000;
@@ -99,9 +90,13 @@ namespace SolreVia
         #endregion
 
         #region 用户与云盘
-        public static List<WebCatUser> Login_UserList = new List<WebCatUser>();
-        public static List<TaskItem> CurrentTaskList = new List<TaskItem>();
-        public static List<CloudDiskFileModel> CurrentCloudDiskFileList = new List<CloudDiskFileModel>();
+        // 这三个列表在第一次使用时创建：其元素类型带 WPF 字段，放在类型初始化里会让只读配置的地方也要加载 WPF
+        private static List<WebCatUser> _loginUserList;
+        private static List<TaskItem> _currentTaskList;
+        private static List<CloudDiskFileModel> _currentCloudDiskFileList;
+        public static List<WebCatUser> Login_UserList { get => _loginUserList ?? (_loginUserList = new List<WebCatUser>()); set => _loginUserList = value; }
+        public static List<TaskItem> CurrentTaskList { get => _currentTaskList ?? (_currentTaskList = new List<TaskItem>()); set => _currentTaskList = value; }
+        public static List<CloudDiskFileModel> CurrentCloudDiskFileList { get => _currentCloudDiskFileList ?? (_currentCloudDiskFileList = new List<CloudDiskFileModel>()); set => _currentCloudDiskFileList = value; }
         public static long TotleSpace = 1024L * 1024 * 1024;
         public static long HasUseTotleSpace;
         public static long CanUploadFileMaxLength = 60L * 1024 * 1024;
