@@ -136,7 +136,7 @@ namespace SolreVia.Common
             //判断是否正常返回
             if (readData[index++] != 0)
                 return false;
-            validData = GetByteFromRange(readData, index, readData.Length);
+            validData = GetByteFromRange(readData, index, readData.Length + 1);
             return true;
 
         }

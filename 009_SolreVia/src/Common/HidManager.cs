@@ -70,7 +70,7 @@ namespace SolreVia.Common
             }
 
             readCount = buffer.Length - readCount;
-            return HidDeviceExtensions.GetByteFromRange(buffer, 0, readCount);
+            return HidDeviceExtensions.GetByteFromRange(buffer, 0, readCount + 1);
         }
     }
 

@@ -23,7 +23,7 @@ namespace SolreVia.Common
         {
             var status = GetNewStatus();
             Constant.curStatus = status;
-            _instance.StatusChanged?.Invoke(status);
+            Instance.StatusChanged?.Invoke(status);
         }
         private static Enum.CursorStatus GetNewStatus()
         {
