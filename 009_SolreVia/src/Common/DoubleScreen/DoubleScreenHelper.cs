@@ -220,7 +220,7 @@ namespace SolreVia.Common.DoubleScreen
             }
             else
             {
-                _startMainDpi = 1;
+                _startMainDpi = DefaultDpi;
             }
         }
 
