@@ -103,3 +103,31 @@ namespace MelteLio.Tests
         }
     }
 }
+
+namespace MelteLio.Tests
+{
+    using System.Windows.Input;
+    using SolreVia.Model;
+
+    public class HotKeyModelTests
+    {
+        // Mono's WindowsBase has no KeyConverter, so the "ctrl|shift|alt|key" text itself is not read here; its fall-backs are.
+        [Fact]
+        public void BadHotKeyTextFallsBackToTheDefaultAndNullMeansNone()
+        {
+            var defaultKey = new HotKeyValue(true, false, true, Key.F9);
+            var value = new HotKeyValue(SolreVia.Model.HotKeyType.SwitchInputDevice, defaultKey) { KeyDb = "1|0" };
+            Assert.True(value.IsCtrl && value.IsAlt && !value.IsShift && !value.IsNull);
+            Assert.Equal(Key.F9, value.Key);
+
+            value.KeyDb = "null";
+            Assert.True(value.IsNull);
+            Assert.Equal("null", value.KeyDb);
+            Assert.Equal("无", value.HotKeyStr);
+
+            value.KeyDb = " ";
+            Assert.False(value.IsNull);
+            Assert.Equal(Key.F9, value.Key);
+        }
+    }
+}
