@@ -97,6 +97,7 @@ namespace SolreVia
         public static List<WebCatUser> Login_UserList { get => _loginUserList ?? (_loginUserList = new List<WebCatUser>()); set => _loginUserList = value; }
         public static List<TaskItem> CurrentTaskList { get => _currentTaskList ?? (_currentTaskList = new List<TaskItem>()); set => _currentTaskList = value; }
         public static List<CloudDiskFileModel> CurrentCloudDiskFileList { get => _currentCloudDiskFileList ?? (_currentCloudDiskFileList = new List<CloudDiskFileModel>()); set => _currentCloudDiskFileList = value; }
+        public static MyDiskServer myDiskServer;
         public static long TotleSpace = 1024L * 1024 * 1024;
         public static long HasUseTotleSpace;
         public static long CanUploadFileMaxLength = 60L * 1024 * 1024;

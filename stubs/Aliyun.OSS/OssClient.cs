@@ -56,7 +56,9 @@ namespace Aliyun.OSS
             Copy(request.InputStream, path + ".tmp", request.PartSize, request, request.OnProgress);
             File.Delete(path);
             File.Move(path + ".tmp", path);
-            return new UploadPartResult { PartETag = new PartETag(request.PartNumber, ETag(path)) };
+            var result = new UploadPartResult { PartETag = new PartETag(request.PartNumber, ETag(path)) { Length = new FileInfo(path).Length } };
+            result.ResponseMetadata["x-oss-hash-crc64ecma"] = Util.Crc64.Compute(File.ReadAllBytes(path), 0, (int)new FileInfo(path).Length, 0).ToString();
+            return result;
         }
 
         public PartListing ListParts(ListPartsRequest request)
@@ -73,7 +75,7 @@ namespace Aliyun.OSS
             };
         }
 
-        public void CompleteMultipartUpload(CompleteMultipartUploadRequest request)
+        public CompleteMultipartUploadResult CompleteMultipartUpload(CompleteMultipartUploadRequest request)
         {
             var dir = CheckUpload(request.BucketName, request.Key, request.UploadId);
             var path = ObjectPath(request.BucketName, request.Key);
@@ -90,6 +92,7 @@ namespace Aliyun.OSS
                 }
             }
             Directory.Delete(dir, true);
+            return new CompleteMultipartUploadResult { Location = path };
         }
 
         public void AbortMultipartUpload(AbortMultipartUploadRequest request)

@@ -50,6 +50,10 @@ namespace Aliyun.OSS
         public InitiateMultipartUploadRequest(string bucketName, string key) : base(bucketName, key)
         {
         }
+
+        public InitiateMultipartUploadRequest(string bucketName, string key, ObjectMetadata objectMetadata) : base(bucketName, key)
+        {
+        }
     }
 
     public class InitiateMultipartUploadResult
@@ -81,6 +85,7 @@ namespace Aliyun.OSS
     public class UploadPartResult
     {
         public PartETag PartETag { get; set; }
+        public IDictionary<string, string> ResponseMetadata { get; } = new Dictionary<string, string>();
     }
 
     public class PartETag
@@ -93,6 +98,7 @@ namespace Aliyun.OSS
 
         public int PartNumber { get; set; }
         public string ETag { get; set; }
+        public long Length { get; set; }
     }
 
     public class ListPartsRequest : MultipartRequest
@@ -125,6 +131,7 @@ namespace Aliyun.OSS
         }
 
         public IList<PartETag> PartETags { get; } = new List<PartETag>();
+        public ObjectMetadata Metadata { get; set; }
     }
 
     public class AbortMultipartUploadRequest : MultipartRequest

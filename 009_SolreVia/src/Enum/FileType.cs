@@ -14,6 +14,7 @@ namespace SolreVia.Enum
         pdf,
         txt,
         rar,
-        other
+        other,
+        weikexunfei
     }
 }

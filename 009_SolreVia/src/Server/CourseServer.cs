@@ -1,7 +1,6 @@
 using Common.CommonLibrary.Extensions;
 using Common.Model.Login;
 using Common.ServiceWeb;
-using HelixToolkit.Wpf.SharpDX;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using SharpCompress.Archives;
@@ -26,7 +25,6 @@ using Aliyun.OSS;
 using Aliyun.OSS.Common.Internal;
 using Aliyun.OSS.Util;
 using System.Windows;
-using SolreVia.Services.Result;
 using RalneNix.Models;
 using RalneNix;
 

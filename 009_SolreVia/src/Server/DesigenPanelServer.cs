@@ -619,7 +619,7 @@ namespace SolreVia.Server
                         }
                         #endregion
 
-                        image = XImage.FromGdiPlusImage(img);
+                        var imageStream = new MemoryStream(); img.Save(imageStream, System.Drawing.Imaging.ImageFormat.Png); imageStream.Position = 0; image = XImage.FromStream(imageStream);
                         document.Pages[document.Pages.Count - 1].Width = image.PointWidth;
                         document.Pages[document.Pages.Count - 1].Height = image.PointHeight;
                         xgraphics.DrawImage(image, 0, 0);
