@@ -5,6 +5,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 
+// The whiteboard keeps its state in statics (Constant, AutofacLocator): the test classes run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace MelteLio.Tests
 {
     /// <summary>
