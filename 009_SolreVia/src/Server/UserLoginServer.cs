@@ -2,7 +2,6 @@ using Autofac;
 using Common.CommonLibrary.Extensions;
 using Common.Model.Login;
 using Common.ServiceLocator;
-using Common.ServiceWeb;
 using SensorsAnalyticsYN;
 using System;
 using System.Collections.Generic;
