@@ -4,12 +4,10 @@ using System.IO;
 namespace MicroLecturerLive.IServices
 {
     /// <summary>
-    /// 随程序安装的外部程序路径（都在程序目录下）
+    /// 随白板安装的微课宝、资源上传程序的路径（都在程序目录下）
     /// </summary>
     public static class ConfigServiceExtensions
     {
-        public static string GetFFmpegPath(this IConfigService configService) => GetFilePath("ffmpeg.exe");
-
         public static string GetMicroLecturerFilePath(this IConfigService configService) => GetFilePath("MicroLecturer.exe");
 
         public static string GetResourcesUploadFilePath(this IConfigService configService) => GetFilePath("ResourcesUpload.exe");

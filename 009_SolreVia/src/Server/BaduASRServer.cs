@@ -1,6 +1,5 @@
 using Autofac;
 using Common.Model;
-using MicroLecturerLive.IServices;
 using Newtonsoft.Json.Linq;
 using System;
 using System.IO;
