@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using SolreVia.Common;
+using Xunit;
+using FileType = SolreVia.Enum.FileType;
+
+namespace MelteLio.Tests
+{
+    public class UpdateAndFileTests
+    {
+        [Fact]
+        public void StagedUpdaterFilesReplaceTheUpdateFolder()
+        {
+            var baseDir = AppDomain.CurrentDomain.BaseDirectory;
+            var staged = Path.Combine(baseDir, "UpdateTemp", "lib", "a.dll");
+            Directory.CreateDirectory(Path.GetDirectoryName(staged));
+            File.WriteAllText(staged, "new");
+            try
+            {
+                UpdateHelper.StartSelfUpdate();
+
+                Assert.Equal("new", File.ReadAllText(Path.Combine(baseDir, "Update", "lib", "a.dll")));
+                Assert.False(Directory.Exists(Path.Combine(baseDir, "UpdateTemp")));
+                Assert.False(UpdateHelper.StartUpdate(false));
+            }
+            finally
+            {
+                Directory.Delete(Path.Combine(baseDir, "Update"), true);
+            }
+        }
+
+        [Fact]
+        public void FileKindsAndSizesForTheCloudDisk()
+        {
+            Assert.Equal(FileType.img, FileHelper.GetFileType(@"D:\a\Photo.JPG"));
+            Assert.Equal(FileType.video, FileHelper.GetFileTypeByEx(".mp4"));
+            Assert.Equal(FileType.rar, FileHelper.GetFileType("x.zip"));
+            Assert.Equal(FileType.other, FileHelper.GetFileType("x.exe"));
+            Assert.Equal("512.00 Byte", FileHelper.CountSize(512));
+            Assert.Equal("1.50 KB", FileHelper.CountSize(1536));
+            Assert.Equal("60.00 MB", FileHelper.CountSize(60L * 1024 * 1024));
+            Assert.Equal("2.00 GB", FileHelper.CountSize(2L * 1024 * 1024 * 1024));
+        }
+    }
+}
