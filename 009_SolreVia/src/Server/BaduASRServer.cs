@@ -133,7 +133,7 @@ namespace SolreVia.Server
         public string GetStrText()
         {
             HttpWebRequest httpWebRequest = WebRequest.Create("http://vop.baidu.com/server_api?lan=" + speechModel.APILanguage + "&cuid=" + speechModel.APIID + "&token=" + speechModel.APIAccessToken) as HttpWebRequest;
-            httpWebRequest.ContentType = "audio /" + speechModel.APIFormat + ";rate=" + speechModel.APIFrequency;
+            httpWebRequest.ContentType = "audio/" + speechModel.APIFormat + ";rate=" + speechModel.APIFrequency;
             httpWebRequest.ContentLength = new FileInfo(speechModel.APIRecord).Length;
             httpWebRequest.Method = "post";
             httpWebRequest.Accept = "*/*";
