@@ -63,7 +63,7 @@ namespace MicroLecturer.Tests
             builder.RegisterType<MainViewModel>().PropertiesAutowired((p, o) => p.Name != "GroupAllViewModel");
             // What the host program registers.
             builder.RegisterInstance(new Config()).As<CourseDesign.IService.IConfigService>();
-            builder.RegisterInstance(new LoginInfo { Param = new LoginResultParam { Token = "t", UserInfo = new UserInfo { Id = "1", Name = "王老师", ImId = "t1" } } });
+            builder.RegisterInstance(new LoginInfo { Param = new Common.Model.Login.LoginResultParam { Token = "t", UserInfo = new Common.Model.Login.UserInfo { Id = "1", Name = "王老师", ImId = "t1" } } });
             builder.RegisterType<DefaultServiceClient>();
             Container = builder.Build();
             AutofacLocator.Current = Container;
