@@ -6,7 +6,7 @@ namespace Common.Log
     /// <summary>
     /// 日志入口：写到程序注册的ILog（Log.Common.LogHelper）
     /// </summary>
-    public static class ComLogHelper
+    public static partial class ComLogHelper
     {
         public static void Debug(Type type, string message)
         {

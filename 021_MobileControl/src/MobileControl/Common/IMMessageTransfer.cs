@@ -20,7 +20,6 @@ using MobileControl.Enum;
 using MobileControl.Model;
 using System;
 using System.Collections.Concurrent;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 

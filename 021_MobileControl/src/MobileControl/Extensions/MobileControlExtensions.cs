@@ -71,7 +71,7 @@ namespace MobileControl.Extensions
             //自定义消息的Elem
             CustomElem customElem = new CustomElem();
             //Mobile控制类型定义为5
-            customElem.SetData(CustomDataType.MobileControl, info);
+            customElem.SetData(CustomDataType.MobileControlData, info);
             //消息信息
             Message sendMessage = new Message()
             {

@@ -62,7 +62,8 @@ namespace MobileControl.Extensions
         {
             return new T
             {
-                Status = status,
+                Status = (int)status,
+                Type = status,
                 Message = message
             };
         }

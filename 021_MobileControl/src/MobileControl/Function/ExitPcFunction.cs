@@ -10,6 +10,7 @@ using Common.Log;
 using MobileControl.Common;
 using MobileControl.Enum;
 using MobileControl.Extensions;
+using MobileControl.Model;
 
 namespace MobileControl.Function
 {

@@ -1,12 +1,10 @@
 /*
  * Carries one received control element to handlers: parsed body, message key and raw body string.
  */
-using System.Runtime.CompilerServices;
-using MobileControl.Enum;
 
 namespace MobileControl.Model
 {
-    public class FunctionContext
+    internal class FunctionContext
     {
         public string Key { get; set; }
 

@@ -1,8 +1,6 @@
 /*
  * Optional status body for SendMessage replies: a numeric code and a success-or-error type.
  */
-using System;
-using System.Runtime.CompilerServices;
 using MobileControl.Enum;
 
 namespace MobileControl.Model
@@ -12,5 +10,7 @@ namespace MobileControl.Model
         public int Status { get; set; }
 
         public StatusType Type { get; set; }
+
+        public string Message { get; set; }
     }
 }

@@ -175,7 +175,7 @@ namespace MobileControl.Function.FileUpload
                 string message = null;
                 // The window decides whether it accepts this file type, and fills message with the
                 // reason when it refuses.
-                if (!target.GetCanUpload(fileInfo.FileType, ref message))
+                if (!target.GetCanUpload(fileInfo.FileType, out message))
                 {
                     result = StatusInfoExtensions.CreateErrorStatusInfo(message);
                 }
@@ -216,7 +216,7 @@ namespace MobileControl.Function.FileUpload
             // returned, and B is never chosen.
             foreach (Lazy<IUploadTarget> target in _uploadTargets)
             {
-                (bool isCanOpen, bool isActive, string errorMessage, bool isOpen)= await target.Value.GetIsValid(isStatusActive,from);
+                (bool isActive, bool isCanOpen, string errorMessage, bool isOpen)= await target.Value.GetIsValid(isStatusActive,from);
                 if (!isCanOpen)
                 {
 
