@@ -8,7 +8,23 @@ namespace Common.IM.Enums
     {
         Validation,
         TextCommand,
-        System
+        System,
+        NormalMessage,
+        LiveData,
+        /// <summary>
+        /// 手机控制（5）
+        /// </summary>
+        MobileControlData = 5,
+        IMSysCustomMsg,
+        IMSysMsg
+    }
+
+    /// <summary>
+    /// 终端平台
+    /// </summary>
+    public enum PlatformType
+    {
+        Pc_Client, Windows, Phone_Anzhi, Phone_IOS, Phone_Android, Presenter, MINIPROGRAM, WEB, WEB_MOBILE
     }
 
     /// <summary>
@@ -33,5 +49,14 @@ namespace Common.IM.TIMEnum
     {
         Text,
         Custom
+    }
+
+    /// <summary>
+    /// 网络状态（Ok、ReqConnServer是OnConnect、DisConnect的别名）
+    /// </summary>
+    public enum TIMNetworkStatus
+    {
+        OnConnect, DisConnect, Auth_Fail, OnReconnecting,
+        Ok = OnConnect, ReqConnServer = DisConnect
     }
 }

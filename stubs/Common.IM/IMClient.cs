@@ -4,7 +4,7 @@ using Common.IM.TIMEntity.Message;
 
 namespace Common.IM
 {
-    public class IMClient
+    public partial class IMClient
     {
         public event Action<Message> ReceiveMessage;
 

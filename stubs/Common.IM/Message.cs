@@ -12,18 +12,23 @@ namespace Common.IM.TIMEntity.Message
 
         public TIMConvType ConvType { get; set; }
 
-        public List<ElemBase> Elems { get; set; } = new List<ElemBase>();
-    }
+        public IList<Elem.Elem> Elems { get; set; } = new List<Elem.Elem>();
 
-    public class ElemBase
-    {
-        public TIMElemType Type { get; set; }
+        /// <summary>
+        /// 消息的唯一id（发送时分配）
+        /// </summary>
+        public ulong UniqueId { get; set; }
     }
 }
 
 namespace Common.IM.TIMEntity.Message.Elem
 {
-    public class CustomElem : ElemBase
+    public class Elem
+    {
+        public TIMElemType Type { get; set; }
+    }
+
+    public class CustomElem : Elem
     {
         public CustomElem()
         {
@@ -34,6 +39,11 @@ namespace Common.IM.TIMEntity.Message.Elem
         /// json：{dataType, dataBody}
         /// </summary>
         public string Data { get; set; }
+
+        public void SetData(CustomDataType type, object body)
+        {
+            Data = JsonConvert.SerializeObject(new CustomDataInfo { Type = type, Body = JsonConvert.SerializeObject(body) });
+        }
 
         public CustomDataInfo GetData()
         {

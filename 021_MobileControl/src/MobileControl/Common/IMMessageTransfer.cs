@@ -153,11 +153,11 @@ namespace MobileControl.Common
             // 先停止
             StopReceive();
 
-            _receiveToken = new CancellationTokenSource();
+            var receiveToken = _receiveToken = new CancellationTokenSource();
             Task.Factory.StartNew(() =>
             {
-                return StartReceiveTask(_receiveToken);
-            }, _receiveToken.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+                return StartReceiveTask(receiveToken);
+            }, receiveToken.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
         }
 
         /// <summary>

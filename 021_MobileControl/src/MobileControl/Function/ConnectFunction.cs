@@ -137,11 +137,11 @@ namespace MobileControl.Function
         {
             StopConnect();
 
-            _connectToken = new CancellationTokenSource();
+            var connectToken = _connectToken = new CancellationTokenSource();
             // The loop runs as a background task. The token passed to StartNew only stops the task
             // from starting if it is already cancelled; the loop itself checks the same source
             // once per round.
-            Task.Factory.StartNew(() => { return StartConnectTask(_connectToken); }, _connectToken.Token);
+            Task.Factory.StartNew(() => { return StartConnectTask(connectToken); }, connectToken.Token);
         }
 
         public void StartConnect(bool isComputerName, string name)
