@@ -6,6 +6,7 @@
 using System;
 using System.ComponentModel.Composition;
 using System.Windows;
+using Common.Log;
 using Common.Model.PluginsModel.MobileControl;
 using MobileControl.Common;
 using MobileControl.Function;
@@ -21,7 +22,9 @@ namespace MobileControl
         private PptControlFunction _pptControl;
         private ExitPcFunction _exitPc;
         private FileUploadFunction _fileUpload;
-        private (Window statusView, MobileControlStatusFrom from) _statusView;
+        // Kept as object, so this class loads where WPF doesn't (only the upload's status check reads the window).
+        private object _statusView;
+        private MobileControlStatusFrom _from;
 
         public void Start(Lazy<IUploadTarget>[] uploadTargets, Func<PptControlCmd, PptStatusChangeInfo> pptControl, Action exitPc)
         {
@@ -31,9 +34,22 @@ namespace MobileControl
             _pptControl = new PptControlFunction(_transfer) { PptControl = pptControl };
             _exitPc = new ExitPcFunction(_transfer);
             _exitPc.ExitPc += exitPc;
-            _fileUpload = new FileUploadFunction(_transfer) { GetStatusView = () => _statusView };
-            _fileUpload.SetUploadTargets(uploadTargets);
+            try
+            {
+                StartFileUpload(uploadTargets);
+            }
+            catch (TypeLoadException ex)
+            {
+                // The upload's status check holds a WPF window; where WPF is missing (Mono) uploads stay off.
+                ComLogHelper.Error("手机上传文件不可用", ex);
+            }
             _transfer.StartCheck();
+        }
+
+        private void StartFileUpload(Lazy<IUploadTarget>[] uploadTargets)
+        {
+            _fileUpload = new FileUploadFunction(_transfer) { GetStatusView = GetStatusView };
+            _fileUpload.SetUploadTargets(uploadTargets);
         }
 
         public void Stop()
@@ -47,10 +63,16 @@ namespace MobileControl
             _transfer = null;
         }
 
-        public void ShowMobileControlConnectStatus(Window statusView, MobileControlStatusFrom from)
+        public void ShowMobileControlConnectStatus(object statusView, MobileControlStatusFrom from)
         {
-            _statusView = (statusView, from);
+            _statusView = statusView;
+            _from = from;
             _connect?.StartConnect(true, Environment.MachineName);
+        }
+
+        private (Window statusView, MobileControlStatusFrom from) GetStatusView()
+        {
+            return ((Window)_statusView, _from);
         }
 
         public void ReportPptStatus(PptStatusChangeInfo info)

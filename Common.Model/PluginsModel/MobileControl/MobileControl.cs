@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using System.Windows;
 
 namespace Common.Model.PluginsModel.MobileControl
 {
@@ -17,9 +16,9 @@ namespace Common.Model.PluginsModel.MobileControl
         void Stop();
 
         /// <summary>
-        /// 显示连接状态的窗口，并向手机端发起连接
+        /// 显示连接状态的窗口（Window），并向手机端发起连接；窗口以object传入，插件在没有WPF的地方也能加载
         /// </summary>
-        void ShowMobileControlConnectStatus(Window statusView, MobileControlStatusFrom from);
+        void ShowMobileControlConnectStatus(object statusView, MobileControlStatusFrom from);
 
         /// <summary>
         /// PPT状态变化时推送给手机端
