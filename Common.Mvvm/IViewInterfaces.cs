@@ -1,6 +1,4 @@
-using Common.Mvvm.Model;
-
-namespace Common.Mvvm
+namespace Common.Mvvm.Model
 {
     /// <summary>视图模型标记</summary>
     public interface IViewModel

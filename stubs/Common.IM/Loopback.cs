@@ -125,3 +125,35 @@ namespace Common.IM.Model
         public string Domain { get; set; }
     }
 }
+
+namespace Common.IM.TIMEntity.Group
+{
+    /// <summary>
+    /// 群资料：自定义字段与成员数
+    /// </summary>
+    public class GroupDetailInfo
+    {
+        public List<GroupCustomInfo> CustomInfos { get; set; }
+
+        public int MemberNum { get; set; }
+    }
+
+    public class GroupCustomInfo
+    {
+        public string Key { get; set; }
+
+        public string Value { get; set; }
+    }
+}
+
+namespace Common.IM.TIMEntity.UserProfile
+{
+    public class UserProfile
+    {
+        public string Identifier { get; set; }
+
+        public string FaceUrl { get; set; }
+
+        public string NickName { get; set; }
+    }
+}

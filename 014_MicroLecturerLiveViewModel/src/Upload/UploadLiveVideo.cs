@@ -96,8 +96,8 @@ namespace MicroLecturerLive.ViewModel.Upload
                 Options = option.JsonSerializeObject(),
                 Key = uploadKey,
                 ParamType = isLive
-                    ? LiveLiveTransferParamType.LiveUpload
-                    : LiveLiveTransferParamType.MeetingUpload,
+                    ? LiveLiveTransferParamType.UploadLiveFile
+                    : LiveLiveTransferParamType.UploadDoubleClassFile,
                 NotifyStr = notifyStr
             };
             return param;
@@ -107,8 +107,8 @@ namespace MicroLecturerLive.ViewModel.Upload
         {
             switch (param.ParamType)
             {
-                case LiveLiveTransferParamType.LiveUpload:
-                case LiveLiveTransferParamType.MeetingUpload:
+                case LiveLiveTransferParamType.UploadLiveFile:
+                case LiveLiveTransferParamType.UploadDoubleClassFile:
                     break;
 
                 default:
