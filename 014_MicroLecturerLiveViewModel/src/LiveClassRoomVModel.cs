@@ -760,7 +760,7 @@ namespace MicroLecturerLive.ViewModel
                     TXTRTCHelper.Instance.startSystemAudioLoopback(null);
                 }
 
-                Messenger.Default.Send(ClassDealVModel, MessengerWindowEnums.OpenSceenNotice);
+                Messenger.Default.Send(ClassDealVModel, MessengerWindowEnums.ScreenShare_Controller);
                 SubStreamAvailableChange(GetIMUserId(), true, true);
             }
             catch (Exception ex)

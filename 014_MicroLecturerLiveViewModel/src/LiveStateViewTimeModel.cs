@@ -580,7 +580,7 @@ namespace MicroLecturerLive.ViewModel
                 deviceVModel.IsLive = this.LiveStatusEnum == LiveStatusEnum.LIVING;
             }
 
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<SettingDeviceVModel>(deviceVModel, MessengerWindowEnums.LIVE_SETTINGDEVICE);
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<SettingDeviceVModel>(deviceVModel, MessengerWindowEnums.SettingDevice_Window);
         }
         /// <summary>
         /// 处理直播结束

@@ -332,7 +332,7 @@ namespace MicroLecturerLive.ViewModel
             if (IsPresenter)
             {
                 var result = new PopTipViewVModel(PopTipType.Contoller);
-                Messenger.Default.Send(result, MessengerWindowEnums.Popuptips);
+                Messenger.Default.Send(result, MessengerWindowEnums.Window_PopTipView);
                 switch (result.Popdeal)
                 {
                     case PopTipDeal.None:
@@ -388,7 +388,7 @@ namespace MicroLecturerLive.ViewModel
         {
             var setting = new DebugAllDeviceVModel();
             setting.SetCountDownTime(3);
-            Messenger.Default.Send(setting, MessengerWindowEnums.DebugEqMentPopUp);
+            Messenger.Default.Send(setting, MessengerWindowEnums.DebugDevice_Window);
             SelectedAudio = setting.SelectedAudio;
             SelectedCamera = setting.SelectedCamera;
             SelectedVoice = setting.SelectedVoice;
@@ -598,7 +598,7 @@ namespace MicroLecturerLive.ViewModel
                 if (IsPresenter)
                 {
                     var result = new PopTipViewVModel(PopTipType.PresidentLive);
-                    Messenger.Default.Send(result, MessengerWindowEnums.Popuptips);
+                    Messenger.Default.Send(result, MessengerWindowEnums.Window_PopTipView);
 
                     switch (result.Popdeal)
                     {
@@ -1173,7 +1173,7 @@ namespace MicroLecturerLive.ViewModel
             if (Isrecord)
             {
                 var result = new PopTipViewVModel(PopTipType.FFMPGE);
-                Messenger.Default.Send(result, MessengerWindowEnums.Popuptips);
+                Messenger.Default.Send(result, MessengerWindowEnums.Window_PopTipView);
                 switch (result.Popdeal)
                 {
                     case PopTipDeal.Cancel:

@@ -108,7 +108,7 @@ namespace MicroLecturerLive.ViewModel
 
         private void DeviceTestCommand()
         {
-            Messenger.Default.Send(deviceVModel, MessengerWindowEnums.LiveIngView);
+            Messenger.Default.Send(deviceVModel, MessengerWindowEnums.DebugDevice_Window);
         }
         public void LoadedAsync()
         {

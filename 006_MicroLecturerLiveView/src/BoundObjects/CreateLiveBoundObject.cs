@@ -53,7 +53,7 @@ namespace MicroLecturerLive.View.BoundObjects
 
             // Only UploadFile progress for the current non-empty key gets through; every other
             // message is dropped here.
-            if (param.ParamType != LiveLiveTransferParamType.UploadFile)
+            if (param.ParamType != LiveLiveTransferParamType.UploadLikeLiveFile)
             {
                 return;
             }
@@ -93,7 +93,7 @@ namespace MicroLecturerLive.View.BoundObjects
             {
                 Options = options,
                 Key = _uploadKey,
-                ParamType = LiveLiveTransferParamType.StopUploadFile
+                ParamType = LiveLiveTransferParamType.CancelUploadFile
             };
 
             _uploadHelper.SendMessage(param, callback);
@@ -118,7 +118,7 @@ namespace MicroLecturerLive.View.BoundObjects
             {
                 Options = options,
                 Key = _uploadKey,
-                ParamType = LiveLiveTransferParamType.RestartUploadFile
+                ParamType = LiveLiveTransferParamType.ReUploadFile
             };
 
             _uploadHelper.SendMessage(param, callback);
@@ -181,7 +181,7 @@ namespace MicroLecturerLive.View.BoundObjects
                 FilePath = file,
                 Options = options,
                 Key = key,
-                ParamType = LiveLiveTransferParamType.UploadFile
+                ParamType = LiveLiveTransferParamType.UploadLikeLiveFile
             };
 
             // The helper stores the callback under a new sequence number and sends the serialized

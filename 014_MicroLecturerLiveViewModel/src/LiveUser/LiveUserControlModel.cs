@@ -880,11 +880,11 @@ namespace MicroLecturerLive.ViewModel.LiveUser
             switch (data.Action)
             {
                 //开始直播
-                case LiveActionType.Start:
+                case LiveActionType.LiveStart:
                     LiveInfo.LiveStatus = LiveStatusEnum.Start;
                     break;
                 //停止直播
-                case LiveActionType.Stop:
+                case LiveActionType.LiveStop:
                     LiveInfo.LiveStatus = LiveStatusEnum.End;
                     LiveModel.StopLiveCallback();
                     break;
@@ -893,14 +893,14 @@ namespace MicroLecturerLive.ViewModel.LiveUser
                     ReceiveInviteSpeak(data);
                     break;
                 //取消邀请
-                case LiveActionType.InviteSpeakCancel:
+                case LiveActionType.CancelInviteSpeak:
                     ReceiveInviteSpeakCancel(data);
                     break;
                 //同意邀请
                 case LiveActionType.InviteSpeakResultAgree:
                     return new ValueTask(ReceiveAgreeInviteSpeak(data));
                 //拒绝邀请
-                case LiveActionType.InviteSpeakResultRefuse:
+                case LiveActionType.InviteSpeakResultDisagree:
                     ReceiveRefuseInviteSpeak(data);
                     break;
                 //邀请超时
@@ -913,15 +913,15 @@ namespace MicroLecturerLive.ViewModel.LiveUser
                 case LiveActionType.CancelApplySpeak:
                     ReceiveCancelApplySpeak(data);
                     break;
-                case LiveActionType.ApplySpeakTimeOut:
+                case LiveActionType.ApplySpeakTimeout:
                     ReceiveApplySpeakTimeout(data);
                     break;
                 case LiveActionType.StopSpeak:
                     return ReceiveStopSpeak(data);
-                case LiveActionType.AddInviteSpeakError:
+                case LiveActionType.AddSpeakUserError:
                     ReceiveAddInviteSpeakUserError(data);
                     break;
-                case LiveActionType.AgreeApplySpeak:
+                case LiveActionType.AgreeSpeak:
                     ReceiveAgreeApplySpeak(data);
                     break;
                 case LiveActionType.StopSpeakByPresenter:

@@ -213,16 +213,16 @@ namespace MicroLecturerLive.ViewModel.LiveUser
             IsOpenCamera = speakInfo.IsOpenCamera;
             IsOpenMicrophone = speakInfo.IsOpenMicrophone;
             IsPresenter = speakInfo.IsPresenter;
-            ItemType = UserItemType.SpeakInfo;
+            ItemType = UserItemType.Speaker;
         }
 
         public void SetUserInfo()
         {
-            ItemType = UserItemType.UserInfo;
+            ItemType = UserItemType.Normal;
         }
         public void SetOtherInfo()
         {
-            ItemType = UserItemType.OtherInfo;
+            ItemType = UserItemType.NotJoin;
         }
         private void SetUserHead()
         {

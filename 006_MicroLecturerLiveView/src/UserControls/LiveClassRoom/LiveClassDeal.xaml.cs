@@ -166,7 +166,7 @@ namespace MicroLecturerLive.View.UserControls.LiveClassRoom
                         videoViewModel.SetCountDownTime(3);
                         obj.isOpenCamDebug = true;
                         videoViewModel.CameraIsNull = obj.CameraIsNull;
-                        GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(videoViewModel, MicroLecturerLive.Models.Enums.MessengerWindowEnums.CameraCheckWin);
+                        GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(videoViewModel, MicroLecturerLive.Models.Enums.MessengerWindowEnums.StartPushCamera_Window);
                         // IsOpenVideo and IsHasCamera are read right after Send returns, so only
                         // values set on the view model during the send affect the outcome.
                         isOpen = videoViewModel.IsOpenVideo;
