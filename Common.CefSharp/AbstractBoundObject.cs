@@ -7,7 +7,7 @@ namespace CommonLibrary.CefSharp
     /// <summary>
     /// 提供给H5页面调用的对象（页面中的名字为localJs）
     /// </summary>
-    public abstract class AbstractBoundObject
+    public abstract partial class AbstractBoundObject
     {
         protected H5Control h5Control;
 
@@ -17,6 +17,7 @@ namespace CommonLibrary.CefSharp
         public void Init(H5Control control, string url)
         {
             h5Control = control;
+            control.Loaded += ControlOnLoaded;
             control.Browser.JavascriptObjectRepository.Register("localJs", this, true, BindingOptions.DefaultBinder);
             if (!string.IsNullOrEmpty(url))
             {

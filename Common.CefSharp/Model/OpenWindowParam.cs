@@ -24,7 +24,14 @@ namespace CommonLibrary.CefSharp.Model
         /// <summary>程序内窗口</summary>
         Native,
         /// <summary>外部（系统）浏览器打开</summary>
-        External = System
+        External = System,
+        /// <summary>视频、图片、文件（直播页面）</summary>
+        Video = 2,
+        Image,
+        File,
+        /// <summary>直播页面的名称（WebUrl：系统浏览器，AppH5：程序内窗口）</summary>
+        WebUrl = System,
+        AppH5 = Native
     }
 
     /// <summary>
