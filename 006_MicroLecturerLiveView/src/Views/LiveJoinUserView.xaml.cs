@@ -2,12 +2,8 @@
  * Hosts the H5 participant page: Init builds the page URL from the configured base and hands it,
  * with the H5 control, to the bound object.
  */
-using MicroLecturerLive.Common.MenuEnums;
 using MicroLecturerLive.IServices;
 using MicroLecturerLive.Models.Live;
-using MicroLecturerLive.Models.Live.Profession;
-using MicroLecturerLive.Models.Live.Usercus;
-using MicroLecturerLive.Services.Sdk;
 using MicroLecturerLive.View.BoundObjects;
 using MicroLecturerLive.ViewModel.LiveUser;
 using System.Windows;

@@ -1,7 +1,6 @@
 /*
  * A plain window that hosts one H5 page, handing its H5 control and URL to the given bound object.
  */
-using MicroLecturerLive.Models.Token;
 using System.Windows;
 using MicroLecturerLive.View.BoundObjects;
 using Common.ServiceLocator;

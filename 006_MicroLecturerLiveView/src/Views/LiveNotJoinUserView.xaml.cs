@@ -2,7 +2,6 @@
  * An empty grid window; the constructor only loads its XAML, with no data or behaviour attached.
  */
 using MicroLecturerLive.Models.Live;
-using MicroLecturerLive.Models.Live.Profession;
 using System.Windows;
 using Common.Log;
 namespace MicroLecturerLive.View.Views
