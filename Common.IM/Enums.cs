@@ -3,6 +3,9 @@ namespace Common.IM.Enums
     /// <summary>自定义消息数据类型（dataType）</summary>
     public enum CustomDataType { NormalMessage, LiveData, IMSysCustomMsg, IMSysMsg, MobileControl, MobileControlData, Validation, TextCommand, System }
 
+    /// <summary>终端平台</summary>
+    public enum PlatformType { Pc_Client, Windows, Phone_Anzhi, Phone_IOS, Phone_Android, Presenter, MINIPROGRAM, WEB, WEB_MOBILE }
+
     /// <summary>服务端命令类型</summary>
     public enum ServerCommandType { OpenScanSignIn }
 

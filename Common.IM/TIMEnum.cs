@@ -13,7 +13,7 @@ namespace Common.IM.TIMEnum
     public enum TIMErrCode { SUCC = 0 }
 
     /// <summary>网络状态</summary>
-    public enum TIMNetworkStatus { OnConnect, DisConnect, Auth_Fail, OnReconnecting }
+    public enum TIMNetworkStatus { OnConnect, DisConnect, Auth_Fail, OnReconnecting, Ok = OnConnect, ReqConnServer = DisConnect }
 
     /// <summary>会话事件</summary>
     public enum TIMConvEvent { Add, Del, Update }

@@ -6,7 +6,7 @@ namespace MicroLecturerLive.IServices
     /// <summary>
     /// 随白板安装的微课宝、资源上传程序的路径（都在程序目录下）
     /// </summary>
-    public static class ConfigServiceExtensions
+    public static partial class ConfigServiceExtensions
     {
         public static string GetMicroLecturerFilePath(this IConfigService configService) => GetFilePath("MicroLecturer.exe");
 
