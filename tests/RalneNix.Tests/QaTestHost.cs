@@ -20,6 +20,7 @@ namespace RalneNix.Tests
         {
             public string Url;
             public AppSettingInfo GetConfig() => new AppSettingInfo { ServiceUrl = Url };
+            public string GetFFmpegPath() => null;
         }
 
         public QaServer Server { get; } = new QaServer(new Dictionary<string, string[]> { { "c1", new[] { "s1", "s2" } } });
