@@ -24,9 +24,9 @@ namespace DoubleScreenHookCore
         }
 
         /// <summary>
-        /// 注册配置与钩子，启动管道服务，然后创建触摸窗口（TouchHook 需要 WPF Application）
+        /// 注册配置与钩子，创建手势识别和触摸窗口（TouchHook 需要 WPF Application），然后启动管道服务
         /// </summary>
-        public static IContainer Start(string[] args)
+        private static void Start(string[] args)
         {
             var builder = new ContainerBuilder();
             builder.RegisterInstance(new ConfigInfo { ParentProcessId = int.Parse(args[0]) });
@@ -37,10 +37,9 @@ namespace DoubleScreenHookCore
             builder.RegisterType<TouchHook>().SingleInstance();
             var container = builder.Build();
             ServiceLocator.SetLocatorProvider(() => new AutofacServiceLocator(container));
-            container.Resolve<MessageTransfer>().StartTransfer();
             container.Resolve<MultiTouchHelper>();
             container.Resolve<TouchHook>();
-            return container;
+            container.Resolve<MessageTransfer>().StartTransfer();
         }
     }
 }
