@@ -1,4 +1,3 @@
-using Common.CommonLibrary;
 using SolreVia.Common.MobileFileUpload;
 using System;
 using System.Collections.Generic;
@@ -23,11 +22,6 @@ using SolreVia.CustomControls;
 using SolreVia.Model;
 using MessageBox = System.Windows.MessageBox;
 using System.Windows.Interop;
-using SolreVia.automation;
-using SolreVia.Module.ColoudServices;
-using SolreVia.Utils;
-using SolreVia.CLoudUtils;
-using Common.Model;
 
 namespace SolreVia.UserControls
 {

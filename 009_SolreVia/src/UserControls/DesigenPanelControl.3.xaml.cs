@@ -19,7 +19,6 @@ using ToolTip = System.Windows.Controls.ToolTip;
 using Window = System.Windows.Window;
 using Common.ServiceLocator;
 using Autofac;
-using DialogView;
 using SolreVia.Services.IServices;
 using System.Windows.Controls;
 using SolreVia.Enum;
@@ -31,9 +30,6 @@ using System.Xml.Linq;
 using System.Drawing;
 using SolreVia.CustomControls;
 using System.Security.Cryptography;
-using SharpCompress.Archives;
-using SharpCompress.Common;
-using SharpCompress.Writers;
 using Image = System.Windows.Controls.Image;
 using Rectangle = System.Drawing.Rectangle;
 using Size = System.Drawing.Size;
@@ -542,6 +538,11 @@ namespace SolreVia.UserControls
                 }
 
                 #endregion 处理手机端上传的pdf
+
+                if (sourceType == 1 || sourceType == 2)
+                {
+                    new MediaInsertContext { sourceType = sourceType, filePath = filePath, panel = this }.InsertMedia();
+                }
             });
         }
 

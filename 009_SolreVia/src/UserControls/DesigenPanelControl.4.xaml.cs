@@ -16,7 +16,6 @@ using SolreVia.Common.DoubleScreen;
 using SolreVia.CustomControls;
 using SolreVia.Enum;
 using SolreVia.Server;
-using MessageBox = SolreVia.Common.DialogHelper;
 using Application = System.Windows.Application;
 using Button = System.Windows.Controls.Button;
 using Color = System.Windows.Media.Color;
@@ -32,30 +31,19 @@ using UserControl = System.Windows.Controls.UserControl;
 using System.Windows.Controls;
 using System.Xml.Linq;
 using System.Windows.Markup;
-using CefSharp;
-using CefSharp.Wpf;
-using HelixToolkit.Wpf.SharpDX;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
-using MicroLecturer.Views;
-using MicroLecturerLive.Models;
-using MicroLecturerLive.View;
-using MicroLecturerLive.ViewModel;
 using System.Windows.Interop;
 using SolreVia.UserControls;
-using SolreVia.Common.AliyunOSS;
 using SolreVia.Common.MobileFileUpload;
-using SensorsAnalyticsSDK;
 using System.Windows.Documents;
 using System.Windows.Ink;
 using ComboBoxItem = System.Windows.Controls.ComboBoxItem;
 using Path = System.IO.Path;
 using Size = System.Windows.Size;
-using ToolBar = SolreVia.CustomControls.ToolBar;
 using Cursor = System.Windows.Input.Cursor;
 using NAudio.Codecs;
 using SolreVia.Model;
-using SolreVia.Common.ECPenDevice;
 
 namespace SolreVia.UserControls
 {

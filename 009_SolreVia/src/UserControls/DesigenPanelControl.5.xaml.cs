@@ -1,15 +1,6 @@
-using CefSharp;
-using CefSharp.Wpf;
-using Common.CommonLibrary;
-using MicroLecturer.Common.Model;
-using MicroLecturer.CustomControls.Common;
-using MicroLecturerLive.Models;
-using MicroLecturerLive.Models.MediaResource;
-using MicroLecturerLive.ViewModel;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SensorsAnalyticsYN;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,19 +14,13 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
+using SolreVia.Common.MobileFileUpload;
 using RalneNix;
 using SolreVia.Common;
-using SolreVia.Common.Common;
-using SolreVia.Common.Model;
-using SolreVia.Common.MultiplePanels;
 using SolreVia.CustomControls;
-using SolreVia.CustomControls.Common;
-using SolreVia.CustomControls.Tools;
 using SolreVia.Enum;
 using SolreVia.Model;
 using SolreVia.Server;
-using SolreVia.Windows;
-using SolreVia.XmlHelper;
 using Brush = System.Windows.Media.Brush;
 using ColorConverter = System.Windows.Media.ColorConverter;
 using Color = System.Windows.Media.Color;
@@ -47,7 +32,7 @@ namespace SolreVia.UserControls
     /// <summary>
     /// 分屏操作面板
     /// </summary>
-    public partial class DesigenPanelControl : UserControl, MobileFileUpload.IShowDownloadLoading
+    public partial class DesigenPanelControl : UserControl, IShowDownloadLoading
     {
         #region 点亮
 
