@@ -69,7 +69,7 @@ namespace SolreVia.ViewModel
                                                                    $"/comms/microLecturer/drareren/{_type}?access_token={service.GetToken()}");
 
                 JsonResponseResultBase<string> result = json.JsonDeserializeObject<JsonResponseResultBase<string>>();
-                if (result.Status == EnumJsonResponseStatus.Suc)
+                if (result.Status == CourseDesign.Model.JsonBase.ResponseStatus.Success)
                 {
                     return result.Result;
                 }
