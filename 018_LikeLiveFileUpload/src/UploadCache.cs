@@ -1,11 +1,12 @@
+using System;
 using System.Threading.Tasks;
 
 using Log.Common;
 
 using CourseDesign.Common;
+using CourseDesign.Common.Json;
 using CourseDesign.IService;
 using CourseDesign.Model;
-using CourseDesign.Model.Results;
 using CourseDesign.Model.Transfer;
 using CourseDesign.Service.Transfer;
 
@@ -68,7 +69,7 @@ class UploadCache
     
     private Task LoadTransferFiles()
     {
-        return _transferFactory.GetAndTransferFiles();
+        return _transferFactory.GetAndTransferFiles(null);
     }
 
     
@@ -79,7 +80,7 @@ class UploadCache
     /// </summary>
     private void GetFileList(TransferSource source, LikeLiveTransferParam param)
     {
-        _transferFactory.GetUploadingFiles(source, TransferType.Upload);
+        _transfer.NotifySuccess(param.Seq, param.ParamType, param.Key, _transferFactory.GetUploadingFiles(source, TransferType.Upload));
     }
 
     private void CancelUploadFile(string options)
@@ -132,6 +133,7 @@ class UploadCache
     /// </summary>
     private void Exit()
     {
+        Environment.Exit(0);
     }
 
     private string GetId(string options)
