@@ -6,10 +6,8 @@ namespace MicroLecturerLive.IServices
     /// <summary>
     /// 随程序安装的外部程序路径（都在程序目录下）
     /// </summary>
-    public static class ConfigServiceExtensions
+    public static partial class ConfigServiceExtensions
     {
-        public static string GetFFmpegPath(this IConfigService configService) => GetFilePath("ffmpeg.exe");
-
         public static string GetMicroLecturerFilePath(this IConfigService configService) => GetFilePath("MicroLecturer.exe");
 
         public static string GetResourcesUploadFilePath(this IConfigService configService) => GetFilePath("ResourcesUpload.exe");

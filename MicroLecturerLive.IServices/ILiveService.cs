@@ -54,7 +54,7 @@ namespace MicroLecturerLive.IServices
         public int Source { get; set; }
     }
 
-    public static class ConfigServiceExtensions
+    public static partial class ConfigServiceExtensions
     {
         /// <summary>
         /// ffmpeg 目录（配置的 ffmpegDir 下按进程位数的 x64、x86）
