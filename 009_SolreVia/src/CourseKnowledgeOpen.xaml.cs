@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Input;
 using Common.Model.Login;
 using CefSharp;
-using Common.Model.JsInvokeCsharp;
 using Newtonsoft.Json;
 using Process = System.Diagnostics.Process;
 using SolreVia.Common;

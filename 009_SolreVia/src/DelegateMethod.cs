@@ -1,4 +1,3 @@
-using Common.Model.ClassWare;
 using Common.Model.Login;
 
 namespace SolreVia

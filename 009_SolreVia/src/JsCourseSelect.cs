@@ -1,6 +1,5 @@
 using CefSharp;
 using Common.CommonLibrary;
-using Common.Model.JsInvokeCsharp;
 using Newtonsoft.Json;
 using System;
 

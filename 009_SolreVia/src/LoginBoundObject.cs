@@ -12,7 +12,6 @@ using SolreVia.Common;
 
 namespace SolreVia
 {
-    public delegate void LoginSuccessHandel(LoginResultParam loginInfo );
     class LoginBoundObject : AbstractBoundObject
     {
         private bool _isLogin = false;
@@ -45,7 +44,7 @@ namespace SolreVia
             AutofacLocator.Current.Resolve<AbstractServiceBase>().InitToken(loginInfo.GetId(), ((LoginToken)loginInfo.Param).Token);
             AutofacLocator.Current.Resolve<UploadMessageTransfer>().Start();
 
-            LoginSuccess?.Invoke(loginInfo.Param);
+            LoginSuccess?.Invoke((LoginResultParam)loginInfo.Param);
         }
         /// <summary>
         /// 获取登录信息

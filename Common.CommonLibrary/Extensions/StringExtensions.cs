@@ -1,7 +1,0 @@
-namespace Common.CommonLibrary.Extensions
-{
-    public static class StringExtensions
-    {
-        public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
-    }
-}
