@@ -441,7 +441,6 @@ namespace SolreVia
                 AsrTishi.Content = "正在识别语音，请稍等......";
                 Asring.Visibility = Visibility.Visible;
                 BaduASRServer baduASRServer = new BaduASRServer();
-                baduASRServer.BaiduASR(recordAudioFilePath);
                 baduASRServer.M_Action_BaiduAsrStr = (string returnStr) =>
                 {
                     this.Dispatcher.Invoke(() =>
@@ -459,6 +458,7 @@ namespace SolreVia
                         }
                     });
                 };
+                baduASRServer.BaiduASR(recordAudioFilePath);
             }
         }
         #endregion

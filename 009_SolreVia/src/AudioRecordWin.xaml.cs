@@ -470,7 +470,6 @@ namespace SolreVia
                 Asring.Visibility = System.Windows.Visibility.Visible;
 
                 BaduASRServer baduASRServer = new BaduASRServer();
-                baduASRServer.ConvertWavToMp3(recordAudioFilePath);
                 baduASRServer.M_Action_ConvertWavToMp3 = (returnStr) =>
                 {
                     this.Dispatcher.Invoke(new System.Action(() =>
@@ -481,6 +480,7 @@ namespace SolreVia
                         this.CloseWin();
                     }));
                 };
+                baduASRServer.ConvertWavToMp3(recordAudioFilePath);
             }
         }
         /// <summary>

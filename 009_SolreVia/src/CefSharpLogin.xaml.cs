@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using CommonLibrary.CefSharp.Controls;
-using Common.Model;
 using Common.Model.Login;
 using Common.CommonLibrary;
 using Common.ServiceLocator;

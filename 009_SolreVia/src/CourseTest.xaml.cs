@@ -92,7 +92,7 @@ namespace SolreVia
             _webUrl = Constant.H5Url + "/#/quiz";
             if (RalneNixHelper.curKnowledge != null)
             {
-                if (RalneNixHelper.curKnowledge.courseTestTab == CourseTestTab.随堂测试)
+                if (RalneNixHelper.curKnowledge.courseTestTab == CourseTestTab.exam)
                 {
                     ceshiTag.IsSelect = true;
                     Panel.SetZIndex(ceshiTag, 0);
@@ -128,7 +128,7 @@ namespace SolreVia
             _webUrl = Constant.H5Url + "/#/quiz";
             if (RalneNixHelper.curKnowledge!=null)
             {
-                if (RalneNixHelper.curKnowledge.courseTestTab == CourseTestTab.随堂测试)
+                if (RalneNixHelper.curKnowledge.courseTestTab == CourseTestTab.exam)
                 {
                     ceshiTag.IsSelect = true;
                     Panel.SetZIndex(ceshiTag, 0);
@@ -776,7 +776,7 @@ namespace SolreVia
         {
             if (RalneNixHelper.curKnowledge != null)
             {
-                RalneNixHelper.curKnowledge.courseTestTab = CourseTestTab.随堂测试;
+                RalneNixHelper.curKnowledge.courseTestTab = CourseTestTab.exam;
             }
            
             ceshiTag.IsSelect = true;
@@ -799,7 +799,7 @@ namespace SolreVia
         {
             if (RalneNixHelper.curKnowledge != null)
             {
-                RalneNixHelper.curKnowledge.courseTestTab = CourseTestTab.课程作业;
+                RalneNixHelper.curKnowledge.courseTestTab = CourseTestTab.assignment;
             }
           
             ceshiTag.IsSelect = false;

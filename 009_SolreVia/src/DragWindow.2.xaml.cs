@@ -12,16 +12,12 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using SolreVia.Common;
-using SolreVia.Common.BaiduYuyin;
-using SolreVia.Common.FFMpeg;
 using SolreVia.Common.PptControl;
 using SolreVia.CustomControls;
-using SolreVia.Device;
 using SolreVia.Enum;
 using SolreVia.Model;
 using SolreVia.Server;
 using SolreVia.UserControls;
-using SolreVia.UserControls.IMClassRoomControl;
 using SolreVia.ViewModel;
 using MediaBrush = System.Windows.Media.Brush;
 using Point = System.Windows.Point;
@@ -29,17 +25,15 @@ using Autofac;
 using Common.Model.Login;
 using Common.ServiceLocator;
 using MicroLecturerLive.Models;
-using MicroLecturerLive.Models.Entity.IM;
 using NamedPipeWrapper;
 using Common.IM.IMApi;
-using MicroLecturerLive.Models.Entity;
 
 namespace SolreVia
 {
     /// <summary>
     /// DragWindow.xaml 的交互逻辑
     /// </summary>
-    public partial class DragWindow : Window, IComponentConnector
+    public partial class DragWindow : Window
     {
         /// <summary>
         /// 开始或结束录制按钮状态

@@ -623,8 +623,8 @@ namespace SolreVia
         /// </summary>
         private void CloseCustomPanel()
         {
-            PopPenStyle.Visibility = Visibility.Collapsed;
-            PopPenStyle2.Visibility = Visibility.Collapsed;
+            PopPenStyle.Visibility = Visibility.Hidden;
+            PopPenStyle2.Visibility = Visibility.Hidden;
         }
 
         /// <summary>
@@ -632,7 +632,7 @@ namespace SolreVia
         /// </summary>
         private void CloseCoursePanel()
         {
-            PopLuKeTool.Visibility = Visibility.Collapsed;
+            PopLuKeTool.Visibility = Visibility.Hidden;
         }
 
         /// <summary>
@@ -640,7 +640,7 @@ namespace SolreVia
         /// </summary>
         private void CloseSysSetPanel()
         {
-            Pop.Visibility = Visibility.Collapsed;
+            Pop.Visibility = Visibility.Hidden;
         }
 
         /// <summary>
@@ -648,7 +648,7 @@ namespace SolreVia
         /// </summary>
         private void CloseBtnClear()
         {
-            PopClear.Visibility = Visibility.Collapsed;
+            PopClear.Visibility = Visibility.Hidden;
         }
 
         /// <summary>

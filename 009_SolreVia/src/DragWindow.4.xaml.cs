@@ -2,17 +2,12 @@ using CefSharp;
 using CefSharp.Wpf;
 using Common.CommonLibrary;
 using Common.IM;
-using Common.Model;
 using Common.Model.Enum;
 using Common.Model.Login;
 using Common.ServiceLocator;
-using Mvvm.Common.Extensions;
 using MicroLecturerLive.IServices;
 using MicroLecturerLive.ViewModel;
-using MicroLecturerLive.Views;
 using Newtonsoft.Json;
-using MicroLecturerLive.Views.ClassRoom;
-using MicroLecturerLive.Views.ManageCourse;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -27,23 +22,15 @@ using System.Windows.Input;
 using System.Windows.Media;
 using SolreVia.Common;
 using SolreVia.Common.DoubleScreen;
-using SolreVia.Common.TALDERIXMicroLeLive;
 using SolreVia.CustomControls;
 using SolreVia.Enum;
 using SolreVia.Model;
-using SolreVia.Model.TALDERIXMicroLelive;
 using SolreVia.Server;
-using SolreVia.UserControl;
 using SolreVia.UserControls;
-using SolreVia.Util;
-using SolreVia.Ex;
 using RalneNix;
 using Common.Log;
-using DialogView;
 using System.Windows.Threading;
-using SolreVia.Common.BravaDex.Util.Global;
 using SolreVia.ViewModel;
-using ValsaTro.BlackBoard;
 
 namespace SolreVia
 {
@@ -354,7 +341,7 @@ namespace SolreVia
         /// </summary>
         private void OpenCourseDesign()
         {
-            _viewModel.CourseDesignModel.Open();
+            _viewModel.CourseDesignModel.Open(null);
         }
         #endregion
 
@@ -632,7 +619,7 @@ namespace SolreVia
                     double x = Canvas.GetLeft(DragThumb);
                     double y = Canvas.GetTop(DragThumb);
 
-                    if (Constant.moveDirection == MoveDirection.Right)
+                    if (Constant.moveDirection == MoveDirection.leftToRight)
                     {
 
                         if (y < 274)

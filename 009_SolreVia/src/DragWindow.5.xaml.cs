@@ -42,7 +42,6 @@ using Common.ServiceLocator;
 using Common.ServiceWeb;
 using Microsoft.Win32;
 using RalneNix;
-using Common.Model.Course;
 using MicroLecturerLive.ViewModel.Upload;
 using System.Windows.Resources;
 using System.Windows.Media.Animation;
@@ -985,7 +984,7 @@ namespace SolreVia
             }
             else
             {
-                SetupResourcesUpload();
+                SetupResourcesUpload("");
             }
         }
 

@@ -11,33 +11,19 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using CommonHelper;
 using SolreVia.Common;
 using SolreVia.Common.DoubleScreen;
 using SolreVia.Common.MultiTouch;
 using SolreVia.CustomControls;
-using SolreVia.Entity;
 using SolreVia.Enum;
-using SolreVia.Mode;
 using SolreVia.Server;
 using SolreVia.ViewModel;
-using SolreVia.WebCourseApi;
-using SolreVia.WebCourseApi.RequestModel;
-using SolreVia.WebCourseApi.ResponseModel;
-using SolreVia.WithSystem;
 using RalneNix;
 using RalneNix.Models;
 using Window = System.Windows.Window;
-using SolreVia.Forms;
-using SolreVia.Models;
-using SolreVia.Action;
 using SolreVia.UserControls;
-using SolreVia.OCR;
 using Common.Model.Login;
-using SolreVia.ASR;
 using MicroLecturerLive.View;
-using SolreVia.Models.Entity;
-using SolreVia.CaptionWindows;
 
 namespace SolreVia
 {

@@ -17,12 +17,10 @@ using System.Windows.Markup;
 using System.Windows.Media.Animation;
 using RalneNix;
 using RalneNix.Enums;
+using SolreVia.Common;
 using SolreVia.Common.DoubleScreen;
 using SolreVia.Common.MultiTouch;
-using SolreVia.Const;
 using SolreVia.Enum;
-using SolreVia.Helper.Api;
-using SolreVia.Models;
 using SolreVia.Server;
 using SolreVia.ViewModel;
 using LogHelper = SolreVia.Common.LogHelper;
@@ -32,12 +30,19 @@ namespace SolreVia
     /// <summary>
     /// DragWindow.xaml 的交互逻辑
     /// </summary>
-    public partial class DragWindow : Window, IComponentConnector
+    public partial class DragWindow : Window
     {
         public const int WM_COPYDATA = 0x004A;
         public const int WM_MICMSG = 0x0FB8;
         [DllImport("user32", EntryPoint = "ChangeWindowMessageFilter")]
         public static extern bool ChangeWindowMessageFilter(uint msg, int flags);
+        public struct CopyDataStruct
+        {
+            public IntPtr dwData;
+            public int cbData;
+            [MarshalAs(UnmanagedType.LPStr)]
+            public string lpData;
+        }
         private bool hardwareIsLink = false;
         private bool isDogLink = false;
         private SolreVia.Server.MciroLecturerControlServer mControlServer = new SolreVia.Server.MciroLecturerControlServer();
@@ -294,7 +299,7 @@ namespace SolreVia
                         RalneNixHelper.curKnowledge.chapter = courseOpenParam.chapterId;
                         RalneNixHelper.curKnowledge.id = courseOpenParam.courseId;
                         RalneNixHelper.curKnowledge.chapterName = courseOpenParam.chapterName;
-                        RalneNixHelper.curKnowledge.courseTestTab = openType == OpenWindowType.OpenCourseCheckTest ? CourseTestTab.Check : CourseTestTab.Test;
+                        RalneNixHelper.curKnowledge.courseTestTab = openType == OpenWindowType.OpenCourseCheckTest ? CourseTestTab.exam : CourseTestTab.assignment;
                         OpenCourseTestWin();
                         break;
                     default:
@@ -398,7 +403,6 @@ namespace SolreVia
                                     try
                                     {
                                         BaiduOCRServer baiduOCRServer = new BaiduOCRServer();
-                                        baiduOCRServer.PicOCR(capCamPath);
                                         baiduOCRServer.M_Action_CutPic = (OCRText) =>
                                         {
                                             this.Dispatcher.Invoke(() =>
@@ -406,6 +410,7 @@ namespace SolreVia
                                                 DesignPanel.CreateText(OCRText, positionX, positionY);
                                             });
                                         };
+                                        baiduOCRServer.PicOCR(capCamPath);
                                     }
                                     catch
                                     {

@@ -12,12 +12,9 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using SolreVia.BLL;
 using SolreVia.Common;
 using SolreVia.Enum;
 using SolreVia.Model;
-using SolreVia.Model.Request;
-using SolreVia.Model.Response;
 using Microsoft.Win32;
 using System.ComponentModel.Composition;
 
@@ -29,7 +26,7 @@ namespace SolreVia
     public partial class MyCloudDisk : SolreVia.CustomControls.NormalWindow
     {
         #region 成员属性
-        public static readonly DependencyProperty IsCheckAllEnableProperty = DependencyProperty.Register("IsCheckAllEnable", typeof(bool), typeof(MyCloudDisk), new PropertyMetadata(null));
+        public static readonly DependencyProperty IsCheckAllEnableProperty = DependencyProperty.Register("IsCheckAllEnable", typeof(bool), typeof(MyCloudDisk), new PropertyMetadata(false));
         /// <summary>
         /// 全选按钮状态
         /// </summary>
@@ -38,7 +35,7 @@ namespace SolreVia
             get { return (bool)GetValue(IsCheckAllEnableProperty); }
             set { SetValue(IsCheckAllEnableProperty, value); }
         }
-        public static readonly DependencyProperty IsCheckAllProperty = DependencyProperty.Register("IsCheckAll", typeof(bool), typeof(MyCloudDisk), new PropertyMetadata(null));
+        public static readonly DependencyProperty IsCheckAllProperty = DependencyProperty.Register("IsCheckAll", typeof(bool), typeof(MyCloudDisk), new PropertyMetadata(false));
         /// <summary>
         /// 全选按钮状态
         /// </summary>
@@ -47,7 +44,7 @@ namespace SolreVia
             get { return (bool)GetValue(IsCheckAllProperty); }
             set { SetValue(IsCheckAllProperty, value); }
         }
-        public static readonly DependencyProperty IsFileNameSortProperty = DependencyProperty.Register("IsFileNameSort", typeof(bool), typeof(MyCloudDisk), new PropertyMetadata(null));
+        public static readonly DependencyProperty IsFileNameSortProperty = DependencyProperty.Register("IsFileNameSort", typeof(bool), typeof(MyCloudDisk), new PropertyMetadata(false));
         /// <summary>
         /// IsFileNameSort
         /// </summary>
@@ -56,7 +53,7 @@ namespace SolreVia
             get { return (bool)GetValue(IsFileNameSortProperty); }
             set { SetValue(IsFileNameSortProperty, value); }
         }
-        public static readonly DependencyProperty IsUploadTimeSortProperty = DependencyProperty.Register("IsUploadTimeSort", typeof(bool), typeof(MyCloudDisk), new PropertyMetadata(null));
+        public static readonly DependencyProperty IsUploadTimeSortProperty = DependencyProperty.Register("IsUploadTimeSort", typeof(bool), typeof(MyCloudDisk), new PropertyMetadata(false));
         /// <summary>
         /// IsUploadTimeSort
         /// </summary>
@@ -65,7 +62,7 @@ namespace SolreVia
             get { return (bool)GetValue(IsUploadTimeSortProperty); }
             set { SetValue(IsUploadTimeSortProperty, value); }
         }
-        public static readonly DependencyProperty IsFileSizeSortProperty = DependencyProperty.Register("IsFileSizeSort", typeof(bool), typeof(MyCloudDisk), new PropertyMetadata(null));
+        public static readonly DependencyProperty IsFileSizeSortProperty = DependencyProperty.Register("IsFileSizeSort", typeof(bool), typeof(MyCloudDisk), new PropertyMetadata(false));
         /// <summary>
         /// IsFileSizeSort
         /// </summary>
@@ -74,7 +71,7 @@ namespace SolreVia
             get { return (bool)GetValue(IsFileSizeSortProperty); }
             set { SetValue(IsFileSizeSortProperty, value); }
         }
-        public static readonly DependencyProperty SortStatusProperty = DependencyProperty.Register("sortStatus", typeof(int), typeof(MyCloudDisk), new PropertyMetadata(null));
+        public static readonly DependencyProperty SortStatusProperty = DependencyProperty.Register("sortStatus", typeof(int), typeof(MyCloudDisk), new PropertyMetadata(0));
         /// <summary>
         /// sortStatus
         /// </summary>
@@ -133,7 +130,7 @@ namespace SolreVia
             set { SetValue(SpeechStrProperty, value); }
         }
 
-        public static readonly DependencyProperty IsTaskLableVisibleProperty = DependencyProperty.Register("IsTaskLableVisible", typeof(bool), typeof(MyCloudDisk), new PropertyMetadata(null));
+        public static readonly DependencyProperty IsTaskLableVisibleProperty = DependencyProperty.Register("IsTaskLableVisible", typeof(bool), typeof(MyCloudDisk), new PropertyMetadata(false));
 
         public bool IsTaskLableVisible
         {

@@ -248,7 +248,6 @@ namespace SolreVia
                         this.imgOcrCrop.IsEnabled = false;
                         this.imgOcrCrop.CroppingAdorner._btnOk.IsEnabled = false;
                         var cropRect = this.imgOcrCrop.GetPicRect();
-                        designPanelServer.CutItemPictureAndOCR(imgOcrCrop.PicPath, cropRect, text);
                         designPanelServer.M_Action_CutPic = (OCRText) => {
                            
                             this.Dispatcher.Invoke(() => {
@@ -264,6 +263,7 @@ namespace SolreVia
                                 }
                             });
                         }; 
+                        designPanelServer.CutItemPictureAndOCR(imgOcrCrop.PicPath, cropRect, text);
                     }
                     else
                     {

@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Microsoft.Win32;
 using SolreVia.CustomControls;
-using SolreVia.Properties;
 using System.Timers;
 using SolreVia.Model;
 using SolreVia.Enum;
