@@ -5,7 +5,7 @@ namespace CourseDesign.Model.Config
     /// <summary>
     /// 程序配置
     /// </summary>
-    public class AppSettingInfo
+    public partial class AppSettingInfo
     {
         /// <summary>
         /// 业务接口地址
