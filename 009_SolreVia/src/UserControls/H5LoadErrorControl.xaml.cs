@@ -3,7 +3,6 @@ using SolreVia.CustomControls;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using SolreVia.DataModel;
 
 namespace SolreVia.UserControls
 {
