@@ -2,6 +2,7 @@ using SolreVia.Common;
 using SolreVia.Common.DoubleScreen;
 using SolreVia.Converter;
 using SolreVia.Model;
+using SolreVia.ViewModel.DoubleScreen;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
@@ -49,6 +50,15 @@ namespace SolreVia.Views.DoubleScreen
             ExScreenMessageTransfer.GetInstance().SendNotSupportMoveWindow(this, true);
             LocationChanged += OnLocationChanged;
             Application.Current.DispatcherUnhandledException += CurrentOnDispatcherUnhandledException;
+            if (DataContext is DoubleScreenExViewModel model)
+            {
+                // 显示模式由控制模型切换（显示、双击铺满、停止），视图随之切换
+                model.ExControlModel.PropertyChanged += (s, args) =>
+                {
+                    if (args.PropertyName == nameof(DoubleScreenExControlModel.ShowMode))
+                        Dispatcher.Invoke(() => ChangeShowMode(model.ExControlModel.ShowMode));
+                };
+            }
         }
 
         private void CurrentOnDispatcherUnhandledException(object sender,
