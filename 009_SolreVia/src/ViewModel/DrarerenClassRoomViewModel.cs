@@ -65,11 +65,11 @@ namespace SolreVia.ViewModel
             {
                 AbstractServiceBase service = AutofacLocator.Current.Resolve<AbstractServiceBase>();
 
-                string json = await WebRequestHelper.GetWebService(Constant.RedirectUrl +
+                string json = await SolreVia.Common.WebRequestHelper.GetWebService(Constant.RedirectUrl +
                                                                    $"/comms/microLecturer/drareren/{_type}?access_token={service.GetToken()}");
 
                 JsonResponseResultBase<string> result = json.JsonDeserializeObject<JsonResponseResultBase<string>>();
-                if (result.Status == EnumJsonResponseStatus.Suc)
+                if (result.Status == CourseDesign.Model.JsonBase.ResponseStatus.Success)
                 {
                     return result.Result;
                 }
