@@ -88,7 +88,7 @@ namespace MicroLecturerLive.Models
     /// <summary>
     /// 倒计时类型
     /// </summary>
-    public enum CountDownType { 开始分享, 开启摄像头, 开始直播 }
+    public enum CountDownType { 开始分享, 开启摄像头, 开始直播, STARTPUSHCAMERA = 开启摄像头 }
 
     public enum ConversationModelEnum { LocalVoiceIn, LocalVoiceOut, OtherVoiceOut, VoiceIn, UnVoiceIn, ScreenOpen, PPTWindow }
 }

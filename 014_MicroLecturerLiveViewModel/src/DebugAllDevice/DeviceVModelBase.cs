@@ -11,12 +11,7 @@
 using Common.Log;
 using ManageLiteAV;
 using MicroLecturerLive.Common;
-using MicroLecturerLive.Common.Config;
-using MicroLecturerLive.Common.Enums;
 using MicroLecturerLive.IServices;
-using MicroLecturerLive.Models.DbConfig;
-using MicroLecturerLive.Models.DbContext;
-using MicroLecturerLive.Models.Attribute;
 using MicroLecturerLive.ViewModel.DebugAllDevice;
 using System;
 using System.Collections.Generic;
@@ -26,7 +21,6 @@ using System.Windows;
 using Common.CommonLibrary;
 using System.Diagnostics;
 using Common.ServiceLocator;
-using MicroLecturerLive.Common.Config.Live;
 using System.Net.Sockets;
 using System.Windows.Input;
 

@@ -1,0 +1,116 @@
+// Stand-in for ManageLiteAV's cloud engine, device lists and live player (a device and a renderer, not rebuilt):
+// keeps the state its callers set, lists no devices, answers success (0) and sends or shows nothing.
+using System;
+using System.Collections.Generic;
+
+namespace ManageLiteAV
+{
+    public interface ITRTCDeviceInfo { string getDeviceName(); string getDevicePID(); }
+    public interface ITRTCDeviceCollection { uint getCount(); string getDeviceName(uint index); string getDevicePID(uint index); }
+
+    class Device : ITRTCDeviceInfo
+    {
+        public string getDeviceName() => "";
+        public string getDevicePID() => "";
+    }
+
+    class DeviceCollection : ITRTCDeviceCollection
+    {
+        public uint getCount() => 0;
+        public string getDeviceName(uint index) => throw new ArgumentOutOfRangeException(nameof(index));
+        public string getDevicePID(uint index) => throw new ArgumentOutOfRangeException(nameof(index));
+    }
+
+    public class TRTCCloud
+    {
+        readonly List<ITRTCCloudCallback> _callbacks = new List<ITRTCCloudCallback>();
+        public TRTCParams? Room { get; private set; }
+        public bool LocalAudio { get; private set; }
+        public bool LocalPreview { get; private set; }
+        public bool ScreenCapture { get; private set; }
+        public string BGM { get; private set; }
+
+        public string getSDKVersion() => "stand-in";
+        public void addCallback(ITRTCCloudCallback callback) { lock (_callbacks) _callbacks.Add(callback); }
+        public void removeCallback(ITRTCCloudCallback callback) { lock (_callbacks) _callbacks.Remove(callback); }
+        public void setLogCallback(ITRTCLogCallback callback) { }
+        public void setLogLevel(TRTCLogLevel level) { }
+        public void setConsoleEnabled(bool enabled) { }
+        public string callExperimentalAPI(string json) => "";
+
+        public void enterRoom(ref TRTCParams param, TRTCAppScene scene)
+        {
+            Room = param;
+            Raise(c => c.onEnterRoom(0));
+        }
+
+        public void exitRoom()
+        {
+            Room = null;
+            LocalAudio = LocalPreview = ScreenCapture = false;
+            Raise(c => c.onExitRoom(0));
+        }
+
+        void Raise(Action<ITRTCCloudCallback> call)
+        {
+            ITRTCCloudCallback[] callbacks;
+            lock (_callbacks) callbacks = _callbacks.ToArray();
+            foreach (var c in callbacks) call(c);
+        }
+
+        public void setVideoEncoderParam(ref TRTCVideoEncParam param) { }
+        public void setVideoEncoderMirror(bool mirror) { }
+        public void setNetworkQosParam(ref TRTCNetworkQosParam param) { }
+        public int enableSmallVideoStream(bool enable, ref TRTCVideoEncParam smallParam) => 0;
+        public int setPriorRemoteVideoStreamType(TRTCVideoStreamType type) => 0;
+        public void setLocalViewFillMode(TRTCVideoFillMode mode) { }
+        public void setLocalViewMirror(bool mirror) { }
+        public void setLocalViewRotation(TRTCVideoRotation rotation) { }
+        public void setBeautyStyle(TRTCBeautyStyle style, uint beauty, uint white, uint ruddiness) { }
+        public void enableAudioVolumeEvaluation(uint interval) { }
+
+        public void startLocalAudio() => LocalAudio = true;
+        public void stopLocalAudio() => LocalAudio = false;
+        public void muteLocalAudio(bool mute) { }
+        public void muteLocalVideo(bool mute) { }
+        public void startLocalPreview(IntPtr rendHwnd) => LocalPreview = true;
+        public void stopLocalPreview() => LocalPreview = false;
+        public void startRemoteView(string userId, IntPtr rendHwnd) { }
+        public void stopRemoteView(string userId) { }
+        public void startRemoteSubStreamView(string userId, IntPtr rendHwnd) { }
+        public void stopRemoteSubStreamView(string userId) { }
+        public void stopAllRemoteView() { }
+
+        public void selectScreenCaptureTarget(ref TRTCScreenCaptureSourceInfo source, ref RECT captureRect, ref TRTCScreenCaptureProperty property) { }
+        public void startScreenCapture(IntPtr rendHwnd, TRTCVideoStreamType type, TRTCVideoEncParam param) => ScreenCapture = true;
+        public void stopScreenCapture() => ScreenCapture = false;
+        public void startSystemAudioLoopback(string path) { }
+        public void stopSystemAudioLoopback() { }
+        public void playBGM(string path) => BGM = path;
+        public void stopBGM() => BGM = null;
+
+        public ITRTCDeviceCollection getCameraDevicesList() => new DeviceCollection();
+        public ITRTCDeviceCollection getMicDevicesList() => new DeviceCollection();
+        public ITRTCDeviceCollection getSpeakerDevicesList() => new DeviceCollection();
+        public ITRTCDeviceInfo getCurrentCameraDevice() => new Device();
+        public ITRTCDeviceInfo getCurrentMicDevice() => new Device();
+        public ITRTCDeviceInfo getCurrentSpeakerDevice() => new Device();
+        public int setCurrentCameraDevice(string deviceId) => 0;
+        public int setCurrentMicDevice(string deviceId) => 0;
+        public int setCurrentSpeakerDevice(string deviceId) => 0;
+        public int startMicDeviceTest(uint interval) => 0;
+        public int stopMicDeviceTest() => 0;
+    }
+
+    /// <summary>Live stream player: keeps whether it plays; shows nothing.</summary>
+    public class TXLivePlayer
+    {
+        bool _playing;
+        public void setListener(ITXLivePlayerListener listener, IntPtr userData) { }
+        public void setRenderFrame(IntPtr hwnd) { }
+        public void setRenderMode(TXERenderMode mode) { }
+        public int startPlay(string url, TXEPlayType type) { _playing = true; return 0; }
+        public void stopPlay() => _playing = false;
+        public bool isPlaying() => _playing;
+    }
+}
