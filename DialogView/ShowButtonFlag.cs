@@ -25,4 +25,13 @@ namespace DialogView
         Left,
         Right
     }
+
+    /// <summary>
+    /// 气泡提示类型（同 ShowBubble 的 type：1成功，2错误）
+    /// </summary>
+    public enum BubbleTypeEnum
+    {
+        Sucess = 1,
+        Cancle = 2
+    }
 }

@@ -1,3 +1,4 @@
+using ManageLiteAV;
 using System;
 using System.Collections.Generic;
 using MicroLecturerLive.Models.Enums;
@@ -99,7 +100,7 @@ namespace MicroLecturerLive.Models.Live
     public class UserVideoMetaModel
     {
         public string userId { get; set; }
-        public int streamType { get; set; }
+        public TRTCVideoStreamType streamType { get; set; }
         public int width { get; set; }
         public int height { get; set; }
         public bool IsOpenCamera { get; set; }

@@ -1,9 +1,7 @@
-using Common.CommonLibrary.Helper;
 using Common.Log;
 using Common.Model;
 using Common.Mvvm;
 using Common.Mvvm.Model;
-using Common.Mvvm.ViewModelRelated;
 using Common.ServiceLocator;
 using GalaSoft.MvvmLight.Command;
 using ManageLiteAV;
