@@ -7,7 +7,10 @@ namespace Common.IM.Enums
     public enum PlatformType { Pc_Client, Windows, Phone_Anzhi, Phone_IOS, Phone_Android, Presenter, MINIPROGRAM, WEB, WEB_MOBILE }
 
     /// <summary>服务端命令类型</summary>
-    public enum ServerCommandType { OpenScanSignIn }
+    public enum ServerCommandType { OpenScanSignIn, VlineLiveLiveStatusChange, AnnotationSend, AnnotationUpdate, VlineLiveInfoChange }
+
+    /// <summary>系统消息的业务：直播、直播群</summary>
+    public enum BizIdentifyType { TordenexVodVline, VlineGroup }
 
     /// <summary>文件传输状态</summary>
     public enum FileTransferStatus { None, Sending, SendComplete, SendFail, Receiving, ReceiveComplete, ReceiveFail }

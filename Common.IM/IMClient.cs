@@ -36,10 +36,10 @@ namespace Common.IM
 
         public async Task<bool> SendMessage(Message message) => (await imBase.SendMessage(message)).ErrCode == TIMErrCode.SUCC;
 
-        public async Task<(bool ret, GroupMemberInfo[] json)> GroupGetMemberInfoList(string groupId)
+        public async Task<(Model.CommResultInfo ret, GroupMemberInfo[] json)> GroupGetMemberInfoList(string groupId)
         {
             var members = await imBase.GroupGetMemberInfoList(groupId);
-            return (members != null, members);
+            return (members != null ? new Model.CommResultInfo { ErrCode = TIMErrCode.SUCC } : new Model.CommResultInfo { ErrCode = (TIMErrCode)(-1), ErrDesc = "no member list of " + groupId }, members);
         }
 
         public async Task<(bool ret, UserProfile[] json)> GetUserProfile(string[] ids)

@@ -7,6 +7,7 @@ using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Common.IM.TIMEntity.UserProfile
 {
@@ -28,7 +29,29 @@ namespace Common.IM.TIMEntity.Group
         public string Name { get; set; }
         public string Introduction { get; set; }
         public int MemberNum { get; set; }
-        public Dictionary<string, string> CustomInfos { get; set; }
+        /// <summary>群自定义字段（JSON 中为 {key: value}）</summary>
+        [JsonConverter(typeof(GroupCustomInfosConverter))]
+        public List<GroupCustomInfo> CustomInfos { get; set; }
+    }
+
+    public class GroupCustomInfo
+    {
+        public string Key { get; set; }
+        public string Value { get; set; }
+    }
+
+    class GroupCustomInfosConverter : JsonConverter<List<GroupCustomInfo>>
+    {
+        public override List<GroupCustomInfo> ReadJson(JsonReader reader, Type objectType, List<GroupCustomInfo> existingValue, bool hasExistingValue, JsonSerializer serializer)
+        {
+            var dict = serializer.Deserialize<Dictionary<string, string>>(reader);
+            return dict?.Select(p => new GroupCustomInfo { Key = p.Key, Value = p.Value }).ToList();
+        }
+
+        public override void WriteJson(JsonWriter writer, List<GroupCustomInfo> value, JsonSerializer serializer)
+        {
+            serializer.Serialize(writer, value?.ToDictionary(i => i.Key, i => i.Value));
+        }
     }
 
     /// <summary>群成员</summary>
@@ -53,7 +76,15 @@ namespace Common.IM.TIMEntity.SysMsg
         public string CustomContent { get; set; }
 
         [JsonProperty("commandType")]
-        public ServerCommandType CommandType { get; set; }
+        public ServerCommandType? CommandType { get; set; }
+
+        /// <summary>业务标识（BizIdentifier 的枚举值；不认识时为 null）</summary>
+        [JsonIgnore]
+        public BizIdentifyType? BizIdentifyType =>
+            Enum.TryParse(BizIdentifier, true, out BizIdentifyType type) ? type : (BizIdentifyType?)null;
+
+        /// <summary>CustomContent（JSON）转为 T</summary>
+        public T GetContent<T>() => string.IsNullOrEmpty(CustomContent) ? default : JsonConvert.DeserializeObject<T>(CustomContent);
     }
 }
 
@@ -154,6 +185,17 @@ namespace Common.IM.TIMEntity.Message.Elem
         public string GroupId { get; set; }
         public int MemberNum { get; set; }
         public GroupTipsUserInfo[] ChangedUserInfos { get; set; }
+        /// <summary>操作人（进群、退群的用户）</summary>
+        public UserProfile.UserProfile OpUserInfo { get; set; }
+        /// <summary>群资料变更（ModifyGroupInfo）</summary>
+        public GroupTipsGroupChangeInfo[] GroupChangeInfos { get; set; }
+    }
+
+    public class GroupTipsGroupChangeInfo
+    {
+        public TIMGroupTipGroupChangeFlag Flag { get; set; }
+        public string Key { get; set; }
+        public string Value { get; set; }
     }
 
     public class GroupTipsUserInfo : UserProfile.UserProfile

@@ -20,4 +20,7 @@ namespace Common.IM.TIMEnum
 
     /// <summary>群提示类型</summary>
     public enum TIMGroupTipType { Join, Quit, ModifyGroupInfo }
+
+    /// <summary>群资料变更项（Custom：群自定义字段）</summary>
+    public enum TIMGroupTipGroupChangeFlag { Name, Introduction, Notification, FaceUrl, Owner, Custom }
 }

@@ -1,3 +1,4 @@
+using System;
 namespace Common.Mvvm.Model
 {
     /// <summary>视图模型标记</summary>
@@ -27,5 +28,11 @@ namespace Common.Mvvm.Model
     public interface IViewCloseCompleted
     {
         void CloseCompleted();
+    }
+
+    /// <summary>视图模型向窗口发自定义事件（窗口设置 CustomEvent）</summary>
+    public interface ICustomEvent<T> where T : CustomEventInfo
+    {
+        Action<T> CustomEvent { get; set; }
     }
 }

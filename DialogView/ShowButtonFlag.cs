@@ -13,7 +13,8 @@ namespace DialogView
         OK = Right,
         Ok = Right,
         BtnOk = Right,
-        OnlyYes = Right
+        OnlyYes = Right,
+        Confirm = Right
     }
 
     /// <summary>

@@ -49,9 +49,9 @@ namespace MicroLecturerLive.IServices
         public string LastLevelId { get; set; }
         public int StartTime { get; set; }
         public int EndTime { get; set; }
-        public int Operate { get; set; }
+        public string Operate { get; set; }
         public bool First { get; set; }
-        public int Source { get; set; }
+        public string Source { get; set; }
     }
 
     public static partial class ConfigServiceExtensions

@@ -62,17 +62,17 @@ namespace MicroLecturerLive.Models.Enums
     /// <summary>
     /// 用户列表项类型
     /// </summary>
-    public enum UserItemType { Speaker, Normal, NotJoin }
+    public enum UserItemType { Speaker, Normal, NotJoin, UserInfo = Normal }
 
     public enum LiveUserOnlineStatus { Online, Offline }
 
     public enum LiveJoinWay { LivePlay, NoJoin }
 
-    public enum LiveTimerType { BEFORELIVE, LIVING }
+    public enum LiveTimerType { BEFORELIVE, LIVING, MainTime = LIVING, ViewTime = LIVING }
 
-    public enum LiveTimerDeal { START, PAUSE, STOP }
+    public enum LiveTimerDeal { START, PAUSE, STOP, Goon = START, Pause = PAUSE }
 
-    public enum LiveCountType { Total, Users, Final, Sign }
+    public enum LiveCountType { Total, Users, Final, Sign, JOIN = Final, NOTJOIN = Sign }
 
     public enum LiveTipType { Talk, MicStatus, CameraStatus }
 

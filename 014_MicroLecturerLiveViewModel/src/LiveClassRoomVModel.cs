@@ -2,12 +2,8 @@ using ManageLiteAV;
 using MicroLecturerLive.Common;
 using MicroLecturerLive.IServices;
 using MicroLecturerLive.Models;
-using MicroLecturerLive.Models.Common;
 using MicroLecturerLive.Models.Enums;
 using MicroLecturerLive.Models.Live;
-using MicroLecturerLive.Models.Message;
-using MicroLecturerLive.Models.TRTC;
-using MicroLecturerLive.Models.TRTCModel;
 using MicroLecturerLive.ViewModel.DebugAllDevice;
 using Newtonsoft.Json;
 using System;
@@ -19,7 +15,6 @@ using System.Windows;
 using System.Windows.Threading;
 using Unosquare.FFME;
 using Unosquare.FFME.Common;
-using Common.CommonLibrary.Model;
 using GalaSoft.MvvmLight;
 using FluentScheduler;
 using System.Windows.Controls;
@@ -31,7 +26,6 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using Common.ServiceLocator;
 using Autofac;
-using MicroLecturerLive.Models.Message.ConsoleModel;
 using MediaElement = Unosquare.FFME.MediaElement;
 
 namespace MicroLecturerLive.ViewModel

@@ -1,6 +1,5 @@
 using MicroLecturerLive.Models.Live;
 using Common.Mvvm.Model;
-using DialogView.ViewModel;
 using System;
 using System.Windows;
 

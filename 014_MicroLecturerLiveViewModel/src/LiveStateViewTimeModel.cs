@@ -1,18 +1,12 @@
 using Autofac;
-using Common.CefSharp.Helper;
 using Common.CommonLibrary;
-using Common.CommonLibrary.Enum;
 using Common.Log;
 using Common.Mvvm.Model;
-using DialogView.ViewModel;
 using Common.ServiceLocator;
 using Common.ServiceWeb;
-using MicroLecturerLive.IServices.LIVE;
 using MicroLecturerLive.Models;
 using MicroLecturerLive.Models.Enums;
 using MicroLecturerLive.Models.Live;
-using MicroLecturerLive.Models.Network.Response.Live;
-using MicroLecturerLive.Utils;
 using GalaSoft.MvvmLight.Command;
 using Newtonsoft.Json;
 using System;
@@ -22,7 +16,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Unosquare.FFME.Common;
 using GalaSoft.MvvmLight.Messaging;
-using MicroLecturerLive.Models.Network.Requset.Live;
 
 namespace MicroLecturerLive.ViewModel
 {
@@ -397,7 +390,7 @@ namespace MicroLecturerLive.ViewModel
         /// <param name="liveInfo"></param>
         /// <param name="imConfigInfo"></param>
         /// <param name="isPresenter"></param>
-        public void SetLiveRoomInfo(LiveInfo liveInfo, Common.IM.Model.IMConfigInfo imConfigInfo, bool isPresenter
+        public void SetLiveRoomInfo(LiveInfo liveInfo, global::Common.IM.Model.IMConfigInfo imConfigInfo, bool isPresenter
             , bool IsSpokesman)
         {
             try
@@ -451,7 +444,7 @@ namespace MicroLecturerLive.ViewModel
         /// <param name="time"></param>
         public async Task PlayLikeVideo(TimeSpan? time = null)
         {
-            base.InitDevices(isSaveDevice: true);
+            base.InitDevices(binitlike: true);
             ComLogHelper.Info("开始播放仿直播视频");
             ComLogHelper.Debug($"播放地址：{LiveInfo.VideoUrl}");
             if (IsExitRoom)
@@ -639,7 +632,7 @@ namespace MicroLecturerLive.ViewModel
                                 this.timerliving.Tick += timerliving_Tick;
                             }
 
-                            this.StartTimeLive = Common.ServiceLocator.AutofacLocator.Current.Resolve<SystemTimeService>().GetSystemDateTime();
+                            this.StartTimeLive = global::Common.ServiceLocator.AutofacLocator.Current.Resolve<SystemTimeService>().GetSystemDateTime();
                             if (LiveInfo.RealStartTime.HasValue)
                             {
                                 this.StartTimeLive = LiveInfo.RealStartTime.Value;
@@ -778,7 +771,7 @@ namespace MicroLecturerLive.ViewModel
         {
             if (this.timerever)
             {
-                var time = Common.ServiceLocator.AutofacLocator.Current.Resolve<SystemTimeService>().GetSystemDateTime();
+                var time = global::Common.ServiceLocator.AutofacLocator.Current.Resolve<SystemTimeService>().GetSystemDateTime();
                 DateDiff(this.StartTime, time, LiveTimerType.BEFORELIVE);
             }
             else
@@ -796,7 +789,7 @@ namespace MicroLecturerLive.ViewModel
         /// <param name="e"></param>
         private void timerliving_Tick(object sender, EventArgs e)
         {
-            var livetimeinfo = DateDiff(Common.ServiceLocator.AutofacLocator.Current.Resolve<SystemTimeService>().GetSystemDateTime(), StartTimeLive.Value, LiveTimerType.LIVING);
+            var livetimeinfo = DateDiff(global::Common.ServiceLocator.AutofacLocator.Current.Resolve<SystemTimeService>().GetSystemDateTime(), StartTimeLive.Value, LiveTimerType.LIVING);
             this.Titlelivetime = livetimeinfo.Item1;
             if (LikePlayStartTimeSpan == TimeSpan.Zero)
             {

@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
@@ -11,6 +11,7 @@ using Common.Log;
 using System.Windows.Data;
 using MicroLecturerLive.ViewModel.LiveUser;
 using System.Threading;
+using Common.Mvvm;
 using Common.Mvvm.Model;
 
 namespace MicroLecturerLive.ViewModel

@@ -28,13 +28,13 @@ namespace ManageLiteAV
         public uint sdkAppId; public uint roomId; public string userId; public string userSig;
         public string privateMapKey; public string businessInfo; public TRTCRoleType role;
     }
-    public struct TRTCVideoEncParam
+    public class TRTCVideoEncParam
     {
         public TRTCVideoResolution videoResolution; public TRTCVideoResolutionMode resMode; public uint videoFps; public uint videoBitrate;
     }
-    public struct TRTCNetworkQosParam { public TRTCVideoQosPreference preference; public TRTCQosControlMode controlMode; }
-    public struct TRTCQualityInfo { public string userId; public TRTCQuality quality; }
-    public struct TRTCVolumeInfo { public string userId; public uint volume; public int vad; }
+    public class TRTCNetworkQosParam { public TRTCVideoQosPreference preference; public TRTCQosControlMode controlMode; }
+    public class TRTCQualityInfo { public string userId; public TRTCQuality quality; }
+    public class TRTCVolumeInfo { public string userId; public uint volume; public int vad; }
     public struct TRTCScreenCaptureSourceInfo { public IntPtr sourceId; public string sourceName; }
     public struct TRTCScreenCaptureProperty { public bool enableHighLight; }
     public struct RECT { public int left; public int top; public int right; public int bottom; }

@@ -12,6 +12,8 @@ namespace RalneNix.Enums
         WiteBoard,
         Live,
         DoubleTeach,
-        TORDENEX
+        TORDENEX,
+        Train = Live,
+        Course = TORDENEX
     }
 }

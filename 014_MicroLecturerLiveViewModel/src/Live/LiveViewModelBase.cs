@@ -1,10 +1,13 @@
 using System;
+using System.Net.Http;
 using System.Threading.Tasks;
+using Common.Log;
 using Common.IM.Model;
 using Common.Model.Login;
 using Common.Mvvm;
 using Common.ServiceLocator;
 using Common.ServiceWeb;
+using MicroLecturerLive.IServices;
 using MicroLecturerLive.Models.Enums;
 using MicroLecturerLive.Models.Live;
 
@@ -50,6 +53,30 @@ namespace MicroLecturerLive.ViewModel
 
         public DateTime GetSystemDateTime() => AutofacLocator.Current.Resolve<SystemTimeService>().GetSystemDateTime();
 
+        /// <summary>
+        /// 按服务器应答的时间（Date）校准系统时间
+        /// </summary>
+        public async Task UpdateSystemDateTime()
+        {
+            try
+            {
+                var url = AutofacLocator.Current.Resolve<IConfigService>().GetConfig().ServiceUrl;
+                using (var client = new HttpClient())
+                using (var response = await client.SendAsync(new HttpRequestMessage(HttpMethod.Head, url)))
+                {
+                    if (response.Headers.Date is DateTimeOffset date)
+                        AutofacLocator.Current.Resolve<SystemTimeService>().SetSystemDateTime(date.LocalDateTime);
+                }
+            }
+            catch (Exception ex)
+            {
+                ComLogHelper.Error("获取服务器时间失败", ex);
+            }
+        }
+
         public virtual void SetSpokesmanStatus(bool isSpokesman) => IsSpokesman = isSpokesman;
+
+        /// <summary>本人设为发言人</summary>
+        public void SetSpokesman() => SetSpokesmanStatus(true);
     }
 }

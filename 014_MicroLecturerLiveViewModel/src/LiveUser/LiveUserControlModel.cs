@@ -21,7 +21,6 @@ using Common.IM.TIMEntity.UserProfile;
 using Common.IM.TIMEnum;
 using Common.Log;
 using Common.Model.Login;
-using Common.Mvvm.ViewModels;
 using DialogView;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;

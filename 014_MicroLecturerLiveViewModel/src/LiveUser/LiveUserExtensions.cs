@@ -232,11 +232,11 @@ namespace MicroLecturerLive.ViewModel.LiveUser
                 Action = LiveActionType.LiveStop
             };
         }
-        internal static string GetInviteSpeakTimeoutJobName(string imId)
+        internal static string GetInviteSpeakTimeoutJobName(this string imId)
         {
             return "InviteSpeakTimeoutCheck" + imId;
         }
-        internal static string GetApplySpeakTimeoutJobName(string imId)
+        internal static string GetApplySpeakTimeoutJobName(this string imId)
         {
             return "ApplySpeakTimeoutCheck" + imId;
         }

@@ -133,7 +133,7 @@ namespace MicroLecturerLive.ViewModel.LiveUser
         public ICommand OpenForbidCommand { get; set; }
         public ICommand CancelForbidCommand { get; set; }
         public ICommand AgreeSpeakCommand { get; set; }
-        public LiveUserItem(LiveUserInfo userInfo,UserListControlModel listModel,bool isSelf)
+        public LiveUserItem(LiveUserInfo userInfo,UserListControlModel listModel = null,bool isSelf = false)
         {
             IsSelf = isSelf;
             _userInfo = userInfo;
