@@ -10,7 +10,6 @@ using Common.ServiceWeb;
 using MicroLecturer.Player;
 using MicroLecturerLive.Common;
 using MicroLecturerLive.IServices;
-using MicroLecturerLive.Models.Events;
 using MicroLecturerLive.Services;
 using MicroLecturerLive.View.BoundObjects;
 using MicroLecturerLive.View.Upload;

@@ -12,7 +12,6 @@ using Common.Log;
 using Common.Mvvm.Extensions;
 using Common.ServiceLocator;
 using DialogView;
-using FFmpeg.AutoGen;
 using MicroLecturer.Player;
 using MicroLecturer.Player.ViewModel;
 using MicroLecturerLive.IServices;

@@ -106,5 +106,10 @@ namespace CefSharp
         public static void ExecuteScriptAsync(this IWebBrowser browser, string methodName, params object[] args)
         {
         }
+
+        /// <summary>Reloads the page: no page runs here, so nothing happens.</summary>
+        public static void Reload(this IWebBrowser browser, bool ignoreCache = false)
+        {
+        }
     }
 }

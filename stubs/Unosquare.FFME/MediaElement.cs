@@ -36,6 +36,12 @@ namespace Unosquare.FFME.Common
 
 namespace Unosquare.FFME
 {
+    /// <summary>FFmpeg 加载的功能组合（MinimumFeatures：只加载播放需要的库）</summary>
+    public static class FFmpegLoadMode
+    {
+        public const int MinimumFeatures = 1;
+    }
+
     public static class Library
     {
         public static string FFmpegDirectory { get; set; }

@@ -6,15 +6,12 @@ using DialogView;
 using MicroLecturerLive.IServices;
 using MicroLecturerLive.Models.Live;
 using MicroLecturerLive.View.Views;
-using MicroLecturerLive.Services.Sdk;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using ManageLiteAV.NetProtocol.Protocol;
 using Common.Log;
 using System.Windows.Media.Animation;
 using System.Windows.Interop;
-using MicroLecturerLive.Models.Extends;
 using MicroLecturerLive.ViewModel;
 
 namespace MicroLecturerLive.View.Views

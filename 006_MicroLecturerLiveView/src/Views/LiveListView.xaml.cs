@@ -20,7 +20,6 @@ using Autofac;
 using MicroLecturer.Player;
 using MicroLecturer.Player.ViewModel;
 using MicroLecturerLive.Models.Enums;
-using MicroLecturer.Player.Views;
 
 namespace MicroLecturerLive.View.Views
 {
