@@ -13,7 +13,8 @@ namespace DialogView
         OK = Right,
         Ok = Right,
         BtnOk = Right,
-        OnlyYes = Right
+        OnlyYes = Right,
+        Confirm = Right
     }
 
     /// <summary>
@@ -24,5 +25,14 @@ namespace DialogView
         None,
         Left,
         Right
+    }
+
+    /// <summary>
+    /// 气泡提示类型（同 ShowBubble 的 type：1成功，2错误）
+    /// </summary>
+    public enum BubbleTypeEnum
+    {
+        Sucess = 1,
+        Cancle = 2
     }
 }

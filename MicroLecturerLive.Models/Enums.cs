@@ -62,17 +62,17 @@ namespace MicroLecturerLive.Models.Enums
     /// <summary>
     /// 用户列表项类型
     /// </summary>
-    public enum UserItemType { Speaker, Normal, NotJoin }
+    public enum UserItemType { Speaker, Normal, NotJoin, UserInfo = Normal }
 
     public enum LiveUserOnlineStatus { Online, Offline }
 
     public enum LiveJoinWay { LivePlay, NoJoin }
 
-    public enum LiveTimerType { BEFORELIVE, LIVING }
+    public enum LiveTimerType { BEFORELIVE, LIVING, MainTime = LIVING, ViewTime = LIVING }
 
-    public enum LiveTimerDeal { START, PAUSE, STOP }
+    public enum LiveTimerDeal { START, PAUSE, STOP, Goon = START, Pause = PAUSE }
 
-    public enum LiveCountType { Total, Users, Final, Sign }
+    public enum LiveCountType { Total, Users, Final, Sign, JOIN = Final, NOTJOIN = Sign }
 
     public enum LiveTipType { Talk, MicStatus, CameraStatus }
 
@@ -88,7 +88,7 @@ namespace MicroLecturerLive.Models
     /// <summary>
     /// 倒计时类型
     /// </summary>
-    public enum CountDownType { 开始分享, 开启摄像头, 开始直播 }
+    public enum CountDownType { 开始分享, 开启摄像头, 开始直播, STARTPUSHCAMERA = 开启摄像头 }
 
     public enum ConversationModelEnum { LocalVoiceIn, LocalVoiceOut, OtherVoiceOut, VoiceIn, UnVoiceIn, ScreenOpen, PPTWindow }
 }
