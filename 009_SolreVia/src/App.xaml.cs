@@ -1,0 +1,58 @@
+using System.Configuration;
+using System.IO;
+using System.Windows;
+using Autofac;
+using CefSharp;
+using CefSharp.Wpf;
+using Common.CommonLibrary.FunctionControl;
+using Common.Model.Login;
+using Common.ServiceLocator;
+using LibUsbDotNet.DeviceNotify;
+using MicroLecturerLive.IServices;
+using MicroLecturerLive.View;
+using MicroLecturer.Views;
+using RalneNix;
+using SolreVia.CefSharpHandler;
+using SolreVia.Common.PptControl;
+using SolreVia.Server;
+using SolreVia.Services;
+using SolreVia.Services.IServices;
+using SolreVia.Services.PluginService;
+
+namespace SolreVia
+{
+    /// <summary>
+    /// 板书工具的启动：建容器、填写全局地址与路径、初始化浏览器，然后由 StartupUri 打开 StartUp
+    /// </summary>
+    public partial class App : Application
+    {
+        private void App_OnStartup(object sender, StartupEventArgs e)
+        {
+            LiveSdkHelper.InitResolver();
+            var builder = new ContainerBuilder();
+            builder.ConfigureLiveBuilder();
+            builder.ConfigureIMBuilder();
+            builder.RegisterQAType();
+            builder.Register(c => (CourseDesign.IService.IConfigService)c.Resolve<IConfigService>());
+            builder.RegisterType<LoginInfo>().SingleInstance();
+            builder.RegisterType<LoginBoundObject>();
+            builder.RegisterType<PptControlHelper>().SingleInstance();
+            builder.RegisterType<MicroLecturerServer>().SingleInstance();
+            builder.RegisterType<FunctionEntityManager>().SingleInstance();
+            builder.RegisterType<WhiteBoardService>().As<IWhiteBoardService>().SingleInstance();
+            builder.RegisterType<MobileControlMefService>().SingleInstance();
+            builder.RegisterType<ClassRoomAttendanceMefService>().SingleInstance();
+            builder.RegisterType<CefKeybordHandler>().As<IKeyboardHandler>();
+            AutofacLocator.Current = builder.Build();
+
+            var config = AutofacLocator.Current.Resolve<IConfigService>().GetConfig();
+            Constant.H5Url = config.H5Url;
+            Constant.RedirectUrl = ConfigurationManager.AppSettings["RedirectUrl"];
+            Constant.recordAudioPath = Path.Combine(Path.GetDirectoryName(Constant.iniFile), "RecordAudio");
+            Directory.CreateDirectory(Path.GetDirectoryName(Constant.iniFile));
+            Constant.UsbDeviceNotifier = DeviceNotifier.OpenDeviceNotifier();
+
+            Cef.Initialize(new CefSettings());
+        }
+    }
+}
