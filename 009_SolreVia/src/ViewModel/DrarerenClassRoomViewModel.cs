@@ -65,7 +65,7 @@ namespace SolreVia.ViewModel
             {
                 AbstractServiceBase service = AutofacLocator.Current.Resolve<AbstractServiceBase>();
 
-                string json = await WebRequestHelper.GetWebService(Constant.RedirectUrl +
+                string json = await SolreVia.Common.WebRequestHelper.GetWebService(Constant.RedirectUrl +
                                                                    $"/comms/microLecturer/drareren/{_type}?access_token={service.GetToken()}");
 
                 JsonResponseResultBase<string> result = json.JsonDeserializeObject<JsonResponseResultBase<string>>();
