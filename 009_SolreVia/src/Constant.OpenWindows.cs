@@ -1,0 +1,15 @@
+namespace SolreVia
+{
+    public static partial class Constant
+    {
+        /// <summary>
+        /// 已打开的窗口（打开时记下，关闭时清空）
+        /// </summary>
+        public static DragWindow DragWindow;
+        public static MyCloudDisk winMyCloudDisk;
+        public static CourseTest winCourseTest;
+        public static OCRWin oCRWin;
+        public static SecondPreScreen wSecondPreScreen;
+        public static WiteBoardWin witeBoardWin;
+    }
+}
