@@ -21,7 +21,6 @@ using SolreVia.ViewModel.PanelModel.UsedCalcService;
 using Xunit;
 
 // The panel tests set the process-wide AutofacLocator and the user's config folder.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace MelteLio.Tests
 {
