@@ -20,8 +20,6 @@ using SolreVia.ViewModel.PanelModel.Decorator;
 using SolreVia.ViewModel.PanelModel.UsedCalcService;
 using Xunit;
 
-// The panel tests set the process-wide AutofacLocator and the user's config folder.
-
 namespace MelteLio.Tests
 {
     public class PanelModelTests : IDisposable
