@@ -20,6 +20,8 @@ namespace MicroLecturerLive.Services
             return _info ?? (_info = ReadConfig());
         }
 
+        public string GetFFmpegPath() => ConfigServiceExtensions.GetFFmpegPath(this);
+
         private static AppSettingInfo ReadConfig()
         {
             var settings = ConfigurationManager.AppSettings;
