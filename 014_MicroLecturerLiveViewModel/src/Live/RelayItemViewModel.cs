@@ -1,6 +1,8 @@
+using System;
 using System.Windows;
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
+using GalaSoft.MvvmLight.Command;
 using ManageLiteAV;
 using MicroLecturerLive.Models;
 
@@ -49,6 +51,11 @@ namespace MicroLecturerLive.ViewModel
 
         private ICommand _stopScreenCaptureICommand;
         public ICommand StopScreenCaptureICommand { get => _stopScreenCaptureICommand; set => Set(ref _stopScreenCaptureICommand, value); }
+
+        /// <summary>点击放大：交给所在画面区把这个用户设为大画面</summary>
+        public Action<RelayItemViewModel> MaxDisplay { get; set; }
+
+        public ICommand MaxDisplayICommand => new RelayCommand(() => MaxDisplay?.Invoke(this));
 
         public void Dispose()
         {
