@@ -12,8 +12,9 @@ namespace DialogView
         public static Task<ShowDialogResult> ShowDialogAsync(string msg, ShowButtonFlag showButtonFlag, string okButtonText,
             string cancelButtonText, Window owner, string topic, Action<DialogViewModel> onCreated)
         {
-            onCreated?.Invoke(new DialogViewModel { Title = topic, Message = msg, InteractiveType = DailogInteractiveType.InterActive });
-            return ShowDialogAsync(msg, showButtonFlag, okButtonText, cancelButtonText, owner, topic);
+            var model = new DialogViewModel { Title = topic, Message = msg, InteractiveType = DailogInteractiveType.InterActive };
+            onCreated?.Invoke(model);
+            return Task.FromResult(ShowDialog(msg, showButtonFlag, okButtonText, cancelButtonText, owner, topic, model));
         }
     }
 }

@@ -15,5 +15,10 @@ namespace DialogView
         public string Title { get; set; }
         public string Message { get; set; }
         public DailogInteractiveType InteractiveType { get; set; }
+
+        internal System.Action CloseAction { get; set; }
+
+        /// <summary>由代码关闭还开着的对话框（结果为 None）</summary>
+        public void Close() => CloseAction?.Invoke();
     }
 }

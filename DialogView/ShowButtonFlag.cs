@@ -14,7 +14,9 @@ namespace DialogView
         Ok = Right,
         BtnOk = Right,
         OnlyYes = Right,
-        Confirm = Right
+        Confirm = Right,
+        OnlyRight = Right,
+        PositiveAndNegative = Left | Right
     }
 
     /// <summary>
@@ -24,7 +26,11 @@ namespace DialogView
     {
         None,
         Left,
-        Right
+        Right,
+        // 直播窗口用的名字：右按钮为肯定、左按钮为否定，直接关闭为中立
+        Positive = Right,
+        Negative = Left,
+        Neutral = None
     }
 
     /// <summary>

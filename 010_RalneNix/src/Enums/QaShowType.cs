@@ -30,7 +30,11 @@ namespace RalneNix.Enums
         MainFormMin = 6,
 
         [Description("主窗口遮挡")]
-        MainFormMask = 7
+        MainFormMask = 7,
+
+        // 直播窗口用的旧名：最小化 / 可见
+        kVisiblePartner = MainFormMin,
+        kVisibleScene = MainFormMask
 
     }
 }
