@@ -56,5 +56,23 @@ namespace CommonLibrary.CefSharp.Model
         RoomVote,
         RoomQuestion,
         RoomBrainStorm,
+        // 直播列表页面（直播教学 / 双师课堂）请求的窗口
+        [Title("创建直播")]
+        AddLive,
+        [Title("创建课堂")]
+        AddClass,
+        [Title("编辑课堂")]
+        EditClass,
+        [Title("直播")]
+        LiveH5BlankPage,
+        [Title("编辑课程")]
+        LiveH5EditCourse,
+        [Title("直播记录")]
+        LiveH5LiveHistory,
+        LiveFlvView,
+        NewLiveView,
+        ClassNewLiveView,
+        ClassEnterLive,
+        ClassAuditView,
     }
 }
