@@ -3,12 +3,13 @@ using System.ComponentModel;
 namespace MicroLecturerLive.Models.Enums
 {
     /// <summary>
-    /// 直播状态；各代名称（LIVING/Live、END/Ended、STOPPED）是同一状态的别名
+    /// 直播状态；各代名称（LIVING/Live/Doing、END/Ended、STOPPED/NotStart、Pause）是同一状态的别名
     /// </summary>
     public enum LiveStatusEnum
     {
         Wait, Start, End, AdminEnd, Finish, Review, Cancelled, PAUSE,
-        LIVING = Start, Live = Start, END = End, Ended = End, STOPPED = Wait
+        LIVING = Start, Live = Start, END = End, Ended = End, STOPPED = Wait,
+        Doing = Start, NotStart = Wait, Pause = PAUSE
     }
 
     /// <summary>
@@ -17,7 +18,7 @@ namespace MicroLecturerLive.Models.Enums
     public enum LiveType
     {
         Normal, Meeting, Course, Plan, RECORDE, Relay,
-        直播教学 = Normal, LIVELESSON = Normal, TxVideoLive = Normal,
+        直播教学 = Normal, LIVELESSON = Normal, TxVideoLive = Normal, Tencent = Normal,
         双师课堂 = Meeting, LIVEMEETING = Meeting,
         CourseDesign = Course, 自习室直播 = Plan, LIVE = RECORDE
     }

@@ -28,6 +28,8 @@ namespace MicroLecturerLive.Models.Live
         public LiveType LiveType { get; set; }
         public LiveWay? LiveWay { get; set; }
         public bool? IsAudit { get; set; }
+        /// <summary>未开始的直播已被删除</summary>
+        public bool? IsDelete { get; set; }
         /// <summary>3：课程</summary>
         public int LiveSource { get; set; }
         public string CourseId { get; set; }
