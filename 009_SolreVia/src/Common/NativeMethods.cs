@@ -79,7 +79,7 @@ namespace SolreVia.Common
         private static extern int GetWindowLong(IntPtr hWnd, int index);
 
         [DllImport("user32.dll")]
-        private static extern bool ShowWindow(IntPtr hWnd, int cmdShow);
+        public static extern bool ShowWindow(IntPtr hWnd, int cmdShow);
 
         [DllImport("user32.dll")]
         private static extern bool SetForegroundWindow(IntPtr hWnd);

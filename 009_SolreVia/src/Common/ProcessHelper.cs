@@ -1,4 +1,7 @@
 using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading.Tasks;
 using Microsoft.Win32;
 
 namespace SolreVia.Common
@@ -23,5 +26,28 @@ namespace SolreVia.Common
                 return false;
             }
         }
+    
+
+        /// <summary>
+        /// 打开程序（或文件），等它的主窗口出来后移到扩展屏并最大化
+        /// </summary>
+        public static async Task OpenProgramAndMoveExScreenAndMax(string file)
+        {
+            if (string.IsNullOrEmpty(file)) return;
+            var process = Process.Start(file);
+            if (process == null) return;
+            for (int i = 0; i < 50 && process.MainWindowHandle == IntPtr.Zero && !process.HasExited; i++)
+            {
+                await Task.Delay(200);
+                process.Refresh();
+            }
+            var exScreen = System.Windows.Forms.Screen.AllScreens.FirstOrDefault(s => !s.Primary);
+            if (exScreen == null || process.HasExited || process.MainWindowHandle == IntPtr.Zero) return;
+            var area = exScreen.WorkingArea;
+            NativeMethods.MoveWindow(process.MainWindowHandle, area.Left, area.Top, area.Width, area.Height, true);
+            NativeMethods.ShowWindow(process.MainWindowHandle, SW_MAXIMIZE);
+        }
+
+        private const int SW_MAXIMIZE = 3;
     }
 }
