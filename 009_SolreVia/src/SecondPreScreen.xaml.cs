@@ -11,6 +11,7 @@ using System.Windows.Markup;
 using SolreVia.CustomControls;
 using SolreVia.Common;
 using SolreVia.Common.DoubleScreen;
+using SolreVia.Common.Helper;
 using System.Windows.Input;
 using SolreVia.Enum;
 using System.IO;
