@@ -3,10 +3,17 @@ namespace SolreVia
     public static partial class Constant
     {
         // 已打开的窗口（打开时记下，关闭时清空）。存为object：窗口类型只在读写时加载，Constant 在没有WPF的地方也能加载
-        private static object _applyLecturerView, _witeBoardWin, _wSecondPreScreen;
+        private static object _applyLecturerView, _witeBoardWin, _wSecondPreScreen, _exInk;
 
         public static ApplyLecturerView applyLecturerView { get => (ApplyLecturerView)_applyLecturerView; set => _applyLecturerView = value; }
         public static WiteBoardWin witeBoardWin { get => (WiteBoardWin)_witeBoardWin; set => _witeBoardWin = value; }
         public static SecondPreScreen wSecondPreScreen { get => (SecondPreScreen)_wSecondPreScreen; set => _wSecondPreScreen = value; }
+        public static UserControls.InkCanvasEx exInk { get => (UserControls.InkCanvasEx)_exInk; set => _exInk = value; }
+
+        // 画笔、橡皮擦光标（启动时从资源加载），同样存为object
+        private static object _penCursor, _eraserCur;
+
+        public static System.Windows.Input.Cursor penCursor { get => (System.Windows.Input.Cursor)_penCursor; set => _penCursor = value; }
+        public static System.Windows.Input.Cursor eraserCur { get => (System.Windows.Input.Cursor)_eraserCur; set => _eraserCur = value; }
     }
 }
