@@ -3,12 +3,13 @@ namespace SolreVia
     public static partial class Constant
     {
         // 已打开的窗口（打开时记下，关闭时清空）。存为object：窗口类型只在读写时加载，Constant 在没有WPF的地方也能加载
-        private static object _applyLecturerView, _witeBoardWin, _wSecondPreScreen, _exInk;
+        private static object _applyLecturerView, _witeBoardWin, _wSecondPreScreen, _exInk, _winMyCloudDisk;
 
         public static ApplyLecturerView applyLecturerView { get => (ApplyLecturerView)_applyLecturerView; set => _applyLecturerView = value; }
         public static WiteBoardWin witeBoardWin { get => (WiteBoardWin)_witeBoardWin; set => _witeBoardWin = value; }
         public static SecondPreScreen wSecondPreScreen { get => (SecondPreScreen)_wSecondPreScreen; set => _wSecondPreScreen = value; }
         public static UserControls.InkCanvasEx exInk { get => (UserControls.InkCanvasEx)_exInk; set => _exInk = value; }
+        public static MyCloudDisk winMyCloudDisk { get => (MyCloudDisk)_winMyCloudDisk; set => _winMyCloudDisk = value; }
 
         // 画笔、橡皮擦光标（启动时从资源加载），同样存为object
         private static object _penCursor, _eraserCur;

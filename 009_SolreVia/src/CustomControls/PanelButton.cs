@@ -10,6 +10,7 @@ namespace SolreVia.CustomControls
         public static readonly DependencyProperty IsSelectProperty = DependencyProperty.Register("IsSelect", typeof(bool), typeof(PanelButton), new PropertyMetadata(false));
         public static readonly DependencyProperty SelectValueProperty = DependencyProperty.Register("SelectValue", typeof(int), typeof(PanelButton), new PropertyMetadata(0));
         public static readonly DependencyProperty IsEnableProperty = DependencyProperty.Register("IsEnable", typeof(bool), typeof(PanelButton), new PropertyMetadata(true));
+        public static readonly DependencyProperty TagExProperty = DependencyProperty.Register("TagEx", typeof(object), typeof(PanelButton), new PropertyMetadata(null));
 
         public bool IsSelect
         {
@@ -27,6 +28,15 @@ namespace SolreVia.CustomControls
         {
             get { return (bool)GetValue(IsEnableProperty); }
             set { SetValue(IsEnableProperty, value); }
+        }
+
+        /// <summary>
+        /// 第二个附带值（如任务ID），与 Tag 并用
+        /// </summary>
+        public object TagEx
+        {
+            get { return GetValue(TagExProperty); }
+            set { SetValue(TagExProperty, value); }
         }
     }
 }
