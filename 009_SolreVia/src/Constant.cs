@@ -37,6 +37,7 @@ namespace SolreVia
         #region 设备与版本
         public static bool hasDogUsb;
         public static bool hasBordUsb;
+        public static LibUsbDotNet.DeviceNotify.IDeviceNotifier UsbDeviceNotifier; // USB 插拔通知（App 启动时打开）
         public static bool hasYNSerialPort;
         public static bool IsHardware;
         public static bool dllLoadSuccess;
