@@ -38,6 +38,7 @@ namespace SolreVia
             builder.RegisterType<LoginBoundObject>();
             builder.RegisterType<PptControlHelper>().SingleInstance();
             builder.RegisterType<MicroLecturerServer>().SingleInstance();
+            builder.RegisterType<IMConnectEntityManager>().SingleInstance();
             builder.RegisterType<FunctionEntityManager>().SingleInstance();
             builder.RegisterType<WhiteBoardService>().As<IWhiteBoardService>().SingleInstance();
             builder.RegisterType<MobileControlMefService>().SingleInstance();

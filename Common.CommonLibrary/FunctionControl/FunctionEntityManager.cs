@@ -19,21 +19,32 @@ namespace Common.CommonLibrary.FunctionControl
     public class FunctionEntityManager
     {
         private readonly List<IFunctionEntity> _entities = new List<IFunctionEntity>();
+        private readonly IMConnectEntityManager _imManager;
+
+        public FunctionEntityManager() : this(new IMConnectEntityManager())
+        {
+        }
+
+        public FunctionEntityManager(IMConnectEntityManager imManager)
+        {
+            _imManager = imManager;
+        }
 
         /// <summary>
-        /// 加入功能实体；isNeedIM：该功能需要IM连接（由IM连接管理登录）
+        /// 加入功能实体；isNeedIM：该功能需要IM连接（由IM连接管理登录，登录失败则不加入）
         /// </summary>
-        public Task<bool> AddEntity(IFunctionEntity entity, bool isNeedIM = false)
+        public async Task<bool> AddEntity(IFunctionEntity entity, bool isNeedIM = false)
         {
-            if (entity == null || _entities.Contains(entity)) return Task.FromResult(false);
+            if (entity == null || _entities.Contains(entity)) return false;
+            if (isNeedIM && !await _imManager.AddEntity(entity)) return false;
             _entities.Add(entity);
-            return Task.FromResult(true);
+            return true;
         }
 
         public Task RemoveEntity(IFunctionEntity entity)
         {
             _entities.Remove(entity);
-            return Task.CompletedTask;
+            return _imManager.RemoveEntity(entity);
         }
     }
 
