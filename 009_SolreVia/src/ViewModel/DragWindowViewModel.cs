@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Common.CefSharp;
 using Common.Model.Login;
 using Common.ServiceLocator;
 using Common.ServiceWeb;
