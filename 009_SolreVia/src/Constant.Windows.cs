@@ -16,5 +16,14 @@ namespace SolreVia
 
         public static System.Windows.Input.Cursor penCursor { get => (System.Windows.Input.Cursor)_penCursor; set => _penCursor = value; }
         public static System.Windows.Input.Cursor eraserCur { get => (System.Windows.Input.Cursor)_eraserCur; set => _eraserCur = value; }
+
+        // 画笔颜色（白板、屏幕批注各记一份）、文字颜色与当前笔迹属性，同样存为object；颜色未设时为黑色
+        private static object _pencilColor, _bordPencilColor, _screenPencilColor, _fontColor, _curDrawAttr;
+
+        public static System.Windows.Media.Color pencilColor { get => _pencilColor as System.Windows.Media.Color? ?? System.Windows.Media.Colors.Black; set => _pencilColor = value; }
+        public static System.Windows.Media.Color bordPencilColor { get => _bordPencilColor as System.Windows.Media.Color? ?? System.Windows.Media.Colors.Black; set => _bordPencilColor = value; }
+        public static System.Windows.Media.Color screenPencilColor { get => _screenPencilColor as System.Windows.Media.Color? ?? System.Windows.Media.Colors.Black; set => _screenPencilColor = value; }
+        public static System.Windows.Media.Color fontColor { get => _fontColor as System.Windows.Media.Color? ?? System.Windows.Media.Colors.Black; set => _fontColor = value; }
+        public static System.Windows.Ink.DrawingAttributes curDrawAttr { get => (System.Windows.Ink.DrawingAttributes)_curDrawAttr; set => _curDrawAttr = value; }
     }
 }

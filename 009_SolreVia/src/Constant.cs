@@ -95,6 +95,8 @@ namespace SolreVia
         private static List<WebCatUser> _loginUserList;
         private static List<TaskItem> _currentTaskList;
         private static List<CloudDiskFileModel> _currentCloudDiskFileList;
+        // userList：登录用户列表的旧名（重建主窗口时读它），与 Login_UserList 同一个列表
+        public static List<WebCatUser> userList => Login_UserList;
         public static List<WebCatUser> Login_UserList { get => _loginUserList ?? (_loginUserList = new List<WebCatUser>()); set => _loginUserList = value; }
         public static List<TaskItem> CurrentTaskList { get => _currentTaskList ?? (_currentTaskList = new List<TaskItem>()); set => _currentTaskList = value; }
         public static List<CloudDiskFileModel> CurrentCloudDiskFileList { get => _currentCloudDiskFileList ?? (_currentCloudDiskFileList = new List<CloudDiskFileModel>()); set => _currentCloudDiskFileList = value; }

@@ -27,6 +27,7 @@ using SolreVia.Services.PluginService;
 using SolreVia.ViewModel;
 using SolreVia.Views;
 using static SolreVia.Common.ApplicationHelper;
+using MobileFileUpload = SolreVia.Common.MobileFileUpload;
 
 namespace SolreVia
 {

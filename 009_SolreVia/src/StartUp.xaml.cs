@@ -19,6 +19,7 @@ using SolreVia.Common.DoubleScreen;
 using SolreVia.Common.IMLoginManager;
 using SolreVia.Server;
 using SolreVia.Services.PluginService;
+using MicroLecturerLive.IServices;
 
 namespace SolreVia
 {

@@ -1,3 +1,4 @@
+using System.Runtime.Serialization;
 using Newtonsoft.Json;
 
 namespace CommonLibrary.CefSharp.Model
@@ -29,6 +30,13 @@ namespace CommonLibrary.CefSharp.Model
         Video = 2,
         Image,
         File,
+        /// <summary>评课（直播评课，data.key 为 EvaluateLive）</summary>
+        OpenEvaluate,
+        /// <summary>布置作业、随堂测验：课程设计转发页面的 "assignment"/"exam"</summary>
+        [EnumMember(Value = "assignment")]
+        ArrangeExam,
+        [EnumMember(Value = "exam")]
+        OpenCourseCheckTest,
         /// <summary>直播页面的名称（WebUrl：系统浏览器，AppH5：程序内窗口）</summary>
         WebUrl = System,
         AppH5 = Native
@@ -44,6 +52,12 @@ namespace CommonLibrary.CefSharp.Model
 
         [JsonProperty("liveId")]
         public string LiveId { get; set; }
+
+        [JsonProperty("courseId")]
+        public string CourseId { get; set; }
+
+        [JsonProperty("chapterId")]
+        public string ChapterId { get; set; }
     }
 
     /// <summary>
@@ -74,5 +88,6 @@ namespace CommonLibrary.CefSharp.Model
         ClassNewLiveView,
         ClassEnterLive,
         ClassAuditView,
+        EvaluateLive,
     }
 }

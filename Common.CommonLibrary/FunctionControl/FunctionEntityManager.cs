@@ -46,6 +46,17 @@ namespace Common.CommonLibrary.FunctionControl
             _entities.Remove(entity);
             return _imManager.RemoveEntity(entity);
         }
+
+        /// <summary>
+        /// 关闭全部功能实体（退出登录、关闭程序时）
+        /// </summary>
+        public void CloseAll()
+        {
+            foreach (var entity in _entities.ToArray())
+            {
+                entity.CloseEntity();
+            }
+        }
     }
 
     /// <summary>

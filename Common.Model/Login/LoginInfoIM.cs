@@ -17,6 +17,11 @@ namespace Common.Model.Login
             return string.IsNullOrEmpty(LoginJson) ? null : (string)JObject.Parse(LoginJson).SelectToken("userInfo.imId");
         }
 
+        /// <summary>
+        /// 退出登录时调用（参数：是否提示），白板窗口注册
+        /// </summary>
+        public System.Action<bool> ExitLogined { get; set; }
+
         public string GetUserName()
         {
             return Param?.UserInfo?.Name;

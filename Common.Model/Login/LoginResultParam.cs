@@ -54,5 +54,10 @@ namespace Common.Model.Login
         public string FromCode { get; set; }
 
         public bool IsDrareren { get; set; }
+
+        /// <summary>
+        /// 在该机构的身份列表
+        /// </summary>
+        public List<int> IdEntityList { get; set; }
     }
 }

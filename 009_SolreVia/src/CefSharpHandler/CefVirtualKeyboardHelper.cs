@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using CefSharp;
 using CefSharp.Wpf;
-using SolreVia.CefSharpIME;
+using CommonLibrary.CefSharp.IME;
 
 namespace SolreVia.CefSharpHandler
 {

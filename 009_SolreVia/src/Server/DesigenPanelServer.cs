@@ -1116,5 +1116,23 @@ namespace SolreVia.Server
         {
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),"ElleTia\\MicroLecturer\\SolreVia\\Knowledge");
         }
+    
+
+        #region 手机端上传的文件（类型12–16）
+        // 手机遥控插件只发图片、视频（类型1、2，见 WhiteboardUploadTarget），没有调用处发这几种类型；
+        // 源码里也没有它们的处理方式，收到时只记日志
+        public void DealMobileUploadFlie_Type9(string filePath) => LogUnhandledMobileFile(filePath, 12);
+
+        public void DealMobileUploadFlie_Type10(string filePath) => LogUnhandledMobileFile(filePath, 13);
+
+        public void DealMobileUploadFlie_Type16(string filePath) => LogUnhandledMobileFile(filePath, 16);
+
+        public void DealMobileUploadFilesSecond(string filePath, int sourceType) => LogUnhandledMobileFile(filePath, sourceType);
+
+        private static void LogUnhandledMobileFile(string filePath, int sourceType)
+        {
+            LogHelper.Info($"手机端上传的文件没有处理：类型{sourceType}，{filePath}");
+        }
+        #endregion
     }
 }

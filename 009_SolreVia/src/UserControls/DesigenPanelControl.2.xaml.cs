@@ -1,3 +1,4 @@
+using SolreVia.Common;
 using SolreVia.Common.MobileFileUpload;
 using System;
 using System.Collections.Generic;

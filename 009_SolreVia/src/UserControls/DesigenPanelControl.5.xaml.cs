@@ -727,7 +727,7 @@ namespace SolreVia.UserControls
         {
             if (_panelModel != null)
             {
-                _panelModel.Open();
+                _panelModel.Open(null);
             }
         }
         #endregion

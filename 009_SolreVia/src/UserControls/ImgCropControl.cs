@@ -51,6 +51,11 @@ namespace SolreVia.UserControls
             CroppingAdorner?.SetRect(rect);
         }
 
+        public void UpdateRectangle(double x, double y, double width, double height)
+        {
+            UpdateRectangle(new Rect(x, y, width, height));
+        }
+
         /// <summary>
         /// 选区（控件坐标）
         /// </summary>

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using CefSharp;
 using CefSharp.Enums;
-using CourseDesign.CefSharpIME;
+using CommonLibrary.CefSharp.IME;
 using CefSharp.Wpf;
 namespace CourseDesign.Handler
 {

@@ -3,9 +3,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using SolreVia.UserControls;
 using Common.CommonLibrary.Extensions;
-using Common.CommonLibrary.Helper;
 using Common.Model.PluginsModel.MobileControl;
-using SolreVia.Common.DataBase;
 using SolreVia.Views;
 
 namespace SolreVia.Common.MobileFileUpload

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace CourseDesign.CefSharpIME
+namespace CommonLibrary.CefSharp.IME
 {
     /// <summary>
     /// 浏览器窗口的触摸键盘（Windows 的 TabTip）
