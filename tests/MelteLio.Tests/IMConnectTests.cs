@@ -12,9 +12,10 @@ namespace MelteLio.Tests
     {
         private class Entity : IFunctionEntity
         {
-            public void CloseEntity()
-            {
-            }
+            public FunctionEntityManager Manager;
+
+            // as WindowFunctionEntity: the closed window removes itself
+            public void CloseEntity() => Manager?.RemoveEntity(this);
         }
 
         [Fact]
@@ -37,6 +38,22 @@ namespace MelteLio.Tests
             await manager.RemoveEntity(first);
             Assert.Equal(0, logouts);
             await manager.RemoveEntity(second);
+            Assert.Equal(1, logouts);
+        }
+
+        [Fact]
+        public async Task Closing_the_whiteboard_closes_every_open_function_and_logs_IM_out()
+        {
+            var im = new IMConnectEntityManager();
+            var manager = new FunctionEntityManager(im);
+            int logouts = 0;
+            im.LoginIM += () => Task.FromResult(true);
+            im.LogoutIM += () => { logouts++; return Task.FromResult(true); };
+            await manager.AddEntity(new Entity { Manager = manager }, true);
+            await manager.AddEntity(new Entity { Manager = manager }, true);
+
+            manager.CloseAll();
+
             Assert.Equal(1, logouts);
         }
     }

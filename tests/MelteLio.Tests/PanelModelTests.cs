@@ -72,7 +72,7 @@ namespace MelteLio.Tests
             Assert.True(service.SavePanelUsed(PanelType.ClassRoomAssess, out var info));
             Assert.NotNull(info.FirstUsedTime);
             Assert.True(service.TryReadPanelIsUsed(PanelType.ClassRoomAssess, out first, out isUsed));
-            Assert.Equal(info.FirstUsedTime, first);
+            Assert.Equal(info.FirstUsedTime?.ToString("yyyy-MM-dd HH:mm:ss"), first?.ToString("yyyy-MM-dd HH:mm:ss")); // the file keeps seconds
             Assert.False(isUsed);
 
             var file = UsedFile("allUser.json");
