@@ -421,7 +421,7 @@ namespace SolreVia
                             {
                                 BitmapImage bitImg = new BitmapImage();
                                 bitImg.BeginInit();
-                                bitImg.UriSource = new Uri(@"/SolreVia;component/Images/diskfile.png", UriKind.Relative);
+                                bitImg.UriSource = new Uri(@"/MelteLio;component/Images/diskfile.png", UriKind.Relative);
                                 bitImg.EndInit();
                                 item.ThumbnailImage = bitImg;
                             }
@@ -463,7 +463,7 @@ namespace SolreVia
                             {
                                 BitmapImage bitImg = new BitmapImage();
                                 bitImg.BeginInit();
-                                bitImg.UriSource = new Uri(@"/SolreVia;component/Images/diskfile.png", UriKind.Relative);
+                                bitImg.UriSource = new Uri(@"/MelteLio;component/Images/diskfile.png", UriKind.Relative);
                                 bitImg.EndInit();
                                 item.ThumbnailImage = bitImg;
                             }
