@@ -1,13 +1,18 @@
 using System.Configuration;
 using System.IO;
+using System.Threading;
 using System.Windows;
 using Autofac;
+using Autofac.Extras.CommonServiceLocator;
 using CefSharp;
 using CefSharp.Wpf;
 using Common.CommonLibrary.FunctionControl;
 using Common.Model.Login;
 using Common.ServiceLocator;
+using CommonServiceLocator;
 using LibUsbDotNet.DeviceNotify;
+using Log.Common;
+using Log.Common.Log4Net;
 using MicroLecturerLive.IServices;
 using MicroLecturerLive.View;
 using MicroLecturer.Views;
@@ -40,11 +45,17 @@ namespace SolreVia
             builder.RegisterType<MicroLecturerServer>().SingleInstance();
             builder.RegisterType<IMConnectEntityManager>().SingleInstance();
             builder.RegisterType<FunctionEntityManager>().SingleInstance();
+            builder.RegisterType<WindowFunctionEntity>();
+            var syncContext = SynchronizationContext.Current;
+            builder.Register(c => syncContext).SingleInstance();
+            builder.RegisterType<Log4NetLog>().As<ILog>().SingleInstance();
             builder.RegisterType<WhiteBoardService>().As<IWhiteBoardService>().SingleInstance();
             builder.RegisterType<MobileControlMefService>().SingleInstance();
             builder.RegisterType<ClassRoomAttendanceMefService>().SingleInstance();
             builder.RegisterType<CefKeybordHandler>().As<IKeyboardHandler>();
             AutofacLocator.Current = builder.Build();
+            var container = AutofacLocator.Current;
+            ServiceLocator.SetLocatorProvider(() => new AutofacServiceLocator(container));
 
             var config = AutofacLocator.Current.Resolve<IConfigService>().GetConfig();
             Constant.H5Url = config.H5Url;

@@ -19,7 +19,7 @@ namespace SolreVia
         public static string RedirectUrl;
         public static string H5Url;
         public static string iniFile = Path.Combine(AppDataDir, "SolreVia", "SolreVia.ini");
-        public static string designInkPath = Path.Combine(AppDataDir, "WhitePanelInk");
+        public static string designInkPath; // 白板打开时建本次的文件夹（WhitePanelInk\日期\时间）
         public static string webcatUserPath;
         public static string commonIsfFile;
         public static string currentLoadIsfFile;

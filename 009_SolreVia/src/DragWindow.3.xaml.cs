@@ -120,6 +120,11 @@ namespace SolreVia
                       CloseCoursePanel();
                   });
               };
+            DesignPanel.M_Action_SetExtendScreen = (isOk) =>//只有一个屏幕（复制模式）时切换为扩展模式；切换引起的屏幕变化不重建主窗口
+              {
+                  Constant.isStartSetScreenEx = true;
+                  SolreVia.Common.DoubleScreen.ScreenModelHelper.SetDisplayExtentModel();
+              };
             DesignPanel.M_Action_OpenUserLogin = (isOk, clickBtn) =>//打开登录的回调
               {
                   Dispatcher.Invoke(() =>

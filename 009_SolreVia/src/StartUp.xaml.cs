@@ -131,6 +131,7 @@ namespace SolreVia
                     {
                         Constant.hasYNSerialPort = true;
                         Constant.YNSerialPortNum = hardwardNum;
+                        Constant.hardwareNum = hardwardNum; // 设置窗口显示的序列号
                         OperateIniFile.WriteIniData(EnumIni.HardCheck.ToString(), EnumIni.Status.ToString(), true.ToString(), Constant.iniFile);
                         UserLoginServer.SetDataAnalyticsSn(hardwardNum);
                     }

@@ -10,9 +10,9 @@ namespace Common.IM.Service
     /// <summary>产品服务端的 IM 接口：im/config（IM 配置）、im/user-sign（用户签名）；status 200 为成功</summary>
     public class DefaultIMService : IIMService
     {
-        private readonly DefaultServiceClient _client;
+        private readonly AbstractServiceBase _client;
 
-        public DefaultIMService(DefaultServiceClient client)
+        public DefaultIMService(AbstractServiceBase client)
         {
             _client = client;
         }

@@ -64,7 +64,7 @@ namespace MicroLecturer.Tests
             // What the host program registers.
             builder.RegisterInstance(new Config()).As<CourseDesign.IService.IConfigService>();
             builder.RegisterInstance(new LoginInfo { Param = new Common.Model.Login.LoginResultParam { Token = "t", UserInfo = new Common.Model.Login.UserInfo { Id = "1", Name = "王老师", ImId = "t1" } } });
-            builder.RegisterType<DefaultServiceClient>();
+            builder.RegisterType<DefaultServiceClient>().As<AbstractServiceBase>();
             Container = builder.Build();
             AutofacLocator.Current = Container;
         }

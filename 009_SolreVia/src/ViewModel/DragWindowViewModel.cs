@@ -141,6 +141,8 @@ namespace SolreVia.ViewModel
             CourseDesignModel =
                 new LoginPanelModel(this,
                     new ApplyLecturerPanelModel(this, new CourseDesignPanelModel()));
+            // 问答的选课窗口里"打开课程设计"走白板的课程设计入口
+            RalneNix.CourseDesignOpenHelper.OpenAction = () => CourseDesignModel.Open(null);
             LivePanelModel = new LoginPanelModel(this, new ApplyLecturerPanelModel(this, new LivePanelModel()));
 
             DoubleTeacherPanelModel =

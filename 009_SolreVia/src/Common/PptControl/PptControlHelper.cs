@@ -13,6 +13,9 @@ namespace SolreVia.Common.PptControl
     {
         private const int WM_COPYDATA = 0x004A;
 
+        // 课程设计发来的消息（wParam 1034）由 DragWindow 自己的钩子处理
+        private const int CourseDesignMessage = 1034;
+
         public event Action<PptControlHelper, string> ReceivePptControlMsg;
 
         public event Action<PptControlHelper> ReceivePluginMsg;
@@ -30,7 +33,7 @@ namespace SolreVia.Common.PptControl
 
         private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
-            if (msg == WM_COPYDATA)
+            if (msg == WM_COPYDATA && wParam.ToInt32() != CourseDesignMessage)
             {
                 var data = (NativeMethods.CopyDataStruct)Marshal.PtrToStructure(lParam, typeof(NativeMethods.CopyDataStruct));
                 Receive(data.lpData);

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Windows;
 using Autofac;
+using Common.CommonLibrary.FunctionControl;
 using Common.Model.PluginsModel.MobileControl;
 using Common.ServiceLocator;
 using SolreVia.Common.MobileFileUpload;
@@ -14,9 +15,10 @@ namespace SolreVia.Services.PluginService
 {
     /// <summary>
     /// 手机遥控插件：从程序目录的 MobileControl.dll 导入；手机上传的文件交给白板、随堂测试，
-    /// PPT命令发给PPT控制器，PPT插件的翻页状态推送给手机，手机端退出时关闭程序
+    /// PPT命令发给PPT控制器，PPT插件的翻页状态推送给手机，手机端退出时关闭程序。
+    /// 手机遥控经当前用户的IM群收发：打开连接时作为需要IM的功能加入（IM随之登录），并按当前用户重新开始接收
     /// </summary>
-    public class MobileControlMefService
+    public class MobileControlMefService : IFunctionEntity
     {
         private readonly Lazy<IMobileControlService> _service =
             MefImporter.Import<IMobileControlService>(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MobileControl.dll"));
@@ -34,6 +36,11 @@ namespace SolreVia.Services.PluginService
                 _pptStatus = new PptStatusChangeInfo { IsOpen = true, IsPlay = true, CurPage = helper.CurrentPage, TotalPage = helper.TotalPage };
                 Service.ReportPptStatus(_pptStatus);
             };
+            StartService();
+        }
+
+        private void StartService()
+        {
             Service.Start(new[]
             {
                 new Lazy<IUploadTarget>(() => new WhiteboardUploadTarget()),
@@ -41,9 +48,22 @@ namespace SolreVia.Services.PluginService
             }, PptControl, () => Constant.DragWindow?.Dispatcher.Invoke(() => Constant.DragWindow.CloseWindow()));
         }
 
-        public void ShowMobileControlConnectStatus(Window statusView, MobileControlStatusFrom from)
+        public async void ShowMobileControlConnectStatus(Window statusView, MobileControlStatusFrom from)
         {
+            if (await AutofacLocator.Current.Resolve<FunctionEntityManager>().AddEntity(this, true))
+            {
+                StartService();
+            }
             Service.ShowMobileControlConnectStatus(statusView, from);
+        }
+
+        /// <summary>
+        /// 退出登录、关闭程序时停止接收（最后一个需要IM的功能移除后IM退出）
+        /// </summary>
+        public void CloseEntity()
+        {
+            Service.Stop();
+            AutofacLocator.Current.Resolve<FunctionEntityManager>().RemoveEntity(this);
         }
 
         private PptStatusChangeInfo PptControl(PptControlCmd cmd)
