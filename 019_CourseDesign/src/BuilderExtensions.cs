@@ -16,6 +16,7 @@ using CourseDesign.Service;
 using CourseDesign.Service.Transfer;
 using CourseDesign.Service.FileUpload;
 using CourseDesign.Handler;
+using CommonLibrary.CefSharp.Handler;
 using CourseDesign.Model.Config;
 
 namespace CourseDesign

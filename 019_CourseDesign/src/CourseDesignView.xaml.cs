@@ -5,6 +5,7 @@ using System.Windows.Interop;
 using CourseDesign.BoundObject;
 using CourseDesign.Common.Window;
 using CourseDesign.Handler;
+using CommonLibrary.CefSharp.Handler;
 
 namespace CourseDesign
 {

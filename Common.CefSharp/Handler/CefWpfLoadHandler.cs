@@ -14,7 +14,7 @@ namespace CommonLibrary.CefSharp.Handler
         private readonly FrameworkElement _loadElement;
         private readonly FrameworkElement _loadErrorElement;
 
-        public CefWpfLoadHandler(ChromiumWebBrowser browser, FrameworkElement loadElement, FrameworkElement loadErrorElement, ButtonBase refreshButton)
+        public CefWpfLoadHandler(ChromiumWebBrowser browser, FrameworkElement loadElement, FrameworkElement loadErrorElement, ButtonBase refreshButton = null)
         {
             _browser = browser;
             _loadElement = loadElement;

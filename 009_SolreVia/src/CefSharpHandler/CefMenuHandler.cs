@@ -1,15 +1,11 @@
-using CefSharp;
+using CommonLibrary.CefSharp.Handler;
 
 namespace SolreVia.CefSharpHandler
 {
     /// <summary>
-    /// 去掉页面的右键菜单
+    /// 去掉页面的右键菜单（白板代码用的名字，做法在 Common.CefSharp 的 ClearMenuHandler）
     /// </summary>
-    public class CefMenuHandler : IContextMenuHandler
+    public class CefMenuHandler : ClearMenuHandler
     {
-        public void OnBeforeContextMenu(IWebBrowser chromiumWebBrowser, IBrowser browser, IFrame frame, IContextMenuParams parameters, IMenuModel model)
-        {
-            model.Clear();
-        }
     }
 }

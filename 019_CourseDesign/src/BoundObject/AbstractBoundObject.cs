@@ -8,6 +8,7 @@ using CefSharp.Wpf.Experimental;
 using CourseDesign.Common;
 using CourseDesign.Common.Json;
 using CourseDesign.Handler;
+using CommonLibrary.CefSharp.Handler;
 using CourseDesign.Model;
 using Log.Common;
 using Mvvm.Common;

@@ -1,6 +1,6 @@
 using CefSharp;
 
-namespace CourseDesign.Handler
+namespace CommonLibrary.CefSharp.Handler
 {
     /// <summary>
     /// 去掉页面的右键菜单
