@@ -5,6 +5,7 @@ using GalaSoft.MvvmLight;
 using MicroLecturerLive.ViewModel.Upload;
 using MicroLecturerLive.Models.Live;
 using MicroLecturerLive.Models.LikeLiveUpload;
+using LikeLiveFileUpload.Model;
 
 namespace MicroLecturerLive.ViewModel
 {

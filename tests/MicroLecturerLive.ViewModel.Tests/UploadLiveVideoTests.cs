@@ -15,6 +15,7 @@ using CourseDesign.Model.Config;
 using MicroLecturerLive.Common;
 using MicroLecturerLive.IServices;
 using MicroLecturerLive.Models.LikeLiveUpload;
+using LikeLiveFileUpload.Model;
 using MicroLecturerLive.Services;
 using MicroLecturerLive.ViewModel.Upload;
 using NamedPipeWrapper;

@@ -13,6 +13,7 @@ using Common.CommonLibrary.Extensions;
 using Common.Log;
 using Microsoft.Win32;
 using MicroLecturerLive.Models.LikeLiveUpload;
+using LikeLiveFileUpload.Model;
 using MicroLecturerLive.View.Upload;
 using Newtonsoft.Json;
 

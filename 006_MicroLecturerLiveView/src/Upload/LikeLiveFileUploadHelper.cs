@@ -13,6 +13,7 @@ using Common.CommonLibrary.Extensions;
 using Common.Log;
 using FluentScheduler;
 using MicroLecturerLive.Models.LikeLiveUpload;
+using LikeLiveFileUpload.Model;
 using MicroLecturerLive.ViewModel.Upload;
 
 namespace MicroLecturerLive.View.Upload

@@ -11,6 +11,7 @@ using MicroLecturerLive.Common;
 using MicroLecturerLive.IServices;
 using Common.ServiceLocator;
 using MicroLecturerLive.Models.LikeLiveUpload;
+using LikeLiveFileUpload.Model;
 using Common.Model.Login;
 
 namespace MicroLecturerLive.ViewModel.Upload

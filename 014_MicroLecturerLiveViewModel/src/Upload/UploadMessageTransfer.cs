@@ -13,6 +13,7 @@ using Common.ServiceLocator;
 using MicroLecturerLive.IServices;
 using NamedPipeWrapper;
 using MicroLecturerLive.Models.LikeLiveUpload;
+using LikeLiveFileUpload.Model;
 
 namespace MicroLecturerLive.ViewModel.Upload
 {
