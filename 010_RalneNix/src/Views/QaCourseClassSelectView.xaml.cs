@@ -3,9 +3,12 @@
  * and into the SaveFilePath of the QaCourseClassSelectViewModel in DataContext. The file-name box
  * rejects text containing path, wildcard or dot characters.
  */
+using Common.CustomControls.MultiComboBox;
 using DialogView;
+using RalneNix.Models;
 using RalneNix.ViewModels;
 using System;
+using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -20,6 +23,64 @@ namespace RalneNix.Views
         {
             InitializeComponent();
             RalneNixHelper.SetFunctionEntity(this);
+            DataContextChanged += (sender, e) =>
+            {
+                if (e.NewValue is QaCourseClassSelectViewModel vm)
+                {
+                    vm.SelectClasses.CollectionChanged += SelectClasses_CollectionChanged;
+                }
+            };
+        }
+
+        /// <summary>
+        /// 选中的章节交给视图模型
+        /// </summary>
+        private void TreeChapter_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            if (DataContext is QaCourseClassSelectViewModel vm && e.NewValue is Chapter chapter)
+            {
+                vm.SelectChapter = chapter;
+            }
+        }
+
+        /// <summary>
+        /// 列表中选中的班级交给视图模型
+        /// </summary>
+        private void LbClasses_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (!(DataContext is QaCourseClassSelectViewModel vm))
+            {
+                return;
+            }
+            foreach (MultiCbxBaseData item in e.RemovedItems)
+            {
+                vm.SelectClasses.Remove(item);
+            }
+            foreach (MultiCbxBaseData item in e.AddedItems)
+            {
+                if (!vm.SelectClasses.Contains(item))
+                {
+                    vm.SelectClasses.Add(item);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 视图模型选中的班级（默认或上次的）在列表中选中
+        /// </summary>
+        private void SelectClasses_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                LbClasses.SelectedItems.Clear();
+            }
+            foreach (var item in e.NewItems ?? new object[0])
+            {
+                if (!LbClasses.SelectedItems.Contains(item))
+                {
+                    LbClasses.SelectedItems.Add(item);
+                }
+            }
         }
 
         private void BtnSetPath_Click(object sender, RoutedEventArgs e)
