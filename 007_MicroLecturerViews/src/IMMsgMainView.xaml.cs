@@ -482,6 +482,10 @@ namespace MicroLecturer.Views
             taskbarIcon.ContextMenu = menu;
             itemOpen.Command = model.ShowWindowCommand;
             itemExit.Command = model.ExitApplicationCommand;
+
+            // H.NotifyIcon creates the tray icon only when the control is loaded into a tree; this
+            // one is never placed in one, so it is created here (without Efficiency Mode: the window shows).
+            taskbarIcon.ForceCreate(false);
         }
         /// <summary>
         /// 弹出未读会话提示框
