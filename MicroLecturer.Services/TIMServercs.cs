@@ -29,18 +29,25 @@ namespace MicroLecturer.Services
 
         public IMBase IMBase { get; }
 
-        public UserProfile CurrentUser { get; private set; }
+        private UserProfile _currentUser;
+
+        /// <summary>
+        /// 连接上登录用户的资料：程序多经 IMClient.Login 登录同一连接（不经 TimLoginAsync），所以按连接的登录用户读取
+        /// </summary>
+        public UserProfile CurrentUser
+        {
+            get
+            {
+                if (IMBase.IsLogin && _currentUser?.Identifier != IMBase.UserId)
+                {
+                    _currentUser = IMBase.GetUserProfile(new[] { IMBase.UserId }).Result?.FirstOrDefault();
+                }
+                return _currentUser;
+            }
+        }
 
         public bool TimInit(uint sdkAppId) => IMManager.Init(sdkAppId);
 
-        public async Task<CommResultInfo> TimLoginAsync(string uid, string sign)
-        {
-            var result = await IMBase.Login(uid, sign);
-            if (result.ErrCode == TIMErrCode.SUCC)
-            {
-                CurrentUser = (await IMBase.GetUserProfile(new[] { uid }))?.FirstOrDefault();
-            }
-            return result;
-        }
+        public Task<CommResultInfo> TimLoginAsync(string uid, string sign) => IMBase.Login(uid, sign);
     }
 }

@@ -1,10 +1,12 @@
 using System.Linq;
 using Autofac;
+using Common.IM;
 using Common.IM.IMApi;
 using Common.IM.IService;
 using Common.IM.TIMEntity.Message;
 using Common.IM.TIMEntity.Message.Elem;
 using Common.IM.TIMEnum;
+using MicroLecturer.IServices;
 using Xunit;
 
 namespace MicroLecturer.Tests
@@ -56,6 +58,20 @@ namespace MicroLecturer.Tests
                 Assert.Null(convs.GetConversation("WS_t1").LastMessage);
                 Assert.Null(convs.GetConversation("live1"));
                 Assert.Equal(1, convs.UnReadTotalCount);
+            }
+        }
+
+        [Fact]
+        public void Signing_in_through_the_client_gives_the_messenger_the_users_profile()
+        {
+            using (var host = new MessengerHost())
+            {
+                // The whiteboard signs in through IMClient.Login (IMFunctionManger.LoginIm), not TimLoginAsync.
+                IMManager.Init(MessengerHost.AppId);
+                Assert.True(host.Container.Resolve<IMClient>().Login("t1", "sig-t1").Result);
+
+                var user = host.Container.Resolve<ITIMServercs>().CurrentUser;
+                Assert.Equal(("t1", "王老师"), (user?.Identifier, user?.NickName));
             }
         }
 
