@@ -109,10 +109,23 @@ namespace ClassQaServer
                         task.Answers[user] = json["answers"].ToObject<List<string>>();
                         return null;
                     }
+                case "classqa/syn-start":
+                    {
+                        var json = JToken.Parse(body);
+                        // GetClassStudentCount posts the class ids alone and reads the number of their students.
+                        if (json is JArray classIds)
+                        {
+                            return Students(classIds.ToObject<List<string>>()).Count;
+                        }
+                        // SynStart: the partner teacher's classes join the published task, so their students answer it too.
+                        var task = Find((string)json["ClassQATaskId"]);
+                        task.ClassIds = task.ClassIds.Union(json["ClassIds"].ToObject<List<string>>()).ToList();
+                        return null;
+                    }
                 case "classqa/joiners":
                     if (path[2] == "in-answer-classqa-tasks")
                     {
-                        return _tasks.Where(t => !t.Ended && t.EndTime > DateTime.Now && Students(t).Contains(user) && !t.Answers.ContainsKey(user))
+                        return _tasks.Where(t => !t.Ended && t.EndTime > DateTime.Now && Students(t.ClassIds).Contains(user) && !t.Answers.ContainsKey(user))
                             .Select(t => new
                             {
                                 id = t.Id, classQATaskId = t.Id, creatUserName = t.Teacher, questionType = t.QuestionType, answerOptions = t.Options,
@@ -123,7 +136,7 @@ namespace ClassQaServer
                         var task = Find(path[2]);
                         bool isCommit = bool.Parse(path[3]);
                         int page = int.Parse(path[4]), size = int.Parse(path[5]);
-                        var names = Students(task).Where(s => task.Answers.ContainsKey(s) == isCommit).ToList();
+                        var names = Students(task.ClassIds).Where(s => task.Answers.ContainsKey(s) == isCommit).ToList();
                         return new
                         {
                             content = names.Skip(page * size).Take(size).Select(s => new { joinerName = s }).ToList(),
@@ -137,11 +150,11 @@ namespace ClassQaServer
 
         QaTask Find(string id) => _tasks.First(t => t.Id == id);
 
-        List<string> Students(QaTask task) => task.ClassIds.SelectMany(c => _classStudents.TryGetValue(c, out var s) ? s : new string[0]).Distinct().ToList();
+        List<string> Students(IEnumerable<string> classIds) => classIds.SelectMany(c => _classStudents.TryGetValue(c, out var s) ? s : new string[0]).Distinct().ToList();
 
         object Status(QaTask task)
         {
-            var students = Students(task);
+            var students = Students(task.ClassIds);
             int submitted = students.Count(task.Answers.ContainsKey);
             return new
             {

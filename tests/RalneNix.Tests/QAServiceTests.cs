@@ -42,6 +42,26 @@ namespace RalneNix.Tests
         }
 
         [Fact]
+        public async Task Sync_start_adds_the_partner_teachers_classes_to_the_task_and_counts_their_students()
+        {
+            using (var host = new QaTestHost())
+            {
+                var teacher = host.Service("teacher");
+                Assert.Equal(2, await teacher.GetClassStudentCount(new[] { "c1" }));
+                var published = await teacher.PublishQaTask(new QaTaskInfo
+                {
+                    ExpiredTime = 3, QuestionType = QuestionType.Judge, ClassIds = new List<string>(), AnswerOptions = new List<string> { "对", "错" }
+                });
+                Assert.Equal("0", published.NotSubmittedNum);
+
+                var partner = host.Service("partner");
+                Assert.True(await partner.SynStart(new QaTaskCourseInfo { ClassQATaskId = published.TaskId, CourseId = "v1", ClassIds = new List<string> { "c1" } }));
+                Assert.Equal("2", (await teacher.GetQaTaskByTaskId(published.TaskId)).NotSubmittedNum);
+                Assert.False(await partner.SynStart(new QaTaskCourseInfo { ClassQATaskId = "none", ClassIds = new List<string> { "c1" } }));
+            }
+        }
+
+        [Fact]
         public async Task A_late_answer_is_refused_with_the_server_message()
         {
             using (var host = new QaTestHost())
