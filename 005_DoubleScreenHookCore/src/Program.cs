@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Windows;
 using Autofac;
 using Autofac.Extras.CommonServiceLocator;
@@ -7,6 +8,8 @@ using DoubleScreenHookCore.Hooks;
 using DoubleScreenHookCore.Model;
 using DoubleScreenTransferModel;
 using Gma.System.MouseKeyHook;
+using Log.Common;
+using Log.Common.Log4Net;
 
 namespace DoubleScreenHookCore
 {
@@ -29,6 +32,7 @@ namespace DoubleScreenHookCore
         private static void Start(string[] args)
         {
             var builder = new ContainerBuilder();
+            builder.RegisterType<Log4NetLog>().As<ILog>().SingleInstance();
             builder.RegisterInstance(new ConfigInfo { ParentProcessId = int.Parse(args[0]) });
             builder.RegisterType<MessageTransfer>().AsSelf().As<IMessageTransfer>().SingleInstance();
             builder.RegisterInstance(Hook.GlobalEvents()).As<IMouseEvents>();
@@ -37,9 +41,21 @@ namespace DoubleScreenHookCore
             builder.RegisterType<TouchHook>().SingleInstance();
             var container = builder.Build();
             ServiceLocator.SetLocatorProvider(() => new AutofacServiceLocator(container));
+            var moveHook = container.Resolve<MoveHook>();
+            moveHook.MoveMouseToMainScreen += () => MoveMouseToMainScreen(moveHook.ChangePointMessageInfo.MainScreenArea);
             container.Resolve<MultiTouchHelper>();
             container.Resolve<TouchHook>();
             container.Resolve<MessageTransfer>().StartTransfer();
+        }
+
+        /// <summary>
+        /// 切换点位因主屏上的窗口结束时，光标不在主屏区域内就移到其中心
+        /// </summary>
+        private static void MoveMouseToMainScreen(Rectangle area)
+        {
+            var position = System.Windows.Forms.Cursor.Position;
+            if (!ChangePointHelper.PointInArea(position.X, position.Y, area, 0))
+                System.Windows.Forms.Cursor.Position = new System.Drawing.Point(area.X + area.Width / 2, area.Y + area.Height / 2);
         }
     }
 }
