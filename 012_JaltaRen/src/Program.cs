@@ -2,7 +2,11 @@ using System;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
+using Autofac;
+using Autofac.Extras.CommonServiceLocator;
+using CommonServiceLocator;
 using Log.Common;
+using Log.Common.Log4Net;
 
 namespace JaltaRen
 {
@@ -31,6 +35,10 @@ namespace JaltaRen
         [STAThread]
         public static void Main()
         {
+            var builder = new ContainerBuilder();
+            builder.RegisterType<Log4NetLog>().As<ILog>().SingleInstance();
+            var container = builder.Build();
+            ServiceLocator.SetLocatorProvider(() => new AutofacServiceLocator(container));
             using (var window = new CommandWindow())
             {
                 window.CreateHandle(new CreateParams { Caption = WindowTitle });
@@ -53,7 +61,8 @@ namespace JaltaRen
         public static bool HandleCommand(string command)
         {
             PPTController.check();
-            switch (command)
+            var args = command.Split('|');
+            switch (args[0])
             {
                 case "up":
                     PPTController.PPTPrePage();
@@ -69,6 +78,26 @@ namespace JaltaRen
                     return true;
                 case "stop":
                     PPTController.ClosePPT();
+                    return true;
+                case "savePPT":
+                    // savePPT|saveFolder|pictureFolder|count|fileName；保存成功后通知白板（saveok），失败只记日志
+                    try
+                    {
+                        LogHelper.Info("保存PPT文件：" + PPTFileSaver.SavePPT(args[1], args[2], int.Parse(args[3]), args[4]));
+                    }
+                    catch (Exception ex)
+                    {
+                        LogHelper.Error("保存PPT文件失败：" + command, ex);
+                        return true;
+                    }
+                    try
+                    {
+                        SendMessage("微讲师板书工具", "saveok");
+                    }
+                    catch (Exception ex)
+                    {
+                        LogHelper.Error("通知白板保存完成失败", ex);
+                    }
                     return true;
                 default:
                     LogHelper.Info("PPT控制器没有对应的操作：" + command);
