@@ -1,5 +1,7 @@
-// Stand-in for MediaInfoDotNet: the native MediaInfo reader can't be had here, so a file shows no video streams.
+// Stand-in for MediaInfoDotNet (wrapper of the native MediaInfo library, not served): the video streams' frame sizes are
+// read with TagLibSharp; a file it can't read shows no video stream.
 using System.Collections.Generic;
+using TagLib;
 
 namespace MediaInfoDotNet
 {
@@ -8,6 +10,23 @@ namespace MediaInfoDotNet
         public MediaFile(string filePath)
         {
             FilePath = filePath;
+            try
+            {
+                using (var file = File.Create(filePath))
+                {
+                    foreach (var codec in file.Properties.Codecs)
+                    {
+                        if (codec is IVideoCodec video)
+                            Video.Add(new VideoStream { width = video.VideoWidth, height = video.VideoHeight });
+                    }
+                }
+            }
+            catch (UnsupportedFormatException)
+            {
+            }
+            catch (CorruptFileException)
+            {
+            }
         }
 
         public string FilePath { get; }
