@@ -31,9 +31,9 @@ namespace Common.CommonLibrary.FunctionControl
         }
 
         /// <summary>
-        /// 加入功能实体；isNeedIM：该功能需要IM连接（由IM连接管理登录，登录失败则不加入）
+        /// 加入功能实体；isNeedIM：该功能需要IM连接（由IM连接管理登录，登录失败则不加入），窗口实体不需要
         /// </summary>
-        public async Task<bool> AddEntity(IFunctionEntity entity, bool isNeedIM = false)
+        public async Task<bool> AddEntity(IFunctionEntity entity, bool isNeedIM = true)
         {
             if (entity == null || _entities.Contains(entity)) return false;
             if (isNeedIM && !await _imManager.AddEntity(entity)) return false;
@@ -77,7 +77,7 @@ namespace Common.CommonLibrary.FunctionControl
         {
             _window = window;
             _beginClosing = beginClosing;
-            _manager.AddEntity(this);
+            _manager.AddEntity(this, false);
             window.Closed += (sender, args) => _manager.RemoveEntity(this);
         }
 
