@@ -1,7 +1,8 @@
 // Stand-in for the Tencent IM SDK client: init, login/logout, send to a group or an account, receive (the
 // login's inbox in TIMCloud is read every 100 ms), profiles, groups and their members. Messages are JSON
 // objects {ConvId, ConvType, Sender, ServerTime, SenderProfile, Elems:[{Type, ...}]}; the SDK fills the
-// sender fields and, for a group, hands a copy to every other member.
+// sender fields and, for a group, hands a copy to every other member. Joining, quitting and changing a group's
+// custom field send every member a group tip (Type "Group", TipType, OpUserInfo, GroupChangeInfos).
 using Newtonsoft.Json.Linq;
 using System;
 using System.Linq;
@@ -140,16 +141,10 @@ namespace ImSDK
             TIMCloud.SaveGroup(group);
             var changed = TIMCloud.GetProfile(LoginUser);
             changed["Role"] = me["MemberRole"];
-            var tips = new JObject
+            SendTips(group, new JObject
             {
-                ["ConvId"] = groupId, ["ConvType"] = ConvGroup, ["Sender"] = LoginUser, ["ServerTime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
-                ["Elems"] = new JArray(new JObject
-                {
-                    ["Type"] = "Group", ["TipType"] = join ? "Join" : "Quit", ["GroupId"] = groupId,
-                    ["MemberNum"] = members.Count, ["ChangedUserInfos"] = new JArray(changed),
-                }),
-            };
-            foreach (var m in members) TIMCloud.Deliver((string)m["Identifier"], tips);
+                ["TipType"] = join ? "Join" : "Quit", ["MemberNum"] = members.Count, ["ChangedUserInfos"] = new JArray(changed),
+            });
             return Succ;
         }
 
@@ -159,7 +154,25 @@ namespace ImSDK
             if (group == null) return ErrNoGroup;
             group["CustomInfos"][key] = value;
             TIMCloud.SaveGroup(group);
+            SendTips(group, new JObject
+            {
+                ["TipType"] = "ModifyGroupInfo", ["GroupChangeInfos"] = new JArray(new JObject { ["Flag"] = "Custom", ["Key"] = key, ["Value"] = value }),
+            });
             return Succ;
+        }
+
+        /// <summary>Group tip (the operator in OpUserInfo) to every member of the group as it now stands.</summary>
+        void SendTips(JObject group, JObject tip)
+        {
+            tip["Type"] = "Group";
+            tip["GroupId"] = group["GroupId"];
+            tip["OpUserInfo"] = LoginUser == null ? null : TIMCloud.GetProfile(LoginUser);
+            var tips = new JObject
+            {
+                ["ConvId"] = group["GroupId"], ["ConvType"] = ConvGroup, ["Sender"] = LoginUser, ["ServerTime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
+                ["Elems"] = new JArray(tip),
+            };
+            foreach (var m in group["Members"]) TIMCloud.Deliver((string)m["Identifier"], tips);
         }
 
         public void Dispose()
