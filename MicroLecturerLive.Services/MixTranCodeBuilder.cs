@@ -70,6 +70,8 @@ namespace MicroLecturerLive.Services
 
         public Task<bool> StopMixTranCode()
         {
+            // 没有房间（观众不混流）：没有要停止的
+            if (_roomId == null) return Task.FromResult(false);
             return Post("live/mix-transcode/stop", new { roomId = _roomId() });
         }
 

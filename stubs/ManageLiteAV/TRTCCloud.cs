@@ -1,5 +1,6 @@
 // Stand-in for ManageLiteAV's cloud engine, device lists and live player (a device and a renderer, not rebuilt):
-// keeps the state its callers set, lists no devices, answers success (0) and sends or shows nothing.
+// keeps the state its callers set, lists no devices and the desktop as its one capture source, raises the room and
+// screen-capture events that follow its calls, answers success (0) and sends or shows nothing.
 using System;
 using System.Collections.Generic;
 
@@ -17,8 +18,19 @@ namespace ManageLiteAV
     class DeviceCollection : ITRTCDeviceCollection
     {
         public uint getCount() => 0;
-        public string getDeviceName(uint index) => throw new ArgumentOutOfRangeException(nameof(index));
-        public string getDevicePID(uint index) => throw new ArgumentOutOfRangeException(nameof(index));
+        // no device at any index: an empty name and id, as for the current device
+        public string getDeviceName(uint index) => "";
+        public string getDevicePID(uint index) => "";
+    }
+
+    public interface ITRTCScreenCaptureSourceList { uint getCount(); TRTCScreenCaptureSourceInfo getSourceInfo(uint index); void release(); }
+
+    /// <summary>The capture sources: the desktop only.</summary>
+    class ScreenCaptureSourceList : ITRTCScreenCaptureSourceList
+    {
+        public uint getCount() => 1;
+        public TRTCScreenCaptureSourceInfo getSourceInfo(uint index) => new TRTCScreenCaptureSourceInfo { sourceName = "Desktop" };
+        public void release() { }
     }
 
     public class TRTCCloud
@@ -82,8 +94,20 @@ namespace ManageLiteAV
         public void stopAllRemoteView() { }
 
         public void selectScreenCaptureTarget(ref TRTCScreenCaptureSourceInfo source, ref RECT captureRect, ref TRTCScreenCaptureProperty property) { }
-        public void startScreenCapture(IntPtr rendHwnd, TRTCVideoStreamType type, TRTCVideoEncParam param) => ScreenCapture = true;
-        public void stopScreenCapture() => ScreenCapture = false;
+        public ITRTCScreenCaptureSourceList getScreenCaptureSources(ref SIZE thumbSize, ref SIZE iconSize) => new ScreenCaptureSourceList();
+
+        public void startScreenCapture(IntPtr rendHwnd, TRTCVideoStreamType type, TRTCVideoEncParam param)
+        {
+            ScreenCapture = true;
+            Raise(c => c.onScreenCaptureStarted());
+        }
+
+        public void stopScreenCapture()
+        {
+            if (!ScreenCapture) return;
+            ScreenCapture = false;
+            Raise(c => c.onScreenCaptureStoped(0));
+        }
         public void startSystemAudioLoopback(string path) { }
         public void stopSystemAudioLoopback() { }
         public void playBGM(string path) => BGM = path;

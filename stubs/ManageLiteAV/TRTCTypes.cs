@@ -38,6 +38,7 @@ namespace ManageLiteAV
     public struct TRTCScreenCaptureSourceInfo { public IntPtr sourceId; public string sourceName; }
     public struct TRTCScreenCaptureProperty { public bool enableHighLight; }
     public struct RECT { public int left; public int top; public int right; public int bottom; }
+    public struct SIZE { public int cx; public int cy; }
     public struct TRTCStatistics { public uint rtt; }
     public struct TRTCSpeedTestResult { public string ip; public TRTCQuality quality; }
 
@@ -47,6 +48,8 @@ namespace ManageLiteAV
     {
         void onEnterRoom(int result);
         void onExitRoom(int reason);
+        void onScreenCaptureStarted();
+        void onScreenCaptureStoped(int reason);
     }
     public interface ITXLivePlayerListener { void onEventCallback(int eventId, Dictionary<string, string> paramsDic, IntPtr pUserData); }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Windows;
 using System.Windows.Input;
 using Common.IM.TIMEntity.Message;
 using GalaSoft.MvvmLight;
@@ -41,8 +42,12 @@ namespace MicroLecturerLive.ViewModel.LiveUser
         public void AddMessage(Message message)
         {
             if (message == null || message.ConvId != ConvId) return;
-            Messages.Add(message);
-            if (_isCalcMessageCount) SetUnreadCount(UnreadCount + 1);
+            // IM 回调线程收到：绑定的列表在界面线程修改
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                Messages.Add(message);
+                if (_isCalcMessageCount) SetUnreadCount(UnreadCount + 1);
+            });
         }
 
         /// <summary>
