@@ -4,21 +4,52 @@ using System.Windows.Input;
 using Common.Mvvm;
 using Common.Mvvm.Model;
 using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.Messaging;
 using MicroLecturerLive.Models;
 using MicroLecturerLive.Models.Enums;
 
 namespace MicroLecturerLive.ViewModel
 {
     /// <summary>
-    /// 直播间操作栏：屏幕分享、摄像头、麦克风、音乐与问答的状态；操作以 LiveDealStatus 通知直播间与界面
+    /// 直播间操作栏：屏幕分享、摄像头、麦克风、音乐与问答的状态；摄像头、麦克风与屏幕分享交给直播间，操作以 LiveDealStatus 通知界面
     /// </summary>
     public class LiveClassDealVModel : VModelBase
     {
         public LiveClassDealVModel()
         {
             StartAskAndAnswerICommand = new RelayCommand(() => LiveDealStatus?.Invoke(this, LiveDealType.Askanswer));
-            StartCameraShareICommand = new RelayCommand(() => LiveDealStatus?.Invoke(this, LiveDealType.Camerashare));
-            StartScrShareICommand = new RelayCommand(() => LiveDealStatus?.Invoke(this, LiveDealType.Scrshare));
+            StartCameraShareICommand = new RelayCommand(() =>
+            {
+                DealDevice(!Camerashare);
+                LiveDealStatus?.Invoke(this, LiveDealType.Camerashare);
+            });
+            StartMicShareICommand = new RelayCommand(() =>
+            {
+                DealDevice(null, !Micshare);
+                LiveDealStatus?.Invoke(this, LiveDealType.Micshare);
+            });
+            StartScrShareICommand = new RelayCommand(ScrShare);
+        }
+
+        /// <summary>
+        /// 屏幕分享：分享中则结束；否则选择分享源后交给直播间开始（直播间未开始，如他人在分享，则不算分享中）
+        /// </summary>
+        private void ScrShare()
+        {
+            if (Scrshare)
+            {
+                StopScrShareCommand();
+            }
+            else
+            {
+                var select = new SelectScreenCaptureVModel();
+                Messenger.Default.Send(select, MessengerWindowEnums.ScreenCapture_Window);
+                if (select.SelectedInfo == null) return;
+                var isOtherSharing = IsAvailableScreenCapture;
+                StartScreenCaptureAction?.Invoke(true, select.SelectedInfo);
+                Scrshare = !isOtherSharing && IsAvailableScreenCapture;
+            }
+            LiveDealStatus?.Invoke(this, LiveDealType.Scrshare);
         }
 
         public LiveViewModel LiveViewModel { get; set; }
@@ -39,6 +70,7 @@ namespace MicroLecturerLive.ViewModel
         public ICommand MouseLeaveICommand { get; set; }
         public ICommand StartAskAndAnswerICommand { get; set; }
         public ICommand StartCameraShareICommand { get; set; }
+        public ICommand StartMicShareICommand { get; set; }
         public ICommand StartScrShareICommand { get; set; }
 
         private bool _scrshare, _micshare, _camerashare, _musicshare, _playmusic, _playsystem, _expandmain, _isHasQaMsg,
