@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Threading.Tasks;
+using Common.CommonLibrary.FunctionControl;
 using Common.IM;
 using Common.IM.Enums;
 using Common.IM.IMApi;
 using Common.IM.TIMEntity.Message.Elem;
+using Common.IM.TIMEnum;
 using Common.Model.Login;
 using MicroLecturerLive.Models.Enums;
 using MicroLecturerLive.Models.Live;
@@ -15,8 +18,8 @@ namespace MicroLecturerLive.ViewModel.Tests
 {
     /// <summary>
     /// The presenter's speak-management actions as the live room sends them over the IM group (the IM SDK stand-in's cloud),
-    /// and the hand-raise switch kept in the group's custom fields. (The receiving side runs through LiveViewModel and
-    /// LiveUserItem, whose WPF fields Mono can't load.)
+    /// the hand-raise switch kept in the group's custom fields and the group tips members get, and the room's IM sign-in.
+    /// (The receiving side runs through LiveViewModel and LiveUserItem, whose WPF fields Mono can't load.)
     /// </summary>
     public class SpeakManageTests
     {
@@ -25,6 +28,7 @@ namespace MicroLecturerLive.ViewModel.Tests
         readonly string _teacherId = "t" + Guid.NewGuid().ToString("N"), _studentId = "s" + Guid.NewGuid().ToString("N");
         readonly LiveUserControlModel _presenter;
         readonly BlockingCollection<(string from, LiveDataInfo data)> _studentReceived = new BlockingCollection<(string, LiveDataInfo)>();
+        readonly BlockingCollection<GroupTipsElem> _studentTips = new BlockingCollection<GroupTipsElem>();
 
         static SpeakManageTests()
         {
@@ -45,6 +49,7 @@ namespace MicroLecturerLive.ViewModel.Tests
             };
             var student = new IMClient(new IMBase());
             student.Login(_studentId, "sig").Wait();
+            student.GroupTipsEvent += _studentTips.Add;
             student.ReceiveMessage += msg =>
             {
                 foreach (var elem in msg.Elems.OfType<CustomElem>())
@@ -91,6 +96,44 @@ namespace MicroLecturerLive.ViewModel.Tests
 
             Assert.NotNull(forbidden);
             Assert.NotEqual(forbidden, allowed);
+        }
+
+        class Room : IFunctionEntity { public void CloseEntity() { } }
+
+        [Fact]
+        public async Task The_room_registering_itself_signs_IM_in_so_it_can_join_its_group()
+        {
+            var client = new IMClient(new IMBase());
+            var im = new IMConnectEntityManager();
+            im.LoginIM += () => client.Login("v" + Guid.NewGuid().ToString("N"), "sig");
+
+            // as LiveViewModel.LoadLiveInfo and QaStatusViewModel.LoadedAsync add themselves
+            Assert.True(await new FunctionEntityManager(im).AddEntity(new Room()));
+
+            Assert.True(client.IsLogin);
+            Assert.True(await client.GroupJoin(_groupId));
+        }
+
+        [Fact]
+        public void Members_get_the_join_quit_and_custom_field_tips_in_the_shape_the_room_reads()
+        {
+            var viewerId = "v" + Guid.NewGuid().ToString("N");
+            var viewer = new IMClient(new IMBase());
+            viewer.Login(viewerId, "sig").Wait();
+            viewer.GroupJoin(_groupId).Wait();
+            viewer.GroupQuit(_groupId).Wait();
+            _presenter.SetAllowApplySpeakStatus(false).Wait();
+
+            var tips = Enumerable.Range(0, 3).Select(_ =>
+            {
+                Assert.True(_studentTips.TryTake(out var tip, TimeSpan.FromSeconds(5)), "no group tip reached the student");
+                return tip;
+            }).ToDictionary(tip => tip.TipType);
+            Assert.Equal(viewerId, tips[TIMGroupTipType.Join].OpUserInfo.Identifier);
+            Assert.Equal(viewerId, tips[TIMGroupTipType.Quit].OpUserInfo.Identifier);
+            var change = Assert.Single(tips[TIMGroupTipType.ModifyGroupInfo].GroupChangeInfos);
+            Assert.Equal((TIMGroupTipGroupChangeFlag.Custom, "HandReqStatus"), (change.Flag, change.Key));
+            Assert.False(LiveUserExtensions.GetIsAllowApplySpeak(change.Value));
         }
     }
 }
