@@ -16,9 +16,14 @@ namespace Common.Model.PluginsModel.MobileControl
         void Stop();
 
         /// <summary>
-        /// 显示连接状态的窗口（Window），并向手机端发起连接；窗口以object传入，插件在没有WPF的地方也能加载
+        /// 显示插件的连接状态窗口（属于传入的窗口 statusView），并向手机端发起连接；窗口以object传入，插件在没有WPF的地方也能加载
         /// </summary>
         void ShowMobileControlConnectStatus(object statusView, MobileControlStatusFrom from);
+
+        /// <summary>
+        /// 已连接的手机变化时通知（当前已连接的手机平台名，没有时为空数组）
+        /// </summary>
+        event Action<string[]> PhoneLinkChanged;
 
         /// <summary>
         /// PPT状态变化时推送给手机端
