@@ -80,18 +80,19 @@ namespace MelteLio.Tests
         }
 
         [Fact]
-        public void HeadImageDownloadNeedsAnAttachment()
+        public void HeadImageIsKeptOrNullWithoutThrowing()
         {
             var image = new byte[] { 1, 2, 3 };
             using (var server = new LoopbackServer(r => r.Url.AbsolutePath == "/head.png"
-                ? (200, image, new Dictionary<string, string> { { "Content-Disposition", "attachment; filename=head.png" } })
+                ? (200, image, null)
                 : (404, Encoding.UTF8.GetBytes("{\"msg\":\"not found\"}"), null)))
             {
-                var path = Path.Combine(_dir, "u1", "hand.png");
-                Assert.True(WebRequestHelper.DownloadFile(server.Address + "/head.png", path).Result);
+                Constant.designInkPath = _dir;
+                var path = new UserLoginServer().SetImg(server.Address + "/head.png").Result;
+                Assert.StartsWith(_dir, path);
                 Assert.Equal(image, File.ReadAllBytes(path));
 
-                Assert.ThrowsAny<Exception>(() => WebRequestHelper.DownloadFile(server.Address + "/none.png", Path.Combine(_dir, "none.png")).GetAwaiter().GetResult());
+                Assert.Null(new UserLoginServer().SetImg(server.Address + "/none.png").Result);
             }
         }
     }

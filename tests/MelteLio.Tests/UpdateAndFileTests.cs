@@ -33,6 +33,22 @@ namespace MelteLio.Tests
         }
 
         [Fact]
+        public void SettingsShowTheVersionTheUpdaterKeeps()
+        {
+            var updateDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Update");
+            Directory.CreateDirectory(updateDir);
+            File.WriteAllText(Path.Combine(updateDir, "UpdateConfig.ini"), "[PreUpdateInfo]\r\nShowVersion=2104151230\r\n");
+            try
+            {
+                Assert.Equal("2104151230", UpdateConfigInfo.GetShowVersion());
+            }
+            finally
+            {
+                Directory.Delete(updateDir, true);
+            }
+        }
+
+        [Fact]
         public void FileKindsAndSizesForTheCloudDisk()
         {
             Assert.Equal(FileType.img, FileHelper.GetFileType(@"D:\a\Photo.JPG"));

@@ -52,7 +52,7 @@ namespace SolreVia.Common
         /// </summary>
         public static string GetShowVersion()
         {
-            return OperateIniFile.ReadIniData("PreUpdateInfo", "ShowVersion", "", Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "UpdateConfig.ini"));
+            return OperateIniFile.ReadIniData("PreUpdateInfo", "ShowVersion", "", Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Update", "UpdateConfig.ini"));
         }
     }
 }

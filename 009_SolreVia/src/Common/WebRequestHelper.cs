@@ -287,10 +287,6 @@ namespace SolreVia.Common
                 return null;
             }
         }
-        public static Task<bool> DownloadFile(string url, string fileName, Action<long> downloadProgress = null)
-        {
-            return DownloadFileAsync(url, fileName, 0L, downloadProgress);
-        }
         public static async Task<bool> DownloadFileAsync(string url, string fileName, long startDownloadIndex = 0L, Action<long> downloadProgress = null, Func<bool> cancelFunc = null)
         {
             HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(url, UriKind.RelativeOrAbsolute));

@@ -2489,7 +2489,7 @@ namespace SolreVia.Server
                   try
                   {
                       string postJson = SerializeHelper.JsonSerialize<CloudDiskFile>(model);
-                      HttpWebRequest httpWebRequest = (HttpWebRequest)HttpWebRequest.Create("https://api.clouddisk.example/third/cloudDisk/save");
+                      HttpWebRequest httpWebRequest = (HttpWebRequest)HttpWebRequest.Create(Constant.RedirectUrl + "/third/cloudDisk/save");
                       httpWebRequest.Method = "POST";
                       httpWebRequest.Timeout = 30000;
                       httpWebRequest.ContentType = "application/json;charset=UTF-8";

@@ -189,7 +189,7 @@ namespace SolreVia.Server
             }
 
             var path = Path.Combine(Constant.designInkPath, Guid.NewGuid().ToString(), "hand.png");
-            if (await WebRequestHelper.DownloadFile(picUrl, path))
+            if (await global::Common.ServiceWeb.WebRequestHelper.DownloadFile(picUrl, path))
             {
                 return path;
             }
