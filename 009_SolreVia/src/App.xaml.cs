@@ -60,6 +60,10 @@ namespace SolreVia
             var config = AutofacLocator.Current.Resolve<IConfigService>().GetConfig();
             Constant.H5Url = config.H5Url;
             Constant.RedirectUrl = ConfigurationManager.AppSettings["RedirectUrl"];
+            Common.BaiduOCR.APIKey = ConfigurationManager.AppSettings["BaiduOCRAPIKey"];
+            Common.BaiduOCR.SecretKey = ConfigurationManager.AppSettings["BaiduOCRSecretKey"];
+            Common.SpeechModel.DefaultAPIKey = ConfigurationManager.AppSettings["SpeechAPIKey"];
+            Common.SpeechModel.DefaultAPISecretKey = ConfigurationManager.AppSettings["SpeechAPISecretKey"];
             Constant.recordAudioPath = Path.Combine(Path.GetDirectoryName(Constant.iniFile), "RecordAudio");
             Directory.CreateDirectory(Path.GetDirectoryName(Constant.iniFile));
             Constant.UsbDeviceNotifier = DeviceNotifier.OpenDeviceNotifier();

@@ -459,6 +459,8 @@ namespace SolreVia
             }
             Canvas.SetLeft(this.DragThumb, Constant.DragThumbLeft);
             Canvas.SetTop(this.DragThumb, Constant.DragThumbTop);
+            Canvas.SetLeft(this.sysSetButton, Constant.DragThumbLeft + 45);
+            Canvas.SetTop(this.sysSetButton, Constant.DragThumbTop + 45);
             LogHelper.Info($"浮动按钮位置：{Constant.DragThumbTop.ToString()},{Constant.DragThumbLeft.ToString()}");
             Canvas.SetLeft(this.TsShortcut, Constant.DragThumbLeft);
             Canvas.SetTop(this.TsShortcut, Constant.DragThumbTop - this.TsShortcut.ActualHeight - 8);

@@ -29,7 +29,11 @@ namespace SolreVia
             InitializeComponent();
         }
 
-        public void SetPenStatus() => ink.EditingMode = InkCanvasEditingMode.Ink;
+        public void SetPenStatus()
+        {
+            ink.DefaultDrawingAttributes = new DrawingAttributes { Width = Constant.pencilLine, Height = Constant.pencilLine, Color = Constant.pencilColor, StylusTip = StylusTip.Ellipse, FitToCurve = true };
+            ink.EditingMode = InkCanvasEditingMode.Ink;
+        }
 
         public void SetEraserStatus()
         {

@@ -35,6 +35,12 @@ namespace SolreVia.Views
             Browser.DragHandler = new ForbidDragHandler();
             Browser.WpfKeyboardHandler = new CefSharp.Wpf.Experimental.WpfImeKeyboardHandler(Browser);
             new CefVirtualKeyboardHelper(Browser).Start();
+            // 视图模型取得地址后交给浏览器
+            DataContextChanged += (sender, e) =>
+            {
+                if (e.NewValue is DrarerenClassRoomViewModel model)
+                    model.PropertyChanged += (o, args) => { if (args.PropertyName == nameof(model.Url)) ChangeUrl(model.Url); };
+            };
         }
 
         public void InitDragModel(DragWindowViewModel dragModel, bool isCloseHint = false)
