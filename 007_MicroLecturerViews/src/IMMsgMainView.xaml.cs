@@ -461,6 +461,13 @@ namespace MicroLecturer.Views
             {
                 Source = model
             });
+            // TrayToolTipOpen (the unread pop-up) is raised only for an icon with a TrayToolTip: it shows the same text.
+            var toolTipText = new TextBlock();
+            toolTipText.SetBinding(TextBlock.TextProperty, new Binding("CurrentUser")
+            {
+                Source = model
+            });
+            taskbarIcon.TrayToolTip = new Border { Background = System.Windows.Media.Brushes.White, Padding = new Thickness(6, 3, 6, 3), Child = toolTipText };
 
             taskbarIcon.LeftClickCommand = model.LeftClickCommand;
             taskbarIcon.DoubleClickCommand = model.DoubleClickCommand;

@@ -5,6 +5,7 @@ using Common.Mvvm;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using MicroLecturer.Model;
+using MicroLecturer.Model.Common.Enum;
 using MicroLecturer.Model.Notify;
 using MicroLecturer.ViewModel.UserControlViewModel;
 using System.Linq;
@@ -113,9 +114,17 @@ namespace MicroLecturer.ViewModel
             }
         }
 
+        /// <summary>客户端模式退出程序；web 模式（板书内）只关闭聊呗，同注销</summary>
         void ExitApplication()
         {
-            Application.Current.Shutdown();
+            if (CommonDataHelper.IMUseType == IMUseType.Web)
+            {
+                Messenger.Default.Send<object>("exitapp", MessengTokenOfUI.ExitMain);
+                return;
+            }
+            Shutdown();
         }
+
+        static void Shutdown() => Application.Current.Shutdown();
     }
 }
