@@ -7,6 +7,8 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using MicroLecturerLive.Models;
 using MicroLecturerLive.Models.Enums;
+using RalneNix;
+using RalneNix.ViewModels;
 
 namespace MicroLecturerLive.ViewModel
 {
@@ -17,7 +19,11 @@ namespace MicroLecturerLive.ViewModel
     {
         public LiveClassDealVModel()
         {
-            StartAskAndAnswerICommand = new RelayCommand(() => LiveDealStatus?.Invoke(this, LiveDealType.Askanswer));
+            StartAskAndAnswerICommand = new RelayCommand(() =>
+            {
+                OpenQa(LiveViewModel?.QaModel);
+                LiveDealStatus?.Invoke(this, LiveDealType.Askanswer);
+            });
             StartCameraShareICommand = new RelayCommand(() =>
             {
                 DealDevice(!Camerashare);
@@ -52,6 +58,18 @@ namespace MicroLecturerLive.ViewModel
             LiveDealStatus?.Invoke(this, LiveDealType.Scrshare);
         }
 
+        /// <summary>
+        /// 直播的课堂问答：主讲人发起（或查看进行中的），观众作答
+        /// </summary>
+        private void OpenQa(QaAnswerModel qa)
+        {
+            if (qa == null) return;
+            if (qa.IsPresenter)
+                RalneNixHelper.OpenQaByTeacherAsync(qa.Soursetype, null, !qa.IsPresenter, qa.GroupId, qa.LiveId, CourseDesignCoureId, CourseDesignChapterId);
+            else
+                RalneNixHelper.ShowQaAnswerViewDialog(qa);
+        }
+
         public LiveViewModel LiveViewModel { get; set; }
         public IViewCloseModel CloseModel { get; set; } = new DefaultCloseModel();
 
@@ -64,10 +82,12 @@ namespace MicroLecturerLive.ViewModel
         /// <summary>开始（true，带分享源）或结束屏幕分享</summary>
         public Action<bool, ScreenCaptureInfo> StartScreenCaptureAction { get; set; }
 
-        public ICommand StopLiveICommand { get; set; }
-        public ICommand ExpandAndCollapICommand { get; set; }
-        public ICommand MouseEnterICommand { get; set; }
-        public ICommand MouseLeaveICommand { get; set; }
+        // 直播间加载后由 LiveViewModel 赋值
+        private ICommand _stopLiveICommand, _expandAndCollapICommand, _mouseEnterICommand, _mouseLeaveICommand;
+        public ICommand StopLiveICommand { get => _stopLiveICommand; set => Set(ref _stopLiveICommand, value); }
+        public ICommand ExpandAndCollapICommand { get => _expandAndCollapICommand; set => Set(ref _expandAndCollapICommand, value); }
+        public ICommand MouseEnterICommand { get => _mouseEnterICommand; set => Set(ref _mouseEnterICommand, value); }
+        public ICommand MouseLeaveICommand { get => _mouseLeaveICommand; set => Set(ref _mouseLeaveICommand, value); }
         public ICommand StartAskAndAnswerICommand { get; set; }
         public ICommand StartCameraShareICommand { get; set; }
         public ICommand StartMicShareICommand { get; set; }
