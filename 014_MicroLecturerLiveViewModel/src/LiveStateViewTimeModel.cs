@@ -244,6 +244,7 @@ namespace MicroLecturerLive.ViewModel
         public void SetStartLive()
         {
             LiveStatusEnum = LiveStatusEnum.LIVING;
+            Isshowstart = false;
             SetLiveStatus();
             if (StopVModel == null)
                 StopVModel = new LiveStateViewStopModel();
