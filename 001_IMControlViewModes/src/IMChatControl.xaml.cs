@@ -17,7 +17,6 @@ namespace IMControl
     public partial class IMChatControl : UserControl
     {
         readonly ImageSendProcess imageSendProcess;
-        IMUIInputMsgType inputMessageType;
 
         /// <summary>点击发送</summary>
         public event RoutedEventHandler OnSendClicked;
@@ -43,18 +42,22 @@ namespace IMControl
             set => SetValue(ViewItemSourceProperty, value);
         }
 
+        public static readonly DependencyProperty InputMessageTypeProperty = DependencyProperty.Register(
+            "InputMessageType", typeof(IMUIInputMsgType), typeof(IMChatControl),
+            new PropertyMetadata(IMUIInputMsgType.Normal, (d, e) => ((IMChatControl)d).inputPanel.IsEnabled = (IMUIInputMsgType)e.NewValue == IMUIInputMsgType.Normal));
+
+        /// <summary>输入限制：非 Normal 时不能输入</summary>
         public IMUIInputMsgType InputMessageType
         {
-            get => inputMessageType;
-            set
-            {
-                inputMessageType = value;
-                inputPanel.IsEnabled = value == IMUIInputMsgType.Normal;
-            }
+            get => (IMUIInputMsgType)GetValue(InputMessageTypeProperty);
+            set => SetValue(InputMessageTypeProperty, value);
         }
 
         /// <summary>输入框中的文字</summary>
         public string InputText => new TextRange(inputBox.Document.ContentStart, inputBox.Document.ContentEnd).Text.Trim();
+
+        /// <summary>清空输入框</summary>
+        public void ClearInput() => inputBox.Document.Blocks.Clear();
 
         private void SendButton_Click(object sender, RoutedEventArgs e)
         {

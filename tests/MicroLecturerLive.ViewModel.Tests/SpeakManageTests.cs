@@ -18,7 +18,8 @@ namespace MicroLecturerLive.ViewModel.Tests
 {
     /// <summary>
     /// The presenter's speak-management actions as the live room sends them over the IM group (the IM SDK stand-in's cloud),
-    /// the hand-raise switch kept in the group's custom fields and the group tips members get, and the room's IM sign-in.
+    /// the hand-raise switch kept in the group's custom fields and the group tips members get, the room's IM sign-in and
+    /// its chat's sending.
     /// (The receiving side runs through LiveViewModel and LiveUserItem, whose WPF fields Mono can't load.)
     /// </summary>
     public class SpeakManageTests
@@ -26,9 +27,11 @@ namespace MicroLecturerLive.ViewModel.Tests
         readonly string _groupId = "live" + Guid.NewGuid().ToString("N");
         // each test's own users: the stand-in hands a user's messages to whichever client of that user polls first
         readonly string _teacherId = "t" + Guid.NewGuid().ToString("N"), _studentId = "s" + Guid.NewGuid().ToString("N");
+        readonly IMClient _teacher;
         readonly LiveUserControlModel _presenter;
         readonly BlockingCollection<(string from, LiveDataInfo data)> _studentReceived = new BlockingCollection<(string, LiveDataInfo)>();
         readonly BlockingCollection<GroupTipsElem> _studentTips = new BlockingCollection<GroupTipsElem>();
+        readonly BlockingCollection<(string from, string text)> _studentTexts = new BlockingCollection<(string, string)>();
 
         static SpeakManageTests()
         {
@@ -41,9 +44,9 @@ namespace MicroLecturerLive.ViewModel.Tests
             ImSDK.TIMCloud.SetProfile(_teacherId, "老师", null);
             ImSDK.TIMCloud.SetProfile(_studentId, "学生", null);
             ImSDK.TIMCloud.CreateGroup(_groupId, "直播", null, new[] { (_teacherId, 2, (string)null), (_studentId, 0, (string)null) });
-            var teacher = new IMClient(new IMBase());
-            teacher.Login(_teacherId, "sig").Wait();
-            _presenter = new LiveUserControlModel(null, teacher, new LoginInfo { LoginJson = "{\"userInfo\":{\"imId\":\"" + _teacherId + "\"}}" }, null, new LiveIMChatUIViewModel())
+            _teacher = new IMClient(new IMBase());
+            _teacher.Login(_teacherId, "sig").Wait();
+            _presenter = new LiveUserControlModel(null, _teacher, new LoginInfo { LoginJson = "{\"userInfo\":{\"imId\":\"" + _teacherId + "\"}}" }, null, new LiveIMChatUIViewModel(_teacher))
             {
                 LiveInfo = new LiveInfo { Id = "L1", GroupId = _groupId }
             };
@@ -52,6 +55,8 @@ namespace MicroLecturerLive.ViewModel.Tests
             student.GroupTipsEvent += _studentTips.Add;
             student.ReceiveMessage += msg =>
             {
+                foreach (var text in msg.Elems.OfType<TextElem>())
+                    if (msg.ConvId == _groupId) _studentTexts.Add((msg.Sender, text.Content));
                 foreach (var elem in msg.Elems.OfType<CustomElem>())
                 {
                     var data = elem.GetData();
@@ -96,6 +101,21 @@ namespace MicroLecturerLive.ViewModel.Tests
 
             Assert.NotNull(forbidden);
             Assert.NotEqual(forbidden, allowed);
+        }
+
+        [Fact]
+        public async Task Chat_text_goes_to_the_live_group_and_shows_in_the_senders_chat()
+        {
+            // as the room sets the chat's conversation (LiveViewModel.LoadLiveInfo) and its send button sends the input
+            var chat = new LiveIMChatUIViewModel(_teacher);
+            chat.SetCurrentConv(_groupId);
+
+            Assert.True(await chat.SendText("大家好"));
+
+            Assert.True(_studentTexts.TryTake(out var received, TimeSpan.FromSeconds(5)), "the text didn't reach the student");
+            Assert.Equal((_teacherId, "大家好"), received);
+            var shown = Assert.Single(chat.Messages);
+            Assert.Equal((true, "大家好"), (shown.IsFromSelf, ((TextElem)shown.Elems[0]).Content));
         }
 
         class Room : IFunctionEntity { public void CloseEntity() { } }

@@ -1,19 +1,29 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
+using Common.IM;
 using Common.IM.TIMEntity.Message;
+using Common.IM.TIMEntity.Message.Elem;
+using Common.IM.TIMEnum;
 using GalaSoft.MvvmLight;
 using IMControl;
 
 namespace MicroLecturerLive.ViewModel.LiveUser
 {
     /// <summary>
-    /// 直播间聊天：当前群的消息；计数时累计未读数并回调 UpdateUnReadcount
+    /// 直播间聊天：当前群的消息与发送；计数时累计未读数并回调 UpdateUnReadcount
     /// </summary>
     public class LiveIMChatUIViewModel : ViewModelBase
     {
+        private readonly IMClient _imClient;
         private bool _isCalcMessageCount;
+
+        public LiveIMChatUIViewModel(IMClient imClient)
+        {
+            _imClient = imClient;
+        }
 
         public string ConvId { get; private set; }
 
@@ -48,6 +58,25 @@ namespace MicroLecturerLive.ViewModel.LiveUser
                 Messages.Add(message);
                 if (_isCalcMessageCount) SetUnreadCount(UnreadCount + 1);
             });
+        }
+
+        /// <summary>
+        /// 向当前群发送文字，发送成功后显示
+        /// </summary>
+        public async Task<bool> SendText(string text)
+        {
+            if (string.IsNullOrEmpty(text)) return false;
+            var message = new Message
+            {
+                ConvId = ConvId,
+                ConvType = TIMConvType.Group,
+                Elems = new Elem[] { new TextElem { Content = text } },
+            };
+            if (!await _imClient.SendMessage(message)) return false;
+            message.Sender = _imClient.GetUserId();
+            message.IsFromSelf = true;
+            Messages.Add(message);
+            return true;
         }
 
         /// <summary>
