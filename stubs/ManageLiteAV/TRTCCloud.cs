@@ -1,8 +1,10 @@
 // Stand-in for ManageLiteAV's cloud engine, device lists and live player (a device and a renderer, not rebuilt):
 // keeps the state its callers set, lists no devices and the desktop as its one capture source, raises the room and
-// screen-capture events that follow its calls, answers success (0) and sends or shows nothing.
+// screen-capture events that follow its calls (the room's once the call has returned), answers success (0) and sends
+// or shows nothing.
 using System;
 using System.Collections.Generic;
+using System.Threading;
 
 namespace ManageLiteAV
 {
@@ -53,14 +55,22 @@ namespace ManageLiteAV
         public void enterRoom(ref TRTCParams param, TRTCAppScene scene)
         {
             Room = param;
-            Raise(c => c.onEnterRoom(0));
+            RaiseLater(c => c.onEnterRoom(0));
         }
 
         public void exitRoom()
         {
             Room = null;
             LocalAudio = LocalPreview = ScreenCapture = false;
-            Raise(c => c.onExitRoom(0));
+            RaiseLater(c => c.onExitRoom(0));
+        }
+
+        /// <summary>Raises after the call has returned: on the caller's (UI) thread where it has one, else on the pool.</summary>
+        void RaiseLater(Action<ITRTCCloudCallback> call)
+        {
+            var context = SynchronizationContext.Current;
+            if (context != null) context.Post(_ => Raise(call), null);
+            else ThreadPool.QueueUserWorkItem(_ => Raise(call));
         }
 
         void Raise(Action<ITRTCCloudCallback> call)
