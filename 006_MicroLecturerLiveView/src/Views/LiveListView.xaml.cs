@@ -45,6 +45,7 @@ namespace MicroLecturerLive.View.Views
 
         public void Init(bool isLive)
         {
+            _isLive = isLive;
             // The route is appended to the configured H5 base URL: isLive true gives base +
             // "/#/live", false gives base + "/#/class".
             var url = _configService.GetConfig().H5Url + (isLive ? "/#/live" : "/#/class");
