@@ -676,7 +676,7 @@ namespace MicroLecturerLive.ViewModel.LiveUser
             }
 
             var platformType = await _liveService.GetUserPlatformType(LiveUserModel.LiveInfo.GroupId, item.GetIMId());
-            if (platformType != null && platformType is not (
+            if (platformType != null && platformType is (
                     PlatformType.MINIPROGRAM or
                     PlatformType.WEB or
                     PlatformType.WEB_MOBILE))
