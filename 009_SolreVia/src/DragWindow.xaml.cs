@@ -279,8 +279,9 @@ namespace SolreVia
                 switch (openType)
                 {
                     case OpenWindowType.OpenEvaluate:
+                    case OpenWindowType.Native:
                         OpenWindowData openWindowData = openParam.Data.JsonDeserializeObjectFromObject<OpenWindowData>();
-                        if (openWindowData.Key == OpenWindowDataKey.EvaluateLive)
+                        if (openWindowData.Key == OpenWindowDataKey.EvaluateLive || openWindowData.Key == OpenWindowDataKey.LiveEnter)
                         {
                             LiveSdkHelper.OpenLiveView(null, true, null, null, null, null,
                                 openWindowData.LiveId, openWindowData.CourseId, openWindowData.ChapterId);

@@ -89,5 +89,8 @@ namespace CommonLibrary.CefSharp.Model
         ClassEnterLive,
         ClassAuditView,
         EvaluateLive,
+        /// <summary>课程设计转发页面的进入直播（type 为 native）</summary>
+        [EnumMember(Value = "live-enter")]
+        LiveEnter,
     }
 }

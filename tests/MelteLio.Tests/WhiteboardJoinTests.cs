@@ -10,7 +10,7 @@ namespace MelteLio.Tests
 {
     /// <summary>
     /// The whiteboard joined to the programs around it: the updater's close request, course design's forwarded
-    /// quiz/homework requests.
+    /// quiz/homework requests and live entry.
     /// (The phone-control plug-in's MEF import can't run under Mono: the catalog scan loads its WPF-typed fields.)
     /// </summary>
     public class WhiteboardJoinTests
@@ -44,6 +44,20 @@ namespace MelteLio.Tests
 
             Assert.Equal(expected, read.Type);
             Assert.Equal(("c1", "ch1", "第一章"), (course.courseId, course.chapterId, course.chapterName));
+        }
+
+        [Fact]
+        public void Course_design_forwards_the_pages_live_entry_to_the_whiteboards_live_branch()
+        {
+            var page = "{\"type\":\"native\",\"data\":{\"key\":\"live-enter\",\"liveId\":\"l1\",\"courseId\":\"c1\",\"chapterId\":\"ch1\"}}";
+            // 019's OpenWindow forwards the live entry; DragWindow.DealCourseDesignSendMessage opens the live for this type and key
+            var forwarded = page.JsonFromString<CourseDesign.BoundObject.AbstractBoundObject.OpenWindowParam>().JsonToString();
+
+            var read = forwarded.JsonDeserializeObject<OpenWindowParam>();
+            var data = read.Data.JsonDeserializeObjectFromObject<OpenWindowData>();
+
+            Assert.Equal((OpenWindowType.Native, OpenWindowDataKey.LiveEnter), (read.Type, data.Key));
+            Assert.Equal(("l1", "c1", "ch1"), (data.LiveId, data.CourseId, data.ChapterId));
         }
     }
 }
