@@ -79,6 +79,7 @@ namespace SolreVia
 
                 UserCursorCanSetCheck();
                 MoveAndStartDoubleScreenHookCore();
+                StartPPTControl();
 
                 //检测是否需要传输文件
                 SetupUploadTool();
@@ -596,6 +597,25 @@ namespace SolreVia
                 LogHelper.Error("拷贝屏幕偏移程序失败", err);
             }
             #endregion
+        }
+
+        /// <summary>
+        /// 启动PPT控制器（程序目录下的JaltaRen.exe），它的窗口已在时不启动
+        /// </summary>
+        private static void StartPPTControl()
+        {
+            try
+            {
+                var pptControlPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "JaltaRen.exe");
+                if (SendMsgToPPTControlServer.FindWindow(null, "微讲师PPT控制器") == IntPtr.Zero && File.Exists(pptControlPath))
+                {
+                    ApplicationHelper.StartApp(pptControlPath, "");
+                }
+            }
+            catch (Exception err)
+            {
+                LogHelper.Error("启动PPT控制器失败", err);
+            }
         }
 
         /// <summary>
