@@ -26,11 +26,11 @@ namespace CommonLibrary.CefSharp
         }
 
         /// <summary>
-        /// 控件所在的窗口
+        /// 控件所在的窗口（在控件的线程上读取，页面的调用不在该线程）
         /// </summary>
         protected Window GetWindow()
         {
-            return Window.GetWindow(h5Control);
+            return h5Control.Dispatcher.Invoke(() => Window.GetWindow(h5Control));
         }
     }
 }
