@@ -762,6 +762,7 @@ namespace RalneNix {
             viewModel.IsForSave = true;
             viewModel.SaveType = RalneNix.Enums.SaveType.UploadToCloud;
             viewModel.IsShowClassSelect = false;
+            viewModel.IsShowCheckForOpenCourse = true;
             viewModel.IsOpenAndDownd = true;
             viewModel.SaveWhiteBoardAction = localSaveAction;
             viewModel.UploadWhiteBoardAction = uploadAction;
