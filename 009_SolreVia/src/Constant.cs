@@ -39,7 +39,7 @@ namespace SolreVia
         public static bool hasBordUsb;
         public static LibUsbDotNet.DeviceNotify.IDeviceNotifier UsbDeviceNotifier; // USB 插拔通知（App 启动时打开）
         public static bool hasYNSerialPort;
-        public static bool IsHardware;
+        public static bool IsHardware => hasDogUsb || hasBordUsb || hasYNSerialPort; // 加密狗、板卡或讲台硬件之一在
         public static bool dllLoadSuccess;
         public static string sdkVersionStr;
         public static string YNSerialPortNum = "";
