@@ -176,6 +176,7 @@ namespace Update.Tests
                     Assert.Equal(new[] { UnzipType.DeleteDir, UnzipType.MoveFile, UnzipType.MoveFile, UnzipType.ChangeVersion, UnzipType.StartProgram },
                         peer.Requests.Select(r => r.Type).ToArray());
                     Assert.True(closed);
+                    Assert.True(vm.Closing());// the window's Closing lets the close it asked for through
                     for (var i = 0; i < 50 && !File.Exists(marker); i++)
                         await Task.Delay(100);
                     Assert.True(File.Exists(marker));

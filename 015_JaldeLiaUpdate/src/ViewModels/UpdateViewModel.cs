@@ -39,6 +39,7 @@ namespace JaldeLia.Update.ViewModels
         private Model.UpdateStep _updateStep;
 
         private string _tordenexWebsite;
+        private bool _isCloseRequested;
 
         public CloseModel CloseModel { get; } = new CloseModel();
 
@@ -52,6 +53,7 @@ namespace JaldeLia.Update.ViewModels
             _unzipClient = unzipClient;
             _updateConfigInfo = configService.Get();
             _uploadError.InitUrl(_updateConfigInfo);
+            CloseModel.CloseRequest += () => _isCloseRequested = true;
         }
 
         /// <summary>
@@ -162,7 +164,7 @@ namespace JaldeLia.Update.ViewModels
 
         public bool Closing()
         {
-            return UpdateStep != UpdateStep.UnZipFile;
+            return UpdateStep != UpdateStep.UnZipFile || _isCloseRequested; // 自己要求的关闭（安装完成）不拦截
         }
 
         public void Loaded()
