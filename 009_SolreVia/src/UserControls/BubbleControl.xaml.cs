@@ -55,7 +55,7 @@ namespace SolreVia.UserControls
         private void ChangeCursorStatus()
         {
             _sbShow?.Stop();
-            _sbShow?.Begin();
+            _sbShow?.Begin(this);
         }
 
         #endregion
