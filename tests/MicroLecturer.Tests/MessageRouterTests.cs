@@ -27,8 +27,10 @@ namespace MicroLecturer.Tests
                 Assert.True(student.SendMessage(Text("course1", "老师好")).Result);
 
                 var convs = main.MessageConvListViewModel;
-                MessengerHost.WaitFor(() => convs.GetConversation("course1")?.LastMessage == "老师好");
+                // the unread count is the last step of taking a message in (after its text)
+                MessengerHost.WaitFor(() => convs.GetConversation("course1")?.UnReadCount == 1);
                 var conv = convs.Conversations.First();
+                Assert.Equal("老师好", conv.LastMessage);
                 Assert.Equal("course1", conv.ID);
                 Assert.Equal("语文", conv.Name);
                 Assert.Equal(1, conv.UnReadCount);
@@ -54,7 +56,8 @@ namespace MicroLecturer.Tests
                 Assert.True(student.SendMessage(Text("course1", "last")).Result);
 
                 var convs = main.MessageConvListViewModel;
-                MessengerHost.WaitFor(() => convs.GetConversation("course1")?.LastMessage == "last");
+                MessengerHost.WaitFor(() => convs.GetConversation("course1")?.UnReadCount == 1);
+                Assert.Equal("last", convs.GetConversation("course1").LastMessage);
                 Assert.Null(convs.GetConversation("WS_t1").LastMessage);
                 Assert.Null(convs.GetConversation("live1"));
                 Assert.Equal(1, convs.UnReadTotalCount);
