@@ -65,6 +65,7 @@ namespace MicroLecturer.ViewModel
 
             {
 
+                mutex.Close();
                 mutex = new System.Threading.Mutex();
 
 
