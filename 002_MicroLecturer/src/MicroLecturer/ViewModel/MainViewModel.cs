@@ -687,6 +687,12 @@ namespace MicroLecturer.ViewModel
         {
             //清空消息
             Messenger.Default.Unregister(this);
+            if (_iIMServercs != null && _iIMServercs.IMBase != null)
+            {
+                _iIMServercs.IMBase.ReceiveMessage -= IMBase_ReceiveMessage;
+                _iIMServercs.IMBase.NetworkStatusChanged -= IMBase_NetworkStatusChanged;
+                _iIMServercs.IMBase.ConvEvent -= IMBase_ConvChanged;
+            }
             this.groupModel.UnregisterMessenger();
             this.sysMessageModel.UnregisterMessenger();
             this.convModel.UnregisterMessenger();
