@@ -575,7 +575,7 @@ namespace MicroLecturer.ViewModel
 
 
 
-            if (convitem.ID != SelectedConvInfo?.Id)
+            if (convitem.ID != SelectedConvInfo?.Id || membersData.Count == 0)
 
             {
 
@@ -731,7 +731,7 @@ namespace MicroLecturer.ViewModel
 
                     var da = await IMConnection.GroupGetMemberInfoList(convid);
 
-                    if (da.ret)
+                    if (da.ret && convid == conversationItem?.ID)
 
                     {
 
@@ -741,7 +741,7 @@ namespace MicroLecturer.ViewModel
 
                     }
 
-                });
+                }).Unwrap().ContinueWith(t => ComLogHelper.Error("#267#", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
 
             }
 
@@ -1015,7 +1015,7 @@ namespace MicroLecturer.ViewModel
 
                 {
 
-                    tempvo = membersData.FirstOrDefault(p => p.ID == item.To_Account);
+                    tempvo = Application.Current.Dispatcher.Invoke(() => membersData.FirstOrDefault(p => p.ID == item.To_Account));
 
 
 
