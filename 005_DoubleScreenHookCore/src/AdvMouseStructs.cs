@@ -97,9 +97,9 @@ namespace DoubleScreenHookCore
     {
         [FieldOffset(0)]
         public PointerInputType InputType;
-        [FieldOffset(sizeof(uint))]
+        [FieldOffset(sizeof(ulong))]
         public PointerTouchInfo TouchInfo;
-        [FieldOffset(sizeof(uint))]
+        [FieldOffset(sizeof(ulong))]
         public PointerPenInfo PenInfo;
     }
 
