@@ -23,17 +23,26 @@ namespace DoubleScreenHookCore.Hooks
         }
 
         object _lockObj = new object();
+        private bool _pendingRegister;
         /// <summary>
         /// A register request goes to the current form and an unregister is skipped if no form
         /// exists.
         /// </summary>
         private void MoveHookOnMoveEvent(bool isRegister) {
+            Form1 form;
+            lock (_lockObj) {
+                form = _touchForm;
+                if (form == null) {
+                    _pendingRegister = isRegister;
+                    return;
+                }
+            }
 
             if (isRegister) {
-                _touchForm.Register();
+                form.Register();
                 return;
             }
-            _touchForm?.UnRegister();
+            form.UnRegister();
         }
 
         
@@ -55,6 +64,12 @@ namespace DoubleScreenHookCore.Hooks
             System.Windows.Application.Current.Dispatcher.Invoke(() => {
                 _touchForm = new Form1(_moveHook);
                 _touchForm.Show();
+                lock (_lockObj) {
+                    if (_pendingRegister) {
+                        _pendingRegister = false;
+                        _touchForm.Register();
+                    }
+                }
             });
         }
     }
