@@ -152,9 +152,9 @@ namespace MicroLecturerLive.View.BoundObjects
             // Reads type, file and fileName from the options; only the type "base64" is acted on,
             // and any other type does nothing.
             var jsonObj = JObject.Parse(options);
-            var type = jsonObj.GetValue("type").ToString();
-            var file = jsonObj.GetValue("file").ToString();
-            var fileName = jsonObj.GetValue("fileName").ToString();
+            var type = jsonObj.GetValue("type")?.ToString();
+            var file = jsonObj.GetValue("file")?.ToString();
+            var fileName = jsonObj.GetValue("fileName")?.ToString();
 
             if (type == "base64")
             {
@@ -172,8 +172,11 @@ namespace MicroLecturerLive.View.BoundObjects
                 };
                 // Builds the dialog filter from the name's extension, e.g. "photo.png" gives "png"
                 // and the filter "png文件|*.png".
-                var ext = Path.GetExtension(fileName).Substring(1);
-                sfd.Filter = ext + "文件|*." + ext;
+                var ext = Path.GetExtension(fileName)?.TrimStart('.');
+                if (!ext.IsNullOrEmpty())
+                {
+                    sfd.Filter = ext + "文件|*." + ext;
+                }
 
                 // The dialog is owned by the hosting window; a cancelled dialog returns null and
                 // nothing is written.
@@ -208,10 +211,8 @@ namespace MicroLecturerLive.View.BoundObjects
 
         private Image ConvertFomBase64(string base64Str)
         {
-            using (MemoryStream stream = new MemoryStream(Convert.FromBase64String(GetValidBase64Str(base64Str))))
-            {
-                return Bitmap.FromStream(stream);
-            }
+            // The image reads from its stream for as long as it lives, so the stream is left open.
+            return Bitmap.FromStream(new MemoryStream(Convert.FromBase64String(GetValidBase64Str(base64Str))));
         }
 
         /// <summary>
