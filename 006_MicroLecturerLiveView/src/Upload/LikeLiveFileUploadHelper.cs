@@ -39,7 +39,7 @@ namespace MicroLecturerLive.View.Upload
                 // ten-minute expiry finds nothing and is ignored.
                 if (_dict.TryRemove(param.Seq, out var callback))
                 {
-                    callback.ExecuteAsync(param.NotifyStr);
+                    callback.ExecuteAsync(param.NotifyStr).ContinueWith(t => callback.Dispose());
                 }
             }
             else
@@ -68,7 +68,7 @@ namespace MicroLecturerLive.View.Upload
                 // a reply does not keep its callback forever.
                 JobManager.AddJob(() =>
                     {
-                        _dict.TryRemove(seq, out _);
+                        if (_dict.TryRemove(seq, out var expired)) expired.Dispose();
                     },
                     s => { s.ToRunOnceIn(10).Minutes(); });
             }
