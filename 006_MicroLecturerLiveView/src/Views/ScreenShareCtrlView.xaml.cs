@@ -88,7 +88,6 @@ namespace MicroLecturerLive.View.Views
         protected override void OnSourceInitialized(EventArgs e)
         {
             base.OnSourceInitialized(e);
-            win_SourceInitialized(this, e);
         }
 
         private void win_SourceInitialized(object sender, EventArgs e)
@@ -180,6 +179,7 @@ namespace MicroLecturerLive.View.Views
                     // delay sets it true again, which tells older events still waiting that they
                     // were overtaken.
                     isChangePos = false;
+                    int layoutTicket = ++changePosTicket;
 
                     // Mode to apply after the delay. OpenAllChatRoomMessage and EndShareScreen
                     // reapply the mode read here, even if it changed during the wait.
@@ -221,7 +221,7 @@ namespace MicroLecturerLive.View.Views
                     if (sleepvalue != -1)
                     {
                         await Task.Delay(sleepvalue);
-                        if (isChangePos)
+                        if (isChangePos || layoutTicket != changePosTicket)
                         {
                             return;
                         }
@@ -245,7 +245,8 @@ namespace MicroLecturerLive.View.Views
 
                                 // Strict comparisons, so a cursor exactly on an edge counts as
                                 // outside.
-                                bool isinl = Left < pt.X && Left + this.Width > pt.X && Top < pt.Y && Top + this.Height > pt.Y;
+                                Point p = TransformCursor(pt);
+                                bool isinl = Left < p.X && Left + this.Width > p.X && Top < p.Y && Top + this.Height > p.Y;
 
                                 if (!isinl)
                                 {
@@ -261,7 +262,8 @@ namespace MicroLecturerLive.View.Views
                                 POINT pt = new POINT();
                                 GetCursorPos(out pt);
 
-                                bool isinl = Left < pt.X && Left + this.Width > pt.X && Top < pt.Y && Top + this.Height > pt.Y;
+                                Point p = TransformCursor(pt);
+                                bool isinl = Left < p.X && Left + this.Width > p.X && Top < p.Y && Top + this.Height > p.Y;
                                 if (isinl)
                                 {
                                     obj.Livescrctrltype = LiveScrCtrlType.Normal;
@@ -441,6 +443,25 @@ namespace MicroLecturerLive.View.Views
         /// their delay are dropped.
         /// </summary>
         bool isChangePos { get; set; }
+
+        /// <summary>
+        /// Incremented by each layout event; only the newest one may apply its mode after its delay.
+        /// </summary>
+        int changePosTicket { get; set; }
+
+        /// <summary>
+        /// Converts a cursor position from device pixels to device-independent units.
+        /// </summary>
+        private Point TransformCursor(POINT pt)
+        {
+            Point p = new Point(pt.X, pt.Y);
+            PresentationSource source = PresentationSource.FromVisual(this);
+            if (source != null && source.CompositionTarget != null)
+            {
+                p = source.CompositionTarget.TransformFromDevice.Transform(p);
+            }
+            return p;
+        }
 
         /// <summary>
         /// Leaves handled false and returns zero, so the default window procedure still processes
