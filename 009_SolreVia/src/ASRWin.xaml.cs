@@ -59,7 +59,7 @@ namespace SolreVia
                 {
                     var newItem = new ComboBoxItem();
                     string deviceName = WaveIn.GetCapabilities(i).ProductName;
-                    string deviceNameNew = devicesFrName.Find(t => t.Contains(deviceName));
+                    string deviceNameNew = devicesFrName.Find(t => t.Contains(deviceName)) ?? deviceName;
                     newItem.Content = deviceNameNew;
                     newItem.Tag = deviceNameNew;  //设备名称
                     combobox.Items.Add(newItem);
@@ -311,6 +311,11 @@ namespace SolreVia
             }
             catch (Exception )
             {
+                if (writer != null)
+                {
+                    writer.Dispose();
+                    writer = null;
+                }
                 DialogHelper.ShowDialog("声音录制出现异常，请检查声音输入设备是否可用");
                 BtnAudioRecord.Visibility = Visibility.Visible;
                 BtnStop.Visibility = Visibility.Collapsed;
@@ -408,6 +413,15 @@ namespace SolreVia
         {
             try
             {
+                var stoppedSource = sender as WaveIn;
+                if (stoppedSource != null)
+                {
+                    stoppedSource.Dispose();
+                }
+                if (sender != waveSource)
+                {
+                    return;
+                }
                 if (waveSource != null)
                 {
                     waveSource = null;
