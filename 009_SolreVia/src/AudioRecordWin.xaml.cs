@@ -99,7 +99,7 @@ namespace SolreVia
                 {
                     ComboBoxItem cb = new ComboBoxItem();
                     string deviceName = WaveIn.GetCapabilities(i).ProductName.ToString();
-                    string tag = list.Find(x => x.Contains(deviceName));
+                    string tag = list.Find(x => x.Contains(deviceName)) ?? deviceName;
                     cb.Content = tag;
                     cb.Tag = tag;
                     combobox.Items.Add(cb);
@@ -325,6 +325,11 @@ namespace SolreVia
             }
             catch (Exception e)
             {
+                if (writer != null)
+                {
+                    writer.Dispose();
+                    writer = null;
+                }
                 DialogHelper.ShowDialog("声音录制出现异常，请检查声音输入设备是否可用", "提示", true, false, "确定", "取消");
                 BtnAudioRecord.Visibility = System.Windows.Visibility.Visible;
                 BtnStop.Visibility = System.Windows.Visibility.Collapsed;
@@ -344,9 +349,11 @@ namespace SolreVia
                 BtnStop.Visibility = System.Windows.Visibility.Collapsed;
                 combobox.IsEnabled = true;
                 labRecordTime.Content = "(一次录制最长时间为5分钟)";
-                waveSource.StopRecording();
-                if (waveSource != null)
+                var source = waveSource;
+                if (source != null)
                 {
+                    source.StopRecording();
+                    source.Dispose();
                     waveSource = null;
                 }
                 if (writer != null)
@@ -438,6 +445,7 @@ namespace SolreVia
             {
                 if (waveSource != null)
                 {
+                    waveSource.Dispose();
                     waveSource = null;
                 }
                 combobox.IsEnabled = true;
