@@ -40,7 +40,8 @@ namespace SolreVia.Common.DoubleScreen
             {
                 await StartMessageTransfer();
                 var sendStr = JsonConvert.SerializeObject(info);
-                _pipeClient.PushMessage(sendStr);
+                var client = Volatile.Read(ref _pipeClient);
+                client?.PushMessage(sendStr);
             }
             catch (Exception e)
             {
@@ -123,8 +124,8 @@ namespace SolreVia.Common.DoubleScreen
 
         private void PipeClientOnError(Exception exception)
         {
-            _pipeClient.Stop();
-            _pipeClient = null;
+            var client = Interlocked.Exchange(ref _pipeClient, null);
+            client?.Stop();
         }
 
         private void PipeClientOnServerMessage(NamedPipeWrapper.NamedPipeConnection<string, string> connection, string message)
@@ -135,7 +136,7 @@ namespace SolreVia.Common.DoubleScreen
 
         private void PipeClientOnDisconnected(NamedPipeWrapper.NamedPipeConnection<string, string> connection)
         {
-            _pipeClient = null;
+            Interlocked.Exchange(ref _pipeClient, null);
         }
 
         private static String GetTransferKey(int id)
