@@ -299,8 +299,14 @@ namespace SolreVia.Common
 
         public static bool FilesAreEqual_Hash(FileInfo first, FileInfo second)
         {
-            byte[] firstHash = MD5.Create().ComputeHash(first.OpenRead());
-            byte[] secondHash = MD5.Create().ComputeHash(second.OpenRead());
+            byte[] firstHash, secondHash;
+            using (MD5 md5 = MD5.Create())
+            using (FileStream fs1 = first.OpenRead())
+            using (FileStream fs2 = second.OpenRead())
+            {
+                firstHash = md5.ComputeHash(fs1);
+                secondHash = md5.ComputeHash(fs2);
+            }
 
             for (int i = 0; i < firstHash.Length; i++)
             {
