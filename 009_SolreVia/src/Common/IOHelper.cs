@@ -36,6 +36,13 @@ namespace SolreVia.Common
             //处理空格
             path = path.Trim();
 
+            //网络共享路径
+            if (path.StartsWith(new string(Path.DirectorySeparatorChar, 2)))
+            {
+                Directory.CreateDirectory(path);
+                return;
+            }
+
             string[] paths = path.Split(Path.DirectorySeparatorChar);
             string currentPath = string.Empty;
 
