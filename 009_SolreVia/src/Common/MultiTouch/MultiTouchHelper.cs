@@ -51,6 +51,7 @@ namespace SolreVia.Common.MultiTouch
         {
             foreach (var touchInfo in _list)
             {
+                touchInfo.WindowRect = null;
                 if (GetPointInWindow(touchInfo, info.MoveWindowInfo.FingerPoint))
                 {
                     touchInfo.View.Dispatcher.Invoke(() =>
@@ -111,6 +112,7 @@ namespace SolreVia.Common.MultiTouch
         {
             foreach (var touchInfo in _list)
             {
+                touchInfo.WindowRect = null;
                 var isInWindow = GetPointInWindow(touchInfo, points);
                 if (isInWindow == false || touchInfo.GetStatus() != CursorStatus.Pen)
                     continue;
@@ -242,7 +244,7 @@ namespace SolreVia.Common.MultiTouch
             var size = GetEraserSize(rects);
             var brTurActualWidth = brTouchEraser.ActualWidth;
             var brTurActualHeight = brTouchEraser.ActualHeight;
-            if (double.IsNaN(brTurActualWidth) || double.IsNaN(brTurActualHeight) || size.Width < brTurActualWidth * 0.8 || size.Width > brTurActualHeight * 1.2)
+            if (double.IsNaN(brTurActualWidth) || double.IsNaN(brTurActualHeight) || size.Width < brTurActualWidth * 0.8 || size.Width > brTurActualWidth * 1.2)
             {
                 brTouchEraser.Width = brTurActualWidth = size.Width;
                 brTouchEraser.Height = brTurActualHeight = size.Height;
