@@ -92,7 +92,7 @@ namespace SolreVia.Common
             {
                 return url;
             }
-            var parStr = string.Join("&", pars.Cast<DictionaryEntry>().Select(keyPair => string.Format("{0}={1}", keyPair.Key, keyPair.Value)));
+            var parStr = string.Join("&", pars.Cast<DictionaryEntry>().Select(keyPair => string.Format("{0}={1}", HttpUtility.UrlEncode(Convert.ToString(keyPair.Key)), HttpUtility.UrlEncode(Convert.ToString(keyPair.Value)))));
             var key = url.Contains("?") ? "&" : "?";
             var postUrl = url + key + parStr;
             return postUrl;
@@ -179,7 +179,7 @@ namespace SolreVia.Common
                         break;
                 }
                 using (stream)
-                using (var streamReader = new StreamReader(responseStream, Encoding.GetEncoding(httpResponse.CharacterSet)))
+                using (var streamReader = new StreamReader(responseStream, string.IsNullOrEmpty(httpResponse.CharacterSet) || httpResponse.ContentType.IndexOf("charset", StringComparison.OrdinalIgnoreCase) < 0 ? Encoding.UTF8 : Encoding.GetEncoding(httpResponse.CharacterSet)))
                 {
                     return await streamReader.ReadToEndAsync();
                 }
@@ -340,10 +340,12 @@ namespace SolreVia.Common
                 if (stream.CanSeek) stream.Seek(startDownloadIndex, SeekOrigin.Begin);//从指定位置开始读取
                 byte[] bufferBytes = new byte[10240];//每次读取大小
                 int readCount = 0;//实际读取的大小
-                long downloadSize = startDownloadIndex;//已下载的数据大小
+                long downloadSize = stream.CanSeek ? startDownloadIndex : 0L;//已下载的数据大小
                 downloadProgress?.Invoke(downloadSize);
                 using (FileStream fs = new FileStream(fileName, FileMode.OpenOrCreate, FileAccess.Write))
                 {
+                    fs.SetLength(downloadSize);
+                    fs.Position = downloadSize;
                     while ((readCount = await stream.ReadAsync(bufferBytes, 0, bufferBytes.Length)) > 0)
                     {
                         await fs.WriteAsync(bufferBytes, 0, readCount);
@@ -372,7 +374,7 @@ namespace SolreVia.Common
 
         public static string HttpRequest(string url, string data, string method = "PUT", string contentType = "application/json", Encoding encoding = null)
         {
-            byte[] bytes = Encoding.GetEncoding("UTF-8").GetBytes(data);
+            byte[] bytes = data == null ? null : Encoding.GetEncoding("UTF-8").GetBytes(data);
             if (encoding == null)
             {
                 encoding = Encoding.UTF8;
@@ -409,7 +411,7 @@ namespace SolreVia.Common
                     Stream stream = httpResponse.GetResponseStream();
                     var data1 = ReadFully(stream);
                     stream.Close();
-                    result = Encoding.UTF8.GetString(data1);
+                    result = encoding.GetString(data1);
                 }
             }
             catch (Exception)
