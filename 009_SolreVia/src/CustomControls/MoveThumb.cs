@@ -153,25 +153,25 @@ namespace SolreVia.CustomControls
                             // The new left is the current InkCanvas.Left plus the rotated change,
                             // e.g. 100 + 10 = 110. This value and the matching top are what
                             // M_ItemMove reports.
-                            double newMoveLeft = InkCanvas.GetLeft(designerItem) + wdPoint.X;
+                            double newMoveLeft = InkCanvas.GetLeft(designer) + wdPoint.X;
                             double newMoveLeftRight = newMoveLeft + designer.Width;
                             bool bResult = false;
                             if (newMoveLeft >= 0 && newMoveLeftRight <= designerCanvasWidthMax || bResult == false)
                             {
-                                InkCanvas.SetLeft(designerItem, newMoveLeft);
+                                InkCanvas.SetLeft(designer, newMoveLeft);
                             }
-                            double newMoveTop = InkCanvas.GetTop(designerItem) + wdPoint.Y;
+                            double newMoveTop = InkCanvas.GetTop(designer) + wdPoint.Y;
                             double newMoveTopBottom = newMoveTop + designer.Height;
                             bool bV = false;
                             if (newMoveTop >= 0 && newMoveTopBottom <= designerCanvasHeightMax || bV == false)
                             {
-                                InkCanvas.SetTop(designerItem, newMoveTop);
+                                InkCanvas.SetTop(designer, newMoveTop);
                             }
                             if (designerCanvas.M_ItemMove != null)
                             {
                                 // Listeners receive the ID, the type code and the new left and
                                 // top.
-                                designerCanvas.M_ItemMove(designerItem.ID, (int)ElementTypeInfo.Annexed, newMoveLeft, newMoveTop);
+                                designerCanvas.M_ItemMove(designer.ID, (int)ElementTypeInfo.Annexed, newMoveLeft, newMoveTop);
                             }
                         }
                         // The canvas is re-measured so its extent follows the moved item. Setting
@@ -202,31 +202,31 @@ namespace SolreVia.CustomControls
 
                             #region 横向偏移
 
-                            double newMoveLefts = InkCanvas.GetLeft(videoItem) + wdPoints.X;
+                            double newMoveLefts = InkCanvas.GetLeft(videoMove) + wdPoints.X;
                             double newMoveLeftRight = newMoveLefts + videoMove.Width;
                             bool bResult = false;
                             if (newMoveLefts >= 0 && newMoveLeftRight <= designerCanvasWidthMax || bResult == false)
                             {
-                                InkCanvas.SetLeft(videoItem, InkCanvas.GetLeft(videoItem) + wdPoints.X);
+                                InkCanvas.SetLeft(videoMove, newMoveLefts);
                             }
 
                             #endregion
 
                             #region 纵向偏移
 
-                            double newMoveTops = InkCanvas.GetTop(videoItem) + wdPoints.Y;
+                            double newMoveTops = InkCanvas.GetTop(videoMove) + wdPoints.Y;
                             double newMoveTopBottom = newMoveTops + videoMove.Height;
                             bool bV = false;
                             if (newMoveTops >= 0 && newMoveTopBottom <= designerCanvasHeightMax || bV == false)
                             {
-                                InkCanvas.SetTop(videoItem, InkCanvas.GetTop(videoItem) + wdPoints.Y);
+                                InkCanvas.SetTop(videoMove, newMoveTops);
                             }
 
                             #endregion
 
                             if (designerCanvas.M_ItemMove != null)
                             {
-                                designerCanvas.M_ItemMove(videoItem.ID.ToString(), (int)ElementTypeInfo.Video, newMoveLefts, newMoveTops);
+                                designerCanvas.M_ItemMove(videoMove.ID.ToString(), (int)ElementTypeInfo.Video, newMoveLefts, newMoveTops);
                             }
                         }
                         designerCanvas.InvalidateMeasure();
@@ -255,31 +255,31 @@ namespace SolreVia.CustomControls
 
                             #region 横向偏移
 
-                            double newMoveLeftss = InkCanvas.GetLeft(textItem) + wpPoints.X;
+                            double newMoveLeftss = InkCanvas.GetLeft(textMove) + wpPoints.X;
                             double newMoveLeftRight = newMoveLeftss + textMove.Width;
                             bool bResult = false;
                             if (newMoveLeftss >= 0 && newMoveLeftRight <= designerCanvasWidthMax || bResult == false)
                             {
-                                InkCanvas.SetLeft(textItem, InkCanvas.GetLeft(textItem) + wpPoints.X);
+                                InkCanvas.SetLeft(textMove, newMoveLeftss);
                             }
 
                             #endregion
 
                             #region 纵向偏移
 
-                            double newMoveTopsy = InkCanvas.GetTop(textItem) + wpPoints.Y;
+                            double newMoveTopsy = InkCanvas.GetTop(textMove) + wpPoints.Y;
                             double newMoveTopBottom = newMoveTopsy + textMove.Height;
                             bool bV = false;
                             if (newMoveTopsy >= 0 && newMoveTopBottom <= designerCanvasHeightMax || bV == false)
                             {
-                                InkCanvas.SetTop(textItem, InkCanvas.GetTop(textItem) + wpPoints.Y);
+                                InkCanvas.SetTop(textMove, newMoveTopsy);
                             }
 
                             #endregion
 
                             if (designerCanvas.M_ItemMove != null)
                             {
-                                designerCanvas.M_ItemMove(textItem.ID.ToString(), (int)ElementTypeInfo.Text, newMoveLeftss, newMoveTopsy);
+                                designerCanvas.M_ItemMove(textMove.ID.ToString(), (int)ElementTypeInfo.Text, newMoveLeftss, newMoveTopsy);
                             }
                         }
                         designerCanvas.InvalidateMeasure();
