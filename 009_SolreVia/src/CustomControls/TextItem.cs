@@ -410,6 +410,7 @@ namespace SolreVia.CustomControls
                 //获取文本框
                 ContentPresenter contentPresenter = Template.FindName("PART_ContentPresenter", this) as ContentPresenter;
                 frontthumb = Template.FindName("PART_FrontMoveThumb", this) as MoveThumb;
+                frontthumb.MouseDoubleClick -= frontthumb_MouseDoubleClick;
                 frontthumb.MouseDoubleClick += frontthumb_MouseDoubleClick;
                 MoveThumb backThumb = Template.FindName("PART_BackGroundMoveThumb", this) as MoveThumb;
 
@@ -435,6 +436,7 @@ namespace SolreVia.CustomControls
                 btnDelete = Template.FindName("btnDelete", this) as Button;
                 if (btnDelete != null)
                 {
+                    btnDelete.Click -= new RoutedEventHandler(btnDelete_Click);
                     btnDelete.Click += new RoutedEventHandler(btnDelete_Click);
                 }
             }
@@ -497,6 +499,7 @@ namespace SolreVia.CustomControls
             try
             {
                 textBoxItem = contentVisual as RichTextBox;
+                textBoxItem.TextChanged -= new TextChangedEventHandler(textBoxItem_TextChanged);
                 textBoxItem.TextChanged += new TextChangedEventHandler(textBoxItem_TextChanged);
                 if (textBoxItem != null)
                 {
