@@ -301,6 +301,7 @@ namespace SolreVia.CustomControls {
         private void DesignerItem_Loaded(object sender, RoutedEventArgs e) {
             try {
                 if (this.Template != null) {
+                    this.Loaded -= new RoutedEventHandler(this.DesignerItem_Loaded);
                     ContentPresenter contentPresenter =
                         this.Template.FindName("PART_ContentPresenter", this) as ContentPresenter;
                     if (contentPresenter != null) {
@@ -324,7 +325,7 @@ namespace SolreVia.CustomControls {
                     // only play and seek actions start.
                     dragStarted = false;
                     volDragStarted = false;
-                    vol = 0;
+                    vol = 100;
                     timer = new DispatcherTimer();
                     timer.Interval = TimeSpan.FromMilliseconds(1000);
                     timer.Tick += new EventHandler(timer_Tick);
@@ -344,6 +345,8 @@ namespace SolreVia.CustomControls {
                         sliSeek.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(sliSeek_PreviewMouseLeftButtonDown);
                         sliSeek.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(sliSeek_PreviewMouseLeftButtonUp);
                         Thumb sliSeekThumb = GetThumbFromSlider(sliSeek);
+                        sliSeekThumb.DragStarted -= new DragStartedEventHandler(MySlider_DragStarted);
+                        sliSeekThumb.DragCompleted -= new DragCompletedEventHandler(MySlider_DragCompleted);
                         sliSeekThumb.DragStarted += new DragStartedEventHandler(MySlider_DragStarted);
                         sliSeekThumb.DragCompleted += new DragCompletedEventHandler(MySlider_DragCompleted);
                     }
@@ -609,6 +612,8 @@ namespace SolreVia.CustomControls {
         private void sliSeek_Loaded(object sender, RoutedEventArgs e) {
             System.Windows.Controls.Slider view = (System.Windows.Controls.Slider)sender;
             System.Windows.Controls.Primitives.Thumb thumb = GetThumbFromSlider(view);
+            thumb.DragStarted -= new DragStartedEventHandler(MySlider_DragStarted);
+            thumb.DragCompleted -= new DragCompletedEventHandler(MySlider_DragCompleted);
             thumb.DragStarted += new DragStartedEventHandler(MySlider_DragStarted);
             thumb.DragCompleted += new DragCompletedEventHandler(MySlider_DragCompleted);
         }
@@ -705,17 +710,18 @@ namespace SolreVia.CustomControls {
         #endregion
         #region btnDelete_Click
         /// <summary>
-        /// Only detaches the tile from the canvas; stopping the media and timer happens in Remove.
+        /// Stops the media and timer through Remove and detaches the tile from the canvas.
         /// </summary>
         private void btnDelete_Click(object sender, RoutedEventArgs e) {
             DesignerCanvas designer = this.Parent as DesignerCanvas;
             if (designer != null) {
+                Remove();
                 designer.Children.Remove(this);
             }
         }
         /// <summary>
-        /// One-second tick that copies the playback position into the seek slider; a new one is
-        /// created on each load.
+        /// One-second tick that copies the playback position into the seek slider; it is
+        /// created on the first load.
         /// </summary>
         private DispatcherTimer timer;
         /// <summary>
@@ -728,7 +734,7 @@ namespace SolreVia.CustomControls {
         /// </summary>
         private bool volDragStarted;
         /// <summary>
-        /// Slider value saved by mute and restored by unmute; reset to 0 on load.
+        /// Slider value saved by mute and restored by unmute; set to the initial 100 on load.
         /// </summary>
         private double vol;
         #endregion
