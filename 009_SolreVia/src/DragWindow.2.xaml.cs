@@ -137,14 +137,17 @@ namespace SolreVia
                     System.Drawing.Image image = System.Drawing.Image.FromFile(imgPath);
                     realWidth = image.Width;
                     realHeight = image.Height;
+                    image.Dispose();
 
                     global::Common.CommonLibrary.ImageConverter.CalcThumbnailSize(ref realWidth, ref realHeight, Constant.imgMaxWidth, Constant.imgMaxHeight);
 
                     left = ((Constant.realFullScreenWidth - realWidth) / 2d);
                     top = ((Constant.realFullScreenHeight - realHeight) / 2d);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    LogHelper.Error("加载图片失败", ex);
+                    return;
                 }
                 //将图片加载进canvasimge
                 this.DesignPanel.CreateImge(imgPath, realWidth, realHeight, left, top);
