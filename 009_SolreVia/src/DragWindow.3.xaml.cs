@@ -207,9 +207,14 @@ namespace SolreVia
             ink.Strokes.Clear();
 
             stream = new FileStream(fileName, FileMode.Open);
-            ink.Strokes = new StrokeCollection(stream);
-
-            if (stream != null) stream.Close();
+            try
+            {
+                ink.Strokes = new StrokeCollection(stream);
+            }
+            finally
+            {
+                if (stream != null) stream.Close();
+            }
         }
 
         private void OpenExtendIsfFile(string fileName)
@@ -219,18 +224,28 @@ namespace SolreVia
             FileStream stream = null;
             Constant.exInk.Strokes.Clear();
             stream = new FileStream(fileName, FileMode.Open);
-            Constant.exInk.Strokes = new StrokeCollection(stream);
-
-            if (stream != null) stream.Close();
+            try
+            {
+                Constant.exInk.Strokes = new StrokeCollection(stream);
+            }
+            finally
+            {
+                if (stream != null) stream.Close();
+            }
         }
 
         public void SaveIsfFile(string fileName)
         {
             FileStream stream = null;
             stream = File.Open(fileName, FileMode.Create);
-            ink.Strokes.Save(stream);
-
-            if (stream != null) stream.Close();
+            try
+            {
+                ink.Strokes.Save(stream);
+            }
+            finally
+            {
+                if (stream != null) stream.Close();
+            }
         }
 
         public void SaveExtendIsfFile(string fileName)
@@ -239,9 +254,14 @@ namespace SolreVia
 
             FileStream stream = null;
             stream = File.Open(fileName, FileMode.Create);
-            Constant.exInk.Strokes.Save(stream);
-
-            if (stream != null) stream.Close();
+            try
+            {
+                Constant.exInk.Strokes.Save(stream);
+            }
+            finally
+            {
+                if (stream != null) stream.Close();
+            }
         }
 
         #endregion
