@@ -728,6 +728,8 @@ namespace SolreVia
             fs.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             fs.Show();
         }
+        private Action<WebCatUser, LoginResultParam> _loginCallback;
+
         /// <summary>
         /// 网页登录
         /// </summary>
@@ -740,6 +742,7 @@ namespace SolreVia
                 loginCallback?.Invoke(_user, Constant.LoginParam);
                 return;
             }
+            _loginCallback += loginCallback;
             if (_login == null)
             {
                 _login = new CefSharpLogin();
@@ -747,13 +750,16 @@ namespace SolreVia
                 _login.Closed += (sender, args) =>
                 {
                     _login = null;
+                    _loginCallback = null;
                 };
                 _login.LoginSuccess += async param =>
                 {
+                    var callbacks = _loginCallback;
+                    _loginCallback = null;
                     UserLoginServer userLoginServer = new UserLoginServer();
                     var _user = await userLoginServer.InitUserInfo(param);
                     DealLogin(_user);
-                    loginCallback?.Invoke(_user, Constant.LoginParam);
+                    callbacks?.Invoke(_user, Constant.LoginParam);
                 };
                 
             }
