@@ -125,7 +125,7 @@ namespace SolreVia
                                 }
                                 else if (Constant.ListUserOrg.Count == 1)
                                 {   //当为1时，直接打开报名网站
-                                    openWebbrower($"{Constant.RedirectUrl}/comms/thirdLogin?userId={Constant.Login_UserList[0].UserId}&orgId={Constant.ListUserOrg[0].Id}");
+                                    openWebbrower($"{Constant.RedirectUrl}/comms/thirdLogin?userId={Constant.Login_UserList[0].UserId}&orgId={Constant.ListUserOrg[0].Id}&access_token={ServiceHelper.GetToken()}");
                                 }
                                 else
                                 {  //当大于1显示机构列表
@@ -227,8 +227,9 @@ namespace SolreVia
 
                 UserLoginServer.DataAnalyticsLogout();
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.Error(ex);
             }
         }
 
@@ -424,6 +425,7 @@ namespace SolreVia
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
