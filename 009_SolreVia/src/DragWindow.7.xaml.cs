@@ -308,7 +308,7 @@ namespace SolreVia
                             timer.Change(Timeout.Infinite, Timeout.Infinite);
                         }
                     }
-                    else
+                    else if (isOpen)
                     {
                         CreateTimer();
                         timer.Change(1800, -1);
