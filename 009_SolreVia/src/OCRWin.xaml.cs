@@ -43,6 +43,7 @@ namespace SolreVia
                 System.Drawing.Image dockImg = System.Drawing.Image.FromFile(currentImgPath);
                 double showImgW = dockImg.Width;
                 double showImgH = dockImg.Height;
+                dockImg.Dispose();
 
                 if (showImgH > this.GridImaOcr.ActualHeight)
                 {
@@ -75,6 +76,7 @@ namespace SolreVia
                 System.Drawing.Image dockImg = System.Drawing.Image.FromFile(currentImgPath);
                 double showImgW = dockImg.Width;
                 double showImgH = dockImg.Height;
+                dockImg.Dispose();
 
                 if (showImgH > this.GridImaOcr.ActualHeight)
                 {
@@ -130,7 +132,7 @@ namespace SolreVia
                 Filter = "Images (*.bmp;*.jpg;*.jpeg;*.gif;*.png;*.tiff)|*.bmp;*.jpg;*.jpeg;*.gif;*.png;*.tiff;",
                 FilterIndex = 1,
                 ValidateNames = false,
-                CheckFileExists = false,
+                CheckFileExists = true,
                 CheckPathExists = true
             };
 
@@ -192,6 +194,7 @@ namespace SolreVia
             System.Drawing.Image dockImg = System.Drawing.Image.FromFile(filePath);
             double showImgW = dockImg.Width;
             double showImgH = dockImg.Height;
+            dockImg.Dispose();
 
             if (showImgH > this.GridImaOcr.ActualHeight)
             {
@@ -268,11 +271,18 @@ namespace SolreVia
                     else
                     {
                         this.tishi.Text = "没有检测到网络连接，无法识别";
+                        this.tishi.Visibility = Visibility.Visible;
                     }
                 }
             }
             catch
             {
+                this.imgOcrCrop.IsEnabled = true;
+                if (this.imgOcrCrop.CroppingAdorner?._btnOk != null)
+                {
+                    this.imgOcrCrop.CroppingAdorner._btnOk.IsEnabled = true;
+                }
+                this.tishi.Visibility = Visibility.Hidden;
             }
         }
 
