@@ -239,8 +239,8 @@ namespace SolreVia
 			{
 				System.Drawing.Size returnSize = new Size();
 				var realSize = WorkingArea;
-				returnSize.Width = realSize.Width / (DpiX / 96);
-				returnSize.Height = realSize.Height / (DpiY / 96);
+				returnSize.Width = (int)(realSize.Width / (DpiX / 96f));
+				returnSize.Height = (int)(realSize.Height / (DpiY / 96f));
 				return returnSize;
 			}
 		}
@@ -324,7 +324,7 @@ namespace SolreVia
 		private static bool SetScreen(uint displayModel)
 		{
 			var r = SetDisplayConfig(0, IntPtr.Zero, 0, IntPtr.Zero, SDC_APPLY | displayModel);
-			return r == 0; // DISP_CHANGE_SUCCESSFUL
+			return (int)r == 0; // DISP_CHANGE_SUCCESSFUL
 		}
 
 		//设置屏幕模式
@@ -348,7 +348,7 @@ namespace SolreVia
 			}
 
 			var r = SetDisplayConfig(0, IntPtr.Zero, 0, IntPtr.Zero, o);
-			return r == 0; // DISP_CHANGE_SUCCESSFUL
+			return (int)r == 0; // DISP_CHANGE_SUCCESSFUL
 		}
 
 		public static List<Screen> GetAllScreen()
@@ -496,6 +496,7 @@ namespace SolreVia
 			{
 				MoveOldPrimary(oldPrimary, newPrimary);
 				MoveNewPrimary(oldPrimary, newPrimary);
+				CommitChange(oldPrimary, newPrimary);
 			}
 		}
 
@@ -516,7 +517,7 @@ namespace SolreVia
 				mode.dmFields = DEVMODE_Flags.DM_POSITION;
 				mode.dmPosition.x = (int)oldPrimary.DeviceMode.dmPelsWidth;
 				mode.dmPosition.y = 0;
-				const int flags = ((int)DeviceFlags.CDS_UPDATEREGISTRY | (int)DeviceFlags.CDS_NORESET);
+				const int flags = ((int)DeviceFlags.CDS_UPDATEREGISTRY);
 				ChangeDisplaySettingsEx(newPrimary.ScreenDevice.DeviceName, ref mode, IntPtr.Zero, flags, IntPtr.Zero);
 			}
 		}
