@@ -52,13 +52,16 @@ namespace SolreVia
         {
             InitializeComponent();
 
-            var a = PresentationSource.FromVisual(this) as System.Windows.Interop.HwndSource;
-            if (a != null)
+            this.SourceInitialized += (s, ev) =>
             {
-                System.Windows.Interop.HwndTarget target = a.CompositionTarget;
-                if (target != null)
-                    target.RenderMode = System.Windows.Interop.RenderMode.SoftwareOnly;//软件渲染模式
-            }
+                var a = PresentationSource.FromVisual(this) as System.Windows.Interop.HwndSource;
+                if (a != null)
+                {
+                    System.Windows.Interop.HwndTarget target = a.CompositionTarget;
+                    if (target != null)
+                        target.RenderMode = System.Windows.Interop.RenderMode.SoftwareOnly;//软件渲染模式
+                }
+            };
 
             double newPreScreenWidth = 0;
             double newPsreScreenHeight = 0;
@@ -333,9 +336,10 @@ namespace SolreVia
                 }
 
             }
-            catch
+            catch (Exception ex)
             {
-
+                LogHelper.Error(ex);
+                RefreshInkBackground();
             }
 
         }
@@ -370,9 +374,9 @@ namespace SolreVia
 
         private void OpenIsfFile(string fileName)
         {
+            System.IO.FileStream fs = null;
             try
             {
-                System.IO.FileStream fs = null;
                 this.ink.Strokes.Clear();
                 fs = new System.IO.FileStream(fileName, System.IO.FileMode.Open);
                 this.ink.Strokes = new StrokeCollection(fs);
@@ -380,6 +384,10 @@ namespace SolreVia
             }
             catch
             {
+            }
+            finally
+            {
+                if (fs != null) fs.Close();
             }
         }
 
@@ -395,7 +403,7 @@ namespace SolreVia
                 DesignerItem item = DeserializeDesignerItem(i, id, 0, 0);
                 ink.Children.Add(item);
 
-                var angle = double.Parse(i.Element("Angle").Value);
+                var angle = double.Parse(i.Element("Angle").Value, CultureInfo.InvariantCulture);
                 item.RenderTransform = new RotateTransform(0);
                 (item.RenderTransform as RotateTransform).Angle = angle;
 
@@ -774,8 +782,9 @@ namespace SolreVia
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.Error(ex);
             }
         }
 
