@@ -23,10 +23,12 @@ namespace Aliyun.OSS
         public void AddHeader(string key, object value) => HttpMetadata[key] = value;
     }
 
-    public class OssObject
+    public class OssObject : IDisposable
     {
         public Stream Content { get; set; }
         public long ContentLength { get; set; }
+
+        public void Dispose() => Content?.Dispose();
     }
 
     public class CompleteMultipartUploadResult

@@ -283,6 +283,7 @@ namespace SolreVia.Server
             else
             {
                 string MD5CodeValue = FileHelper.GetMD5HashFromFile(localfile).ToString();
+                fileMd5 = MD5CodeValue;
                 filesMd5Pairs.Add(localfile , MD5CodeValue);
                 SerializeFilesMd5PairsJsonFile(filesMd5JsonfilePath, filesMd5Pairs);
             }
@@ -317,6 +318,15 @@ namespace SolreVia.Server
                 var downloadContext = LoadResumableDownloadContext(OSSConfigure.BucketName, objectName, metadata,
                 Path.GetDirectoryName(downloadFile), Constant.DowndloadPartSize);
 
+                // 本地文件已删除，所有分片需重新下载
+                if (!File.Exists(downloadFile))
+                {
+                    foreach (var p in downloadContext.PartContextList)
+                    {
+                        p.IsCompleted = false;
+                    }
+                }
+
                 int partsNum = downloadContext.PartContextList.Count;
                 int partCounter = 0;
 
@@ -346,12 +356,14 @@ namespace SolreVia.Server
                         // 下载对象的指定部分
                         var partRequest = downloadRequest.ToGetObjectRequest();
                         partRequest.SetRange(part.Position, part.Position + part.Length - 1);
-                        var obj = mClient.GetObject(partRequest);
-                        var buffer = new byte[32 * 1024];
-                        var size = 0;
-                        while ((size = obj.Content.Read(buffer, 0, buffer.Length)) > 0)
+                        using (var obj = mClient.GetObject(partRequest))
                         {
-                            writeToFileStream.Write(buffer, 0, size);
+                            var buffer = new byte[32 * 1024];
+                            var size = 0;
+                            while ((size = obj.Content.Read(buffer, 0, buffer.Length)) > 0)
+                            {
+                                writeToFileStream.Write(buffer, 0, size);
+                            }
                         }
 
                         writeToFileStream.Flush();
@@ -385,6 +397,8 @@ namespace SolreVia.Server
                     }
                     if (hash.ToString() != downloadContext.Crc64)
                     {
+                        SolreVia.Common.LogHelper.Info("文件CRC64校验不一致，下载失败");
+                        return false;
                     }
                 }
 
@@ -501,15 +515,17 @@ namespace SolreVia.Server
 
         private Dictionary<string, string> DeserializeFilesMd5PairsJsonFile(string jsonFilePath)
         {
-            var input = new StreamReader(jsonFilePath);
-            var serializer = new JsonSerializer();
-            serializer.Converters.Add(new JavaScriptDateTimeConverter());
-            serializer.NullValueHandling = NullValueHandling.Ignore;
-            JsonReader reader = new JsonTextReader(input);
-            var value = serializer.Deserialize<Dictionary<string, string>>(reader);
-            input.Close();
-            input.Dispose();
-            return value;
+            using (var input = new StreamReader(jsonFilePath))
+            {
+                var serializer = new JsonSerializer();
+                serializer.Converters.Add(new JavaScriptDateTimeConverter());
+                serializer.NullValueHandling = NullValueHandling.Ignore;
+                JsonReader reader = new JsonTextReader(input);
+                var value = serializer.Deserialize<Dictionary<string, string>>(reader);
+                input.Close();
+                input.Dispose();
+                return value;
+            }
         }
 
         private void OpenBoardContentPackage(string packageFilePath)
