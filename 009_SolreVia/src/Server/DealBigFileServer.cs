@@ -20,9 +20,10 @@ namespace SolreVia.Server
                     CopyFile(fromPath, toPath, 1048576);//每次复制1M
                     M_Action_CopyFile.Invoke(true,"");
                 }
-                catch
+                catch (Exception copyEx)
                 {
                     //是否因为大小不满1M导致？
+                    LogHelper.Info("分块复制失败，原因：" + copyEx.ToString());
                     try
                     {
                         File.Copy(fromPath, toPath, true);
@@ -44,8 +45,9 @@ namespace SolreVia.Server
 
         private bool CopyFile(string fromPath, string toPath, int eachReadLength)
         {
-            FileStream sFileStream = new FileStream(fromPath, FileMode.Open, FileAccess.Read);
-            FileStream tFileStream = new FileStream(toPath, FileMode.Create, FileAccess.Write);
+            using (FileStream sFileStream = new FileStream(fromPath, FileMode.Open, FileAccess.Read))
+            using (FileStream tFileStream = new FileStream(toPath, FileMode.Create, FileAccess.Write))
+            {
             int r = 0;
             if (7 < sFileStream.Length)
             {
@@ -80,6 +82,7 @@ namespace SolreVia.Server
             tFileStream.Close();
 
             return true;
+            }
         }
 
     }
