@@ -154,6 +154,7 @@ namespace SolreVia.Server
                     Bitmap bitmap = new Bitmap(imgPath);
                     MemoryStream ms = new MemoryStream();
                     bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
+                    bitmap.Dispose();
                     byte[] buffer = ms.GetBuffer();
                     ms.Close();
                     BitmapImage bimg = new BitmapImage();
@@ -181,6 +182,7 @@ namespace SolreVia.Server
         /// <returns></returns>
         private BitmapSource AdjustImage(BitmapSource image, int? newBrightness, int? newContrast, int? newOpacity)
         {
+            image = new FormatConvertedBitmap(image, PixelFormats.Bgra32, null, 0);
             int count = image.PixelWidth * image.PixelHeight;
             int[] pixels = new int[count];
 
@@ -324,6 +326,11 @@ namespace SolreVia.Server
                     string strSegPath = SingFileUpload(filePath);
 
                     string srtPdfPath = SingFileUpload(strPDF);
+                    if (string.IsNullOrEmpty(strSegPath) || string.IsNullOrEmpty(srtPdfPath))
+                    {
+                        M_Action_SaveAndUploadProgress?.Invoke(2, 0);
+                        return;
+                    }
                     //更新进度
                     M_Action_SaveAndUploadProgress?.Invoke(0, 90);
 
@@ -466,7 +473,7 @@ namespace SolreVia.Server
                     {
                         if (file.Extension.ToLower() != ".xml")
                         {
-                            archive.AddEntry(file.Name, file.OpenRead());
+                            archive.AddEntry(file.Name, file.OpenRead(), true);
                             continue;
                         }
                         XElement xe = XElement.Load(file.FullName);
@@ -479,7 +486,7 @@ namespace SolreVia.Server
                             {
                                 tarPath = Guid.NewGuid().ToString() + Path.GetExtension(strimgsourcePath);
                                 FileInfo tellfile = new FileInfo(strimgsourcePath);
-                                archive.AddEntry(tarPath, tellfile.OpenRead());
+                                archive.AddEntry(tarPath, tellfile.OpenRead(), true);
                                 dictionary.Add(strimgsourcePath, tarPath);
                             }
 
@@ -492,7 +499,7 @@ namespace SolreVia.Server
                             {
                                 tarPath = Guid.NewGuid().ToString() + Path.GetExtension(strimgEditsourcePath);
                                 FileInfo imgfile = new FileInfo(strimgEditsourcePath);
-                                archive.AddEntry(tarPath, imgfile.OpenRead());
+                                archive.AddEntry(tarPath, imgfile.OpenRead(), true);
                                 dictionary.Add(strimgEditsourcePath, tarPath);
                             }
 
@@ -511,7 +518,7 @@ namespace SolreVia.Server
                             {
                                 tarPath = Guid.NewGuid().ToString() + Path.GetExtension(strVideoSourcePath);
                                 FileInfo tellfile = new FileInfo(strVideoSourcePath);
-                                archive.AddEntry(tarPath, tellfile.OpenRead());
+                                archive.AddEntry(tarPath, tellfile.OpenRead(), true);
                                 dictionary.Add(strVideoSourcePath, tarPath);
                             }
 
@@ -522,7 +529,7 @@ namespace SolreVia.Server
                             designerItmes.Element("Content").Value = tem;
                         }
                         xe.Save(file.FullName);
-                        archive.AddEntry(file.Name, file.OpenRead());
+                        archive.AddEntry(file.Name, file.OpenRead(), true);
                     }
 
                     path = Path.Combine(saveFolder, packageFileName + ".zip");
@@ -578,7 +585,6 @@ namespace SolreVia.Server
                     if (File.Exists(imagePath))
                     {
                         document.Pages.Add(new PdfPage());
-                        XGraphics xgraphics = XGraphics.FromPdfPage(document.Pages[document.Pages.Count - 1]);
                         XImage image = null;
                         Image img = Image.FromFile(imagePath);
                         #region 考虑手机拍摄的图片角度问题
@@ -622,6 +628,7 @@ namespace SolreVia.Server
                         var imageStream = new MemoryStream(); img.Save(imageStream, System.Drawing.Imaging.ImageFormat.Png); imageStream.Position = 0; image = XImage.FromStream(imageStream);
                         document.Pages[document.Pages.Count - 1].Width = image.PointWidth;
                         document.Pages[document.Pages.Count - 1].Height = image.PointHeight;
+                        XGraphics xgraphics = XGraphics.FromPdfPage(document.Pages[document.Pages.Count - 1]);
                         xgraphics.DrawImage(image, 0, 0);
                         xgraphics.Dispose();
                         image.Dispose();
@@ -766,6 +773,7 @@ namespace SolreVia.Server
 
             }
             if (content != null)
+            using (content)
             {
                 ResumableContext resumableContext = LoadResumableUploadContext(OSSConfigure.BucketName, objectKey,
                                                                             content, Path.GetDirectoryName(filePath), Constant.UploadPartSize);
@@ -811,7 +819,7 @@ namespace SolreVia.Server
 
                         var currPartNum = partCtx.PartETag.PartNumber;
                         offset += partCtx.PartETag.Length;
-                        var progress = (Math.Round((double)currPartNum / (double)partCount, 0) * 100) - 20;
+                        var progress = Math.Round((double)currPartNum / (double)partCount * 100, 0) - 20;
                         if (progress < 0)
                             progress = 10;
 
@@ -905,6 +913,7 @@ namespace SolreVia.Server
 
             }
             if (content != null)
+            using (content)
             {
                 ResumableContext resumableContext = LoadResumableUploadContext(OSSConfigure.BucketName, objectKey,
                                                                             content, Path.GetDirectoryName(filePath), Constant.UploadPartSize);
@@ -1029,15 +1038,32 @@ namespace SolreVia.Server
                                                             string checkpointDir, long partSize)
         {
             ResumableContext ctx = new ResumableContext(bucketName, key, checkpointDir);
+            string contentMd5 = ComputeStreamMd5(content);
 
             if (ctx.Load())
             {
-                return ctx;
+                if (ctx.ContentMd5 == contentMd5)
+                {
+                    return ctx;
+                }
+                ctx.Clear();
+                ctx = new ResumableContext(bucketName, key, checkpointDir);
             }
 
             ctx = NewResumableContext(content.Length, partSize, ctx);
-            ctx.ContentMd5 = "fakeMD5";
+            ctx.ContentMd5 = contentMd5;
             return ctx;
+        }
+
+        private static string ComputeStreamMd5(Stream stream)
+        {
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+            {
+                stream.Seek(0, SeekOrigin.Begin);
+                string hash = Convert.ToBase64String(md5.ComputeHash(stream));
+                stream.Seek(0, SeekOrigin.Begin);
+                return hash;
+            }
         }
 
         private static ResumableContext NewResumableContext(long contentLength, long partSize, ResumableContext resumableContext)
