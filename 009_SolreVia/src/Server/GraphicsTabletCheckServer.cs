@@ -26,8 +26,8 @@ namespace SolreVia.Server
                 }
                 if (File.Exists(dllPath))
                 {
-                    WinAPILoadLibrary(dllPath);
-                    Constant.dllLoadSuccess = true;
+                    IntPtr handle = WinAPILoadLibrary(dllPath);
+                    Constant.dllLoadSuccess = handle != IntPtr.Zero;
                 }
             }
             catch
