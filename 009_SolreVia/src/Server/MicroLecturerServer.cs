@@ -1,6 +1,7 @@
 using log4net;
 using System;
 using System.Diagnostics;
+using System.Threading;
 using System.Threading.Tasks;
 using MicroLecturerLive.IServices;
 using System.Linq;
@@ -15,6 +16,7 @@ namespace SolreVia.Server
         private readonly IConfigService _configService;
         private readonly string _microLecturerFilePath;
         private Process _microProcess;
+        private int _waitingProcessId;
 
         public const int WM_MICMSGREF = 0x0FC9;   //消息id
                                               
@@ -39,7 +41,11 @@ namespace SolreVia.Server
             if (process == null)
             {
                 process = GetProcess();
-                InitMicroLecturerProcess(process);
+                if (process != null)
+                {
+                    _microProcess = process;
+                    InitMicroLecturerProcess(process);
+                }
             }
 
             //微课宝程序没起，启动它
@@ -108,7 +114,13 @@ namespace SolreVia.Server
                 return;
             }
 
+            if (Interlocked.Exchange(ref _waitingProcessId, process.Id) == process.Id)
+            {
+                return;
+            }
+
             process.WaitForExit();
+            Interlocked.CompareExchange(ref _waitingProcessId, 0, process.Id);
             _microProcess = null;
 
             if (ProcessExit != null)
