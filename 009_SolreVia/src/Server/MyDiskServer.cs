@@ -60,6 +60,8 @@ namespace SolreVia.Server
                         return;
                     foreach (string file in files)
                     {
+                        try
+                        {
                         TaskItem item = new TaskItem();
                         item.TaskID = Guid.NewGuid().ToString();
                         item.fileMd5 = FileHelper.GetMD5HashFromFile(file);
@@ -72,7 +74,7 @@ namespace SolreVia.Server
                         string timeStr = ApplicationHelper.GetBeijingTime().ToString("yyyyMMddHHmmss");
                         string fEx = fif.Extension.ToLower();
 
-                        item.FileKey = "clouddisk/" + fif.Length.ToString() + timeStr + fEx;
+                        item.FileKey = "clouddisk/" + fif.Length.ToString() + timeStr + item.TaskID + fEx;
                         item.ProgressValue = 0;
                         item.PartSize = Constant.UploadPartSize;
                         item.PencentStr = "0%";
@@ -118,6 +120,11 @@ namespace SolreVia.Server
                             M_Action_AddTaskItems(item);
                         }
                         CreateFileThumbnailFile(loadItem);
+                        }
+                        catch (Exception ex)
+                        {
+                            LogHelper.Info("添加上传文件" + file + "出现错误：" + ex.Message);
+                        }
                     }
                     if (M_Action_ReloadData != null)
                     {
@@ -188,7 +195,7 @@ namespace SolreVia.Server
                             }
                             catch
                             {
-                                Constant.TORDENEXDiskFolder = String.Format("{0}\\{1}\\{2}", Environment.SpecialFolder.Personal, "微讲师云盘", Constant.Login_UserList[0].UserName + "的个人云盘");
+                                Constant.TORDENEXDiskFolder = String.Format("{0}\\{1}\\{2}", System.Environment.GetFolderPath(Environment.SpecialFolder.Personal), "微讲师云盘", Constant.Login_UserList[0].UserName + "的个人云盘");
                                 Directory.CreateDirectory(Constant.TORDENEXDiskFolder);
                             }
 
@@ -451,7 +458,7 @@ namespace SolreVia.Server
                             SetCloudFileStatus(loadItem, task.Status);
                             Constant.CurrentCloudDiskFileList.Add(loadItem);
                         }
-                        else
+                        else if (!string.IsNullOrEmpty(task.UploadFilePath) || Constant.CurrentCloudDiskFileList.Find(i => i.id == task.TaskID) == null)
                         {
                             //取消已删除
                             cannelTaskList.Add(task);
@@ -1043,6 +1050,8 @@ namespace SolreVia.Server
                             dataItem.PencentStr = "正在上传 " + dataItem.DataGridProgressValue.ToString() + "%";
                         }
                         PostSaveUploadInfo(taskItem);
+                        if (taskItem.Status != (int)TaskType.Uploading)
+                            return;
                         taskItem.ProgressValue = taskItem.ProgressValue + 1;
                         taskItem.PencentStr = taskItem.ProgressValue.ToString() + "%";
                         if (dataItem != null)
@@ -1173,13 +1182,15 @@ namespace SolreVia.Server
                 using (var content = client.GetObject(OSSConfigure.BucketName, objectName).Content)
                 {
                     var buf = new byte[1024];
-                    var fs = File.Open(downloadFilename, FileMode.OpenOrCreate);
-                    var len = 0;
-                    while ((len = content.Read(buf, 0, 1024)) != 0)
+                    using (var fs = File.Open(downloadFilename, FileMode.Create))
                     {
-                        fs.Write(buf, 0, len);
+                        var len = 0;
+                        while ((len = content.Read(buf, 0, 1024)) != 0)
+                        {
+                            fs.Write(buf, 0, len);
+                        }
+                        fs.Close();
                     }
-                    fs.Close();
                 }
             }
             catch
@@ -1288,6 +1299,7 @@ namespace SolreVia.Server
             }
             catch { }
             if (content != null)
+            using (content)
             {
                 if (taskItem.PartSize == 0)
                 {
@@ -1526,11 +1538,15 @@ namespace SolreVia.Server
                 {
                     stream.Write(buffer, 0, buffer.Length);
                 }
+                using (HttpWebResponse response = (HttpWebResponse)httpWebRequest.GetResponse())
+                {
+                }
 
             }
             catch (Exception ex)
             {
                 LogHelper.Info(ex.Message);
+                SetTaskStatus(item, TaskType.UploadInitServerError);
             }
         }
 
@@ -1688,7 +1704,7 @@ namespace SolreVia.Server
                     }
                     catch
                     {
-                        Constant.TORDENEXDiskFolder = String.Format("{0}\\{1}\\{2}", Environment.SpecialFolder.Personal, "微讲师云盘", Constant.Login_UserList[0].UserName + "的个人云盘");
+                        Constant.TORDENEXDiskFolder = String.Format("{0}\\{1}\\{2}", System.Environment.GetFolderPath(Environment.SpecialFolder.Personal), "微讲师云盘", Constant.Login_UserList[0].UserName + "的个人云盘");
                         Directory.CreateDirectory(Constant.TORDENEXDiskFolder);
                     }
 
@@ -1792,11 +1808,14 @@ namespace SolreVia.Server
 
                             byte[] buf = new byte[32 * 1024];
                             int read = 0;
-                            while ((read = osso.Content.Read(buf, 0, buf.Length)) > 0)
+                            using (Stream ossContent = osso.Content)
                             {
-                                if (taskItem.Status != (int)TaskType.DowndLoading)
-                                    return;
-                                stream.Write(buf, 0, read);
+                                while ((read = ossContent.Read(buf, 0, buf.Length)) > 0)
+                                {
+                                    if (taskItem.Status != (int)TaskType.DowndLoading)
+                                        return;
+                                    stream.Write(buf, 0, read);
+                                }
                             }
                             stream.Flush();
 
@@ -1852,7 +1871,9 @@ namespace SolreVia.Server
 
                     if (crc64.ToString() != downloadCtx.Crc64)
                     {
-
+                        File.Delete(downloadFilename);
+                        File.Delete(taskItem.DownloadCheckFile);
+                        throw new Exception("下载文件校验失败");
                     }
                 }
 
@@ -1905,15 +1926,22 @@ namespace SolreVia.Server
         /// <param name="jsonFilePath"></param>
         private TaskItem DeserializeTaskItemJsonFile(string jsonFilePath)
         {
-            StreamReader sr = new StreamReader(jsonFilePath);
-            JsonSerializer serializer = new JsonSerializer();
-            serializer.Converters.Add(new JavaScriptDateTimeConverter());
-            serializer.NullValueHandling = NullValueHandling.Ignore;
-            JsonReader reader = new JsonTextReader(sr);
-            TaskItem item = serializer.Deserialize<TaskItem>(reader);
-
-            sr.Close();
-            sr.Dispose();
+            TaskItem item = null;
+            try
+            {
+                using (StreamReader sr = new StreamReader(jsonFilePath))
+                {
+                    JsonSerializer serializer = new JsonSerializer();
+                    serializer.Converters.Add(new JavaScriptDateTimeConverter());
+                    serializer.NullValueHandling = NullValueHandling.Ignore;
+                    JsonReader reader = new JsonTextReader(sr);
+                    item = serializer.Deserialize<TaskItem>(reader);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.Info("读取任务文件" + jsonFilePath + "出现错误：" + ex.Message);
+            }
             return item;
         }
         #endregion
@@ -2452,7 +2480,9 @@ namespace SolreVia.Server
 
                             if (crc64.ToString() != downloadCtx.Crc64)
                             {
-
+                                File.Delete(downloadFilename);
+                                File.Delete(downloadCtx.CheckpointFile);
+                                throw new Exception("下载文件校验失败");
                             }
                         }
 
