@@ -82,11 +82,15 @@ namespace SolreVia.Server
             {
                 try
                 {
-                    Download(url, filename);
+                    bool ok = Download(url, filename);
                     Thread.Sleep(400);
-                    if (File.Exists(filename))
+                    if (ok && File.Exists(filename))
                     {
                         M_Action_LoadComplete(filename);
+                    }
+                    else
+                    {
+                        M_Action_LoadComplete("");
                     }
                 }
                 catch (Exception)
@@ -126,6 +130,11 @@ namespace SolreVia.Server
                             webRequest.AddRange((int)SPosition);
                         }
                         webResponse = (HttpWebResponse)webRequest.GetResponse();
+                        if (SPosition > 0 && webResponse.StatusCode != HttpStatusCode.PartialContent)
+                        {
+                            FStream_File.SetLength(0);
+                            FStream_File.Seek(0, SeekOrigin.Begin);
+                        }
                         WStream_File = webResponse.GetResponseStream();
 
                         // Read the file from the server & write to destination
