@@ -226,8 +226,9 @@ namespace SolreVia
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.Error(ex);
             }
         }
 
@@ -367,10 +368,13 @@ namespace SolreVia
                         if (File.Exists(Constant.tabletDriverPath))
                         {
                             ApplicationHelper.StartApp(Constant.tabletDriverPath, "-hide");
-                            if (mainForm != null)
+                            this.Dispatcher.Invoke(new Action(() =>
                             {
-                                ReBuidMainform();
-                            }
+                                if (mainForm != null)
+                                {
+                                    ReBuidMainform();
+                                }
+                            }));
                         }
                     }
                 }
