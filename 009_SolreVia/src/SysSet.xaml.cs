@@ -424,7 +424,7 @@ namespace SolreVia
                 //是否显示登录框
                 if (File.Exists(Constant.iniFile))
                 {
-                    OperateIniFile.ReadIniData("Setup", "isShowLogin", "", Constant.iniFile);
+                    cbStartComputerAutoRegister.IsChecked = OperateIniFile.ReadIniData("Setup", "isShowLogin", "", Constant.iniFile) == "1";
                 }
                 OpenStartHelper openStart = new OpenStartHelper();
                 cbStartComputerStartSys.IsChecked = openStart.IsStart();
