@@ -52,7 +52,7 @@ namespace SolreVia.UserControls
 
                 var item = DeserializeDesignerItem(itemXML, id, 0, 0);
                 ink.Children.Add(item);
-                var transform = double.Parse(itemXML.Element("Angle").Value);
+                var transform = double.Parse(itemXML.Element("Angle").Value, CultureInfo.InvariantCulture);
                 item.RenderTransform = new RotateTransform(0);
                 ((item.RenderTransform as RotateTransform)).Angle = transform;
             }
@@ -89,7 +89,7 @@ namespace SolreVia.UserControls
               new XElement("Top", InkCanvas.GetTop(item)),
               new XElement("Width", item.Width),
               new XElement("Height", item.Height),
-              new XElement("CropRect", item.CropRect == Rect.Empty ? "" : item.CropRect.Left + "," + item.CropRect.Top + "," + item.CropRect.Width + "," + item.CropRect.Height),
+              new XElement("CropRect", item.CropRect == Rect.Empty ? "" : item.CropRect.Left.ToString(CultureInfo.InvariantCulture) + "," + item.CropRect.Top.ToString(CultureInfo.InvariantCulture) + "," + item.CropRect.Width.ToString(CultureInfo.InvariantCulture) + "," + item.CropRect.Height.ToString(CultureInfo.InvariantCulture)),
               //很重要
               new XElement("Angle", ConvertObject(item)==null? 0 : ConvertObject(item).Angle),
               new XElement("ID", item.ID),
@@ -181,10 +181,10 @@ namespace SolreVia.UserControls
             {
                 var rectlist = itemXML.Element("CropRect").Value.Split(',');
 
-                double Left = Convert.ToDouble(rectlist[0]);
-                double Top = Convert.ToDouble(rectlist[1]);
-                double Width = Convert.ToDouble(rectlist[2]);
-                double Height = Convert.ToDouble(rectlist[3]);
+                double Left = Convert.ToDouble(rectlist[0], CultureInfo.InvariantCulture);
+                double Top = Convert.ToDouble(rectlist[1], CultureInfo.InvariantCulture);
+                double Width = Convert.ToDouble(rectlist[2], CultureInfo.InvariantCulture);
+                double Height = Convert.ToDouble(rectlist[3], CultureInfo.InvariantCulture);
 
 
                 Rect rect = new Rect(Left, Top, Width, Height);
@@ -245,10 +245,16 @@ namespace SolreVia.UserControls
             FileStream fs = null;
             ink.Strokes.Clear();
             fs = new FileStream(fileName, FileMode.Open);
-            ink.Strokes = new StrokeCollection(fs);
-            if (fs != null)
+            try
             {
-                fs.Close();
+                ink.Strokes = new StrokeCollection(fs);
+            }
+            finally
+            {
+                if (fs != null)
+                {
+                    fs.Close();
+                }
             }
         }
 
@@ -260,7 +266,10 @@ namespace SolreVia.UserControls
                 if (dispatcher != null) { dispatcher.Invoke(action); }
                 else { action(); }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                LogHelper.Error(ex);
+            }
         }
         #region Events
 
@@ -297,7 +306,10 @@ namespace SolreVia.UserControls
                 }
                 AutofacLocator.Current.Resolve<MicroLecturerServer>().Show(6, "cameraCapture");
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
 
 
         }
@@ -327,6 +339,10 @@ namespace SolreVia.UserControls
         public void CreateImge(string filePath, int imgWidth, int imgHeight, double positionX, double positionY)
         {
             string tempFilePath = Path.Combine(_path, Path.GetFileName(filePath)) ;
+            if (File.Exists(tempFilePath))
+            {
+                tempFilePath = Path.Combine(_path, Path.GetFileNameWithoutExtension(filePath) + "_" + Guid.NewGuid().ToString("N") + Path.GetExtension(filePath));
+            }
             File.Copy(filePath, tempFilePath);
             ink.CreateImge(tempFilePath, null, imgWidth, imgHeight, positionX, positionY);
         }
@@ -375,9 +391,13 @@ namespace SolreVia.UserControls
                 mengban.Height = Constant.realFullScreenHeight + 50;
                 Canvas.SetLeft(mengban, 0);
                 Canvas.SetTop(mengban, 0);
-                var img = System.Drawing.Image.FromFile(item.ImgSourcePath);
-                var imgWidth = img.Width;
-                var imgHeight = img.Height;
+                int imgWidth;
+                int imgHeight;
+                using (var img = System.Drawing.Image.FromFile(item.ImgSourcePath))
+                {
+                    imgWidth = img.Width;
+                    imgHeight = img.Height;
+                }
 
                 double left = 0;
                 double top = 0;
