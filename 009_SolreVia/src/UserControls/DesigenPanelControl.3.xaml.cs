@@ -97,6 +97,16 @@ namespace SolreVia.UserControls
                                         }
                                     }
                                 }
+                                if (destItem == null || string.IsNullOrEmpty(cutPicPath))
+                                {
+                                    imgCrop.ReSet();
+
+                                    imgCrop.Visibility = Visibility.Collapsed;
+                                    mengban.Visibility = Visibility.Collapsed;
+                                    tishi.Visibility = Visibility.Collapsed;
+                                    M_Action_CropImage.Invoke(ActionMessage.ShowToolbar);
+                                    return;
+                                }
                                 destItem.ImgEditPath = cutPicPath;
                                 destItem.Width = destItem.CropRect.Width;
                                 destItem.Height = destItem.CropRect.Height;
@@ -251,11 +261,11 @@ namespace SolreVia.UserControls
             {
                 destItem = selectItems[0];
             }
-            if (imgEditModel == ImgEditModel.changeBrightNess)
+            if (destItem != null && imgEditModel == ImgEditModel.changeBrightNess)
             {
                 destItem.ImgBrightNessValue = Convert.ToInt32(picSlider.Value);
             }
-            if (imgEditModel == ImgEditModel.changeContrast)
+            if (destItem != null && imgEditModel == ImgEditModel.changeContrast)
             {
                 destItem.ImgContrastValue = Convert.ToInt32(picSlider.Value);
             }
@@ -310,6 +320,7 @@ namespace SolreVia.UserControls
                 Bitmap picBitmap = new Bitmap(destItem.ImgEditPath);
                 MemoryStream ms = new MemoryStream();
                 picBitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
+                picBitmap.Dispose();
                 byte[] data = ms.GetBuffer();
 
                 ms.Close();
@@ -347,6 +358,7 @@ namespace SolreVia.UserControls
             Bitmap picBitmap = new Bitmap(destItem.ImgEditPath);
             MemoryStream ms = new MemoryStream();
             picBitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
+            picBitmap.Dispose();
             byte[] data = ms.GetBuffer();
 
             ms.Close();
@@ -365,6 +377,10 @@ namespace SolreVia.UserControls
 
         private BitmapSource AdjustImage(BitmapSource image, int? newBrightness, int? newContrast, int? newOpacity)
         {
+            if (image.Format != PixelFormats.Bgra32)
+            {
+                image = new FormatConvertedBitmap(image, PixelFormats.Bgra32, null, 0);
+            }
             int nHeight = image.PixelWidth * image.PixelHeight;
             int[] ColorARGB = new int[nHeight];
             int strade = (image.PixelWidth * image.Format.BitsPerPixel + 7) / 8;
@@ -464,6 +480,7 @@ namespace SolreVia.UserControls
                 Bitmap picBitmap = new Bitmap(destItem.ImgEditPath);
                 MemoryStream ms = new MemoryStream();
                 picBitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
+                picBitmap.Dispose();
                 byte[] data = ms.GetBuffer();
 
                 ms.Close();
@@ -713,7 +730,7 @@ namespace SolreVia.UserControls
             }
             else
             {
-                if (!isCheckContentChange || !IsContenChange())
+                if (isCheckContentChange && !IsContenChange())
                 {
                     return;
                 }
@@ -813,15 +830,17 @@ namespace SolreVia.UserControls
         /// <returns></returns>
         private Dictionary<string, string> DeserializeFilesMd5PairsJsonFile(string jsonFilePath)
         {
-            StreamReader sw = new StreamReader(jsonFilePath);
-            JsonSerializer serializer = new JsonSerializer();
-            serializer.Converters.Add(new Newtonsoft.Json.Converters.JavaScriptDateTimeConverter());
-            serializer.NullValueHandling = NullValueHandling.Ignore;
-            JsonReader reader = new JsonTextReader(sw);
-            var filesMd5Pairs = serializer.Deserialize<Dictionary<string, string>>(reader);
-            sw.Close();
-            sw.Dispose();
-            return filesMd5Pairs;
+            using (StreamReader sw = new StreamReader(jsonFilePath))
+            {
+                JsonSerializer serializer = new JsonSerializer();
+                serializer.Converters.Add(new Newtonsoft.Json.Converters.JavaScriptDateTimeConverter());
+                serializer.NullValueHandling = NullValueHandling.Ignore;
+                JsonReader reader = new JsonTextReader(sw);
+                var filesMd5Pairs = serializer.Deserialize<Dictionary<string, string>>(reader);
+                sw.Close();
+                sw.Dispose();
+                return filesMd5Pairs;
+            }
         }
 
         private void ShowUploadAndLocalSaveDialog(bool isOpenCourse, bool isCheckContentChange = true)
