@@ -169,9 +169,10 @@ namespace SolreVia.UserControls
                     labRecordTime.Content = "(一次录制最长时间为60秒)";
                     labRecordTime.UpdateLayout();
                 }));
-                waveSource.StopRecording();
                 if (waveSource != null)
                 {
+                    waveSource.StopRecording();
+                    waveSource.Dispose();
                     waveSource = null;
                 }
                 if (writer != null)
@@ -282,6 +283,7 @@ namespace SolreVia.UserControls
             {
                 if (waveSource != null)
                 {
+                    waveSource.Dispose();
                     waveSource = null;
                 }
                 combobox.IsEnabled = true;
@@ -561,9 +563,9 @@ namespace SolreVia.UserControls
         private void BtnCopyText_Click(object sender, RoutedEventArgs e)
         {
             var f = ink.SelectedTextItems.ToList();
-            foreach (var item in f)
+            if (f.Count > 0)
             {
-                System.Windows.Forms.Clipboard.SetText(item.TextContent);
+                System.Windows.Forms.Clipboard.SetText(string.Join(Environment.NewLine, f.Select(item => item.TextContent)));
             }
         }
         #endregion
@@ -615,6 +617,7 @@ namespace SolreVia.UserControls
 
                     int widthNew = imgSource.Width;
                     int heightNew = imgSource.Height;
+                    imgSource.Dispose();
 
 
                     double leftnew = 0;
