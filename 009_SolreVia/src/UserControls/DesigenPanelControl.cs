@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -126,8 +127,10 @@ namespace SolreVia.UserControls
                 ink.Background = _gridBrush;
                 ink.UpdateLayout();
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.Info("保存当前白板页出现异常: " + ex.Message);
+                ink.Background = _gridBrush;
             }
         }
         private void SaveAndUpload(bool isOpenCourse)
@@ -256,7 +259,7 @@ namespace SolreVia.UserControls
                 Constant.IsUpload = isUpload;
                 designPanelServer.M_Action_Progress = new Action<int>((flag) =>
                 {
-                    this.Dispatcher.Invoke(() =>
+                    this.Dispatcher.Invoke(async () =>
                     {
                         try
                         {
@@ -279,7 +282,7 @@ namespace SolreVia.UserControls
                                     microLecturerServer.ShowMicroLecturer(1088);
                                 }
 
-                                Thread.Sleep(500);
+                                await Task.Delay(500);
                                 busyBox.IsActive = false;
                                 busyBox.Visibility = Visibility.Hidden;
                                 saveButton.Visibility = Visibility.Visible;
@@ -305,6 +308,7 @@ namespace SolreVia.UserControls
             catch (Exception ex)
             {
                 SolreVia.Common.LogHelper.Info("白板内容保存出现异常: " + ex.Message);
+                DialogHelper.ShowDialog("保存失败", "提示", true, false, "确定", "取消", Window.GetWindow(this));
             }
         }
         public void SaveOK()
@@ -331,9 +335,9 @@ namespace SolreVia.UserControls
             da.EasingFunction = backEase;
             ttf.BeginAnimation(TranslateTransform.YProperty, da);
         }
-        private void anim_Completed(object sender, EventArgs e)
+        private async void anim_Completed(object sender, EventArgs e)
         {
-            Thread.Sleep(1500);
+            await Task.Delay(1500);
             this.saveOkToolTip.Visibility = System.Windows.Visibility.Hidden;
         }
         /// <summary>
@@ -664,7 +668,7 @@ namespace SolreVia.UserControls
                 {
                     var cbi = new ComboBoxItem();
                     string deviceName = NAudio.Wave.WaveIn.GetCapabilities(i).ProductName;
-                    string deviceFried = deviceFriendList.Find(delegate (string x) { return x.Contains(deviceName); });
+                    string deviceFried = deviceFriendList.Find(delegate (string x) { return x.Contains(deviceName); }) ?? deviceName;
                     cbi.Content = deviceFried;
                     cbi.Tag = deviceFried;
                     combobox.Items.Add(cbi);
