@@ -654,7 +654,7 @@ namespace SolreVia.UserControls
 
                     foreach (var designerItem in designerItemList)
                     {
-                        var xaml = "<Image Source=\"" + designerItem.ImgEditPath + "\" Stretch=\"Fill\" IsHitTestVisible=\"False\" xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\"/>";
+                        var xaml = "<Image Source=\"" + System.Security.SecurityElement.Escape(designerItem.ImgEditPath) + "\" Stretch=\"Fill\" IsHitTestVisible=\"False\" xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\"/>";
 
                         var item = XamlReader.Load(XmlReader.Create(new StringReader(xaml))) as FrameworkElement;
 
