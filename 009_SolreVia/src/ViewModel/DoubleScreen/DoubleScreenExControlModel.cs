@@ -62,22 +62,41 @@ namespace SolreVia.ViewModel.DoubleScreen
             {
                 //获取显卡个数
                 var stadapter = factory1.Adapters;
-                for (var i = 0; i < stadapter.Length; i++)
+                try
                 {
-                    var stadapterLinq = stadapter[i].Outputs.OrderBy(m => m.Description.DesktopBounds.Left).ToArray();
-
-                    for (var j = 0; j < stadapterLinq.Length; j++)
+                    for (var i = 0; i < stadapter.Length; i++)
                     {
-                        using (var stadapteroutput = stadapterLinq[j])
+                        var stadapterLinq = stadapter[i].Outputs.OrderBy(m => m.Description.DesktopBounds.Left).ToArray();
+                        try
                         {
-                            if (screen.DeviceName.Equals(stadapteroutput.Description.DeviceName,
-                                StringComparison.OrdinalIgnoreCase))
+                            for (var j = 0; j < stadapterLinq.Length; j++)
                             {
-                                EffectsManager = new DefaultEffectsManager(i);
-                                DisplayIndex = j;
-                                return;
+                                using (var stadapteroutput = stadapterLinq[j])
+                                {
+                                    if (screen.DeviceName.Equals(stadapteroutput.Description.DeviceName,
+                                        StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        EffectsManager = new DefaultEffectsManager(i);
+                                        DisplayIndex = j;
+                                        return;
+                                    }
+                                }
                             }
                         }
+                        finally
+                        {
+                            foreach (var output in stadapterLinq)
+                            {
+                                output.Dispose();
+                            }
+                        }
+                    }
+                }
+                finally
+                {
+                    foreach (var adapter in stadapter)
+                    {
+                        adapter.Dispose();
                     }
                 }
             }
