@@ -135,7 +135,13 @@ namespace SolreVia.Views.DoubleScreen
         {
             var sb = Resources[storyboardName] as Storyboard;
             var tcs = new TaskCompletionSource<object>();
-            sb.Completed += (sender, args) => { tcs.TrySetResult(null); };
+            EventHandler handler = null;
+            handler = (sender, args) =>
+            {
+                sb.Completed -= handler;
+                tcs.TrySetResult(null);
+            };
+            sb.Completed += handler;
             sb.Begin();
             return tcs.Task;
         }
