@@ -71,12 +71,13 @@ namespace SolreVia.Views.DoubleScreen
             }
         }
 
-        private readonly object _lock = new object();
+        private bool _isCheckingLocation;
 
         private async void OnLocationChanged(object sender, EventArgs e)
         {
-            if (!System.Threading.Monitor.TryEnter(_lock))
+            if (_isCheckingLocation)
                 return;
+            _isCheckingLocation = true;
 
             await Task.Delay(500);
             try
@@ -99,7 +100,7 @@ namespace SolreVia.Views.DoubleScreen
             }
             finally
             {
-                System.Threading.Monitor.Exit(_lock);
+                _isCheckingLocation = false;
             }
         }
 
