@@ -39,12 +39,13 @@ namespace SolreVia.Views.DoubleScreen
             StartDragShotKey();
         }
 
-        private readonly object _lock = new object();
+        private bool _isCheckingLocation;
 
         private async void OnLocationChanged(object sender, EventArgs e)
         {
-            if (!System.Threading.Monitor.TryEnter(_lock))
+            if (_isCheckingLocation)
                 return;
+            _isCheckingLocation = true;
 
             await Task.Delay(500);
             try
@@ -67,7 +68,7 @@ namespace SolreVia.Views.DoubleScreen
             }
             finally
             {
-                System.Threading.Monitor.Exit(_lock);
+                _isCheckingLocation = false;
             }
         }
 
@@ -80,7 +81,7 @@ namespace SolreVia.Views.DoubleScreen
             Ink.Height = this.ActualHeight;
             Ink.Width = this.ActualWidth;
 
-            SpClearScreen.SetValue(Canvas.LeftProperty, Ink.Height - 120);
+            SpClearScreen.SetValue(Canvas.TopProperty, Ink.Height - 120);
             SpPenType.SetValue(Canvas.TopProperty, Ink.Height - 120);
             sp_device.SetValue(Canvas.TopProperty, Ink.Height - 120);
         }
