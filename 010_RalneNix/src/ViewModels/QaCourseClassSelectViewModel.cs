@@ -186,6 +186,8 @@ namespace RalneNix.ViewModels
 
 		private RalneNix.Models.Chapter _selectChapter;
 
+		private int _chapterRequestId;
+
 		private readonly System.Collections.ObjectModel.ObservableCollection<Common.CustomControls.MultiComboBox.MultiCbxBaseData> _classDataSources = new System.Collections.ObjectModel.ObservableCollection<Common.CustomControls.MultiComboBox.MultiCbxBaseData>();
 		/// <summary>
 		/// 班级列表
@@ -609,7 +611,7 @@ namespace RalneNix.ViewModels
                 }
                 else
                 {
-					SelectCourse = _courseDataSources.FirstOrDefault(c => c.Id == RalneNixHelper.SelectCourse.Id);
+					SelectCourse = _courseDataSources.FirstOrDefault(c => c.Id == RalneNixHelper.SelectCourse.Id) ?? _courseDataSources[0];
 
                 }
             }
@@ -671,9 +673,14 @@ namespace RalneNix.ViewModels
 		/// <param name="courseInfo"></param>
 		private async void GetCourseChapter(CourseInfo courseInfo)
 		{
+			var requestId = ++_chapterRequestId;
 			_courseChapterInfoDataSources.Clear();
 			SelectChapter = null;
 			var courseChapterInfos = await _qAService.GetCourseChapterList(courseInfo.Id);
+			if (requestId != _chapterRequestId)
+			{
+				return;
+			}
 			//防止返回为NULL
 			if (courseChapterInfos == null)
 			{
@@ -825,7 +832,12 @@ namespace RalneNix.ViewModels
 						defuTemp = GetSelectChapter(item.Children, id);
 						if (defuTemp != null)
 						{
-							CourseChapterStr = CourseChapterStr + ">" + item.Name + ">" + defuTemp.Name;
+							var path = defuTemp.Name;
+							for (var p = defuTemp.Parent; p != null; p = p.Parent)
+							{
+								path = p.Name + ">" + path;
+							}
+							CourseChapterStr = CourseChapterStr + ">" + path;
 						}
 					}
 				}
