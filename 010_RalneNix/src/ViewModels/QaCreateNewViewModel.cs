@@ -215,9 +215,16 @@ namespace RalneNix.ViewModels
             }
         }
 
-        void PublishClick(object obj)
+        async void PublishClick(object obj)
         {
-            PublishTask();
+            try
+            {
+                await PublishTask();
+            }
+            catch (Exception ex)
+            {
+                DialogHelper.ShowDialog("发布失败：" + ex.Message, ShowButtonFlag.OnlyYes, "确定", "确定", GetWindow(), "提示");
+            }
         }
 
         void LookOverClick(object obj)
