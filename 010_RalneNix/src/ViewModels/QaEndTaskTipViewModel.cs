@@ -42,8 +42,9 @@ namespace RalneNix.ViewModels
         private void OnTimerTick(object sender, EventArgs e)
         {
             SurplusTime--;
-            if (SurplusTime == 0)
+            if (SurplusTime <= 0)
             {
+                timer.Stop();
                 CloseModel.Close();
             }
         }
@@ -58,6 +59,7 @@ namespace RalneNix.ViewModels
 
         public void CloseCompleted()
         {
+            timer.Stop();
             IsCloseCompleted = true;
         }
 
