@@ -263,9 +263,16 @@ namespace RalneNix.ViewModels
             }
         }
 
-        private void PublishClick(object obj)
+        private async void PublishClick(object obj)
         {
-            PublishTask();
+            try
+            {
+                await PublishTask();
+            }
+            catch (Exception ex)
+            {
+                DialogHelper.ShowDialog(ex.Message, ShowButtonFlag.Right, "确定", "确定", GetWindow());
+            }
         }
 
         private void LookOverClick(object obj)
