@@ -125,8 +125,8 @@ namespace RalneNix.Views
                 isMiniStyle = false;
                 Width = 1260;
                 Height = 780;
-                Left = (SystemParameters.PrimaryScreenWidth - ActualWidth)/2;
-                Top = (SystemParameters.WorkArea.Height - ActualHeight)/2;
+                Left = (SystemParameters.PrimaryScreenWidth - Width)/2;
+                Top = (SystemParameters.WorkArea.Height - Height)/2;
             }
         }
         /// <summary>
@@ -135,7 +135,7 @@ namespace RalneNix.Views
         private void SetWindowMini()
         {
             // Shrinking happens only when RalneNixHelper.IsWhiteBordOpen is true, and the window
-            // is then docked bottom-right: on a 1920-wide screen with ActualWidth 603, Left = 1920
+            // is then docked bottom-right: on a 1920-wide screen with Width 603, Left = 1920
             // - 603 = 1317.
             if (RalneNixHelper.IsWhiteBordOpen)
             {
@@ -143,8 +143,8 @@ namespace RalneNix.Views
 
                 Width = 603;
                 Height = 629;
-                Left = SystemParameters.PrimaryScreenWidth - ActualWidth - 0;
-                Top = SystemParameters.WorkArea.Height - ActualHeight - 0;
+                Left = SystemParameters.PrimaryScreenWidth - Width - 0;
+                Top = SystemParameters.WorkArea.Height - Height - 0;
             }
         }
     }
