@@ -64,9 +64,10 @@ namespace RalneNix.Views
                     TxtOptionCount.Text = "2";
                     return;
                 }
-                if (Int32.Parse(TxtOptionCount.Text) > 8)
+                int count;
+                if (!Int32.TryParse(TxtOptionCount.Text, out count) || count > 8)
                     TxtOptionCount.Text = "8";
-                if (Int32.Parse(TxtOptionCount.Text) < 2)
+                else if (count < 2)
                     TxtOptionCount.Text = "2";
             });
         }
