@@ -1201,7 +1201,7 @@ namespace JaltaRen
             FindDesktopWindowByNameAndClass(titleKeyWord, winClassName, isVisible, wnd =>
            {
                wndList.Add(wnd);
-               return false;
+               return true;
            });
 
             return wndList.ToArray();
