@@ -401,11 +401,18 @@ namespace MicroLecturerLive.ViewModel.DebugAllDevice
             // The engine may report no current camera while the old selection is empty or a
             // placeholder containing 无; then the first camera is taken. If the engine's current
             // camera was filtered out, so no entry has its name, the first camera is also taken.
+            // If the engine reports none while a real camera was selected, that camera stays
+            // selected when it is still listed.
             // Otherwise the entry whose name equals the engine's current camera is selected.
             if (string.IsNullOrEmpty(mCameraDevice.getDeviceName()) && mCameraDeviceList.getCount() > 0
                 && (string.IsNullOrEmpty(SelectedCamera.Value) || SelectedCamera.Value.Contains("无")))
             {
                 SelectedCamera = curcameras.First();
+            }
+            else if (string.IsNullOrEmpty(mCameraDevice.getDeviceName()))
+            {
+                var prevCamera = Cameras.FirstOrDefault(C => C.Value.Equals(SelectedCamera.Value));
+                SelectedCamera = string.IsNullOrEmpty(prevCamera.Value) ? curcameras.First() : prevCamera;
             }
             else if (!string.IsNullOrEmpty(mCameraDevice.getDeviceName())
                 && string.IsNullOrEmpty(Cameras.FirstOrDefault(C => C.Value.Equals(mCameraDevice.getDeviceName())).Value))
@@ -462,9 +469,9 @@ namespace MicroLecturerLive.ViewModel.DebugAllDevice
                     SelectedVoice = curVoices.SingleOrDefault(M => M.Key.Equals(i));
                 }
             }
-            // Falls back to the first speaker only when the selection has no name. A selection
-            // left over from an earlier search is kept otherwise.
-            if (string.IsNullOrEmpty(SelectedVoice.Value) && mSpeakerDeviceList.getCount() > 0)
+            // Falls back to the first speaker when the selection has no name or is not an entry
+            // of the new list.
+            if ((string.IsNullOrEmpty(SelectedVoice.Value) || !curVoices.Contains(SelectedVoice)) && mSpeakerDeviceList.getCount() > 0)
             {
                 SelectedVoice = curVoices.First();
             }
@@ -517,8 +524,8 @@ namespace MicroLecturerLive.ViewModel.DebugAllDevice
                         SelectedAudio = curAudios.SingleOrDefault(M => M.Key.Equals(i));
                     }
                 }
-                // With no prior selection the first device is chosen.
-                if (string.IsNullOrEmpty(selectedAudio.Value) && mMicDeviceList.getCount() > 0)
+                // With no prior selection, or one not in the new list, the first device is chosen.
+                if ((string.IsNullOrEmpty(selectedAudio.Value) || !curAudios.Contains(selectedAudio)) && mMicDeviceList.getCount() > 0)
                 {
                     SelectedAudio = curAudios.First();
                 }
@@ -560,6 +567,12 @@ namespace MicroLecturerLive.ViewModel.DebugAllDevice
             {
                 try
                 {
+                    // A view already tracked for the same user and stream type is kept as is.
+                    string key = $"{userId}_{streamType}";
+                    if (mVideoViews.ContainsKey(key))
+                    {
+                        return;
+                    }
                     if (streamType == TRTCVideoStreamType.TRTCVideoStreamTypeSub)
                     {
                         // The engine is asked for the user's sub or main stream without a window
@@ -582,13 +595,11 @@ namespace MicroLecturerLive.ViewModel.DebugAllDevice
                     customVideoView.VerticalAlignment = VerticalAlignment.Stretch;
                     customVideoView.HorizontalAlignment = HorizontalAlignment.Stretch;
                     grd.Children.Add(customVideoView);
-                    // A second call with the same user and stream type throws here, after the view
-                    // is already in grd, and the empty catch swallows it.
-                    string key = $"{userId}_{streamType}";
                     mVideoViews.Add(key, customVideoView);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    ComLogHelper.Error(GetType(), "添加视频视图异常！", ex);
                 }
             });
 
