@@ -360,8 +360,11 @@ namespace MicroLecturerLive.ViewModel
                         TXTRTCHelper.Instance.startLocalPreview(IntPtr.Zero);
                     }
 
-                    item.ConversationModelEnum = ConversationModelEnum.LocalVoiceIn;
-                    item.IsOpenVideo = true;
+                    if (item != null)
+                    {
+                        item.ConversationModelEnum = ConversationModelEnum.LocalVoiceIn;
+                        item.IsOpenVideo = true;
+                    }
                     if (maxFrameControl.UserId != null && maxFrameControl.UserId.Equals(GetIMUserId()) && maxFrameControl.StreamType != TRTCVideoStreamType.TRTCVideoStreamTypeSub)
                     {
                         maxFrameControl.ConversationModelEnum = ConversationModelEnum.LocalVoiceIn;
@@ -375,13 +378,19 @@ namespace MicroLecturerLive.ViewModel
             }
             else
             {
-                item.IsOpenVideo = false;
+                if (item != null)
+                {
+                    item.IsOpenVideo = false;
+                }
                 if (!IsPresenter)
                 {
                     TXTRTCHelper.Instance.stopLocalPreview();
                 }
                 RemoveUserFrameByUserId(GetIMUserId(), false, true);
-                SetSpokesmanUserStatus(item, false);
+                if (item != null)
+                {
+                    SetSpokesmanUserStatus(item, false);
+                }
             }
             if (ClassDealVModel != null)
             {
@@ -415,7 +424,10 @@ namespace MicroLecturerLive.ViewModel
 
             var item = RelayMinFrameViewModels.FirstOrDefault(M => M.UserId != null && M.UserId.Equals(GetIMUserId()) && M.StreamType != TRTCVideoStreamType.TRTCVideoStreamTypeSub);
 
-            item.IsOpenVoice = true;
+            if (item != null)
+            {
+                item.IsOpenVoice = true;
+            }
             SetRelayView(item, false, false);
         }
 
@@ -666,6 +678,7 @@ namespace MicroLecturerLive.ViewModel
                 NetworkText = "网络良好";
                 IsDisplaySwitchover = false;
                 IsOpenNetworkSignal = false;
+                NetworkIsNormal = true;
             }
             NetworkSignalValue = value;
         }
@@ -1563,7 +1576,7 @@ namespace MicroLecturerLive.ViewModel
                 presetLayoutConfigModel.ImageHeight = 180;
                 presetLayoutConfigModel.ImageWidth = 255;
                 presetLayoutConfigModel.LocationX = 1025;
-                presetLayoutConfigModel.LocationY = 255 * minFrameIndex;
+                presetLayoutConfigModel.LocationY = 180 * minFrameIndex;
                 presetLayoutConfigModel.ZOrder = 2;
             }
             presetLayoutConfigModel.RenderMode = item.streamType == TRTCVideoStreamType.TRTCVideoStreamTypeSub ? 1 : 0;//目的和目标比例问题 图片缩放方式
