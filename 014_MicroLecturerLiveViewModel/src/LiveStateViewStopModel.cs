@@ -155,7 +155,7 @@ namespace MicroLecturerLive.ViewModel
         }
         public void SetCurtainTime(DateTime Timestart, long? realDuration)
         {
-            this.timestart = Timestart.ToString("yyyy-MM-dd HH:mm:ss");
+            this.Timestart = Timestart.ToString("yyyy-MM-dd HH:mm:ss");
             if (realDuration.HasValue)
             {
 
