@@ -457,6 +457,7 @@ namespace MicroLecturerLive.ViewModel
             if (string.IsNullOrEmpty(LiveInfo.VideoUrl))
             {
                 ComLogHelper.Error($"仿直播，播放地址为空。");
+                return;
             }
 
             if (IsSpokesman)
@@ -521,6 +522,7 @@ namespace MicroLecturerLive.ViewModel
                     StopLikeVideo();
                 });
             });
+            this.IsStartCheckPlay = false;
         }
 
 
@@ -807,6 +809,7 @@ namespace MicroLecturerLive.ViewModel
         protected override void Dispose()
         {
             base.Dispose();
+            DealTimer(LiveTimerType.BEFORELIVE, LiveTimerDeal.STOP);
             DealTimer(LiveTimerType.LIVING, LiveTimerDeal.STOP);
         }
 
