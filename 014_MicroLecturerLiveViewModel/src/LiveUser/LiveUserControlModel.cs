@@ -665,7 +665,7 @@ namespace MicroLecturerLive.ViewModel.LiveUser
                 UserListModel.OnlineCount--;
             }
 
-            if (item.ItemType == UserItemType.Speaker)
+            if (item.ItemType == UserItemType.UserInfo)
             {
                 if (item.GetUserInfo().JoinWay == LiveJoinWay.NoJoin)
                 {
