@@ -1033,9 +1033,9 @@ namespace MicroLecturerLive.ViewModel
                 ComLogHelper.Info("开始会议失败");
                 var window = GetWindow();
                 await DialogHelper.ShowDialogAsync("开始直播失败", ShowButtonFlag.Confirm, "确定", "确定", window);
-                return true;
+                return false;
             }
-            return false;
+            return true;
         }
         public Window GetWindow()
         {
