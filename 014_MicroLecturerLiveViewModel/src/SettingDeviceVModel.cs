@@ -113,7 +113,7 @@ namespace MicroLecturerLive.ViewModel
         public void LoadedAsync()
         {
             //是否加载过该设置
-            if (TXTRTCHelper.Instance == null)
+            if (TXTRTCHelper.Instance != null)
             {
                 InitTRTC();
             }
