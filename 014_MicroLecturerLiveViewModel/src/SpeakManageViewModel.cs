@@ -102,6 +102,10 @@ namespace MicroLecturerLive.ViewModel
             await LiveUserModel.SetAllowApplySpeakStatus(IsOpenSpeak);
             if (IsOpenSpeak) return;
             //清空所有
+            foreach (var speakItem in SpeakItems)
+            {
+                JobManager.RemoveJob(speakItem.GetUserInfo().ImId.GetApplySpeakTimeoutJobName());
+            }
             SpeakItems.Clear();
             SetCount();
         }
@@ -115,6 +119,7 @@ namespace MicroLecturerLive.ViewModel
             var (bl, m) = await LiveUserModel.AgreeApplySpeak(item);
             if (bl)
             {
+                JobManager.RemoveJob(item.GetUserInfo().ImId.GetApplySpeakTimeoutJobName());
                 SpeakItems.Remove(item);
                 SetCount();
                 ShowBubble(m, BubbleTypeEnum.Sucess);
@@ -178,15 +183,21 @@ namespace MicroLecturerLive.ViewModel
         {
             JobManager.RemoveJob(imId.GetApplySpeakTimeoutJobName());
             LiveUserItem item;
-            var index = SpeakItems.GetItem(imId, out item);
-            if (index < 0)
+            var removed = false;
+            _syncContext.Send(_ =>
+            {
+                var index = SpeakItems.GetItem(imId, out item);
+                if (index < 0)
+                {
+                    return;
+                }
+                SpeakItems.RemoveAt(index);
+                removed = true;
+            }, null);
+            if (!removed)
             {
                 return;
             }
-            _syncContext.Send(_ =>
-            {
-                SpeakItems.RemoveAt(index);
-            }, null);
             SetCount();
         }
 
