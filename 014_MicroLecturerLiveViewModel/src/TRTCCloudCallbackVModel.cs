@@ -179,6 +179,11 @@ namespace MicroLecturerLive.ViewModel
                 ComLogHelper.Error("服务不可用。请检查：套餐包剩余分钟数是否大于0，是否欠费");
                 return;
             }
+            if (result < 0)
+            {
+                ComLogHelper.Error($"进入房间失败{result}");
+                return;
+            }
             //拼图参数
             if (IsPresenter)
             {
@@ -263,7 +268,8 @@ namespace MicroLecturerLive.ViewModel
                     break;
                 }
                 //兼容不同设备切换，如A进入 先上传音频 再上传视频 所以需要处理
-                if(um.userId.Equals(userId) && (streamType != TRTCVideoStreamType.TRTCVideoStreamTypeSub))
+                if(um.userId.Equals(userId) && (streamType != TRTCVideoStreamType.TRTCVideoStreamTypeSub)
+                    && (um.streamType != TRTCVideoStreamType.TRTCVideoStreamTypeSub))
                 {
                     um.streamType = streamType;
                     isHave = true;
@@ -336,7 +342,7 @@ namespace MicroLecturerLive.ViewModel
                         case TRTCQuality.TRTCQuality_Vbad:
                         case TRTCQuality.TRTCQuality_Down:
                             //差连续大于10次
-                            if (localQuality.quality == TRTCQuality.TRTCQuality_Bad)
+                            if (localQuality.quality == TRTCQuality.TRTCQuality_Poor)
                             {
                                 NetworkSignalValue = 26;
                             }
