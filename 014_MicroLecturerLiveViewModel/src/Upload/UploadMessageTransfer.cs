@@ -21,6 +21,8 @@ namespace MicroLecturerLive.ViewModel.Upload
     {
         private NamedPipeClient<string> _pipeClient;
 
+        private readonly object _startLock = new object();
+
         public event Action<LikeLiveTransferParam> ReceiveParam;
 
         public void Start()
@@ -44,7 +46,7 @@ namespace MicroLecturerLive.ViewModel.Upload
             }
             catch (Exception exception)
             {
-
+                ComLogHelper.Error(exception);
             }
 
         }
@@ -58,23 +60,31 @@ namespace MicroLecturerLive.ViewModel.Upload
 
             return new ValueTask(Task.Run(() =>
             {
-                var sProcess = StartTransferProcess();
-                if (sProcess == null)
+                lock (_startLock)
                 {
-                    return;
+                    if (_pipeClient != null)
+                    {
+                        return;
+                    }
+
+                    var sProcess = StartTransferProcess();
+                    if (sProcess == null)
+                    {
+                        return;
+                    }
+
+                    var transferKey = GetTransferKey(sProcess.Id);
+                    // 增加睡眠，防止未启动监听
+                    System.Threading.Thread.Sleep(100);
+                    _pipeClient = new NamedPipeClient<string>(transferKey);
+                    _pipeClient.ServerMessage += PipeClientOnServerMessage;
+                    _pipeClient.Disconnected += PipeClientOnDisconnected;
+                    _pipeClient.Error += PipeClientOnError;
+                    _pipeClient.Start();
+
+                    _pipeClient.WaitForConnection(5000);
+                    System.Threading.Thread.Sleep(50);
                 }
-
-                var transferKey = GetTransferKey(sProcess.Id);
-                // 增加睡眠，防止未启动监听
-                System.Threading.Thread.Sleep(100);
-                _pipeClient = new NamedPipeClient<string>(transferKey);
-                _pipeClient.ServerMessage += PipeClientOnServerMessage;
-                _pipeClient.Disconnected += PipeClientOnDisconnected;
-                _pipeClient.Error += PipeClientOnError;
-                _pipeClient.Start();
-
-                _pipeClient.WaitForConnection(5000);
-                System.Threading.Thread.Sleep(50);
             }));
         }
 
