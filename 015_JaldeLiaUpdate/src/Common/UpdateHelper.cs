@@ -76,6 +76,8 @@ namespace JaldeLia.Update.Common
 	            }
 
 	            //比较两个的路径是否相同
+	            try
+	            {
 	            foreach (var process in programByName)
 	            {
 	                string processExePath = null;
@@ -105,6 +107,14 @@ namespace JaldeLia.Update.Common
 	                yield return exeName;
 	                //有停止失败的程序就停（这是返回一个遍历器）
 	                break;
+	            }
+	            }
+	            finally
+	            {
+	                foreach (var item in programByName)
+	                {
+	                    item.Dispose();
+	                }
 	            }
 	        }
 	    }
