@@ -225,7 +225,7 @@ namespace JaldeLia.Update.Common
                 using (var stream = localResponseStream)
                 {
                     //编码方式，UTF-8
-                    using (var streamReader = new StreamReader(responseStream, Encoding.GetEncoding(httpResponse.CharacterSet)))
+                    using (var streamReader = new StreamReader(responseStream, string.IsNullOrEmpty(httpResponse.CharacterSet) ? Encoding.UTF8 : Encoding.GetEncoding(httpResponse.CharacterSet)))
                     {
                         return await streamReader.ReadToEndAsync();
                     }
