@@ -21,6 +21,11 @@ namespace JaldeLia.Update.Views
             typeof(string), typeof(ImageExtendControl), new UIPropertyMetadata(null, (s, e) =>
             {
                 var ctl = s as ImageExtendControl;
+                if (ctl.GifSource == null)
+                {
+                    return;
+                }
+
                 string path = ctl.GifSource.ToString();
                 ctl.CreateFromSourceString(path);
             }));
@@ -65,11 +70,13 @@ namespace JaldeLia.Update.Views
 
         private void AnimatedImageControl(StreamResourceInfo imageStream)
         {
+            Unloaded += UnloadHandler;
             CreateGifAnimation(new Bitmap(imageStream.Stream));
         }
 
         private bool CreateGifAnimation(Bitmap bitmap)
         {
+            Dispose();
             if (ImageAnimator.CanAnimate(bitmap))
             {
                 _isAnimate = true;
