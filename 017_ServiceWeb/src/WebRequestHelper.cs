@@ -116,7 +116,7 @@ namespace ServiceWeb
                 return url;
             }
 
-            var parUrl = string.Join("&", pars.Cast<DictionaryEntry>().Select(keyPair => $"{keyPair.Key}={keyPair.Value}"));
+            var parUrl = string.Join("&", pars.Cast<DictionaryEntry>().Select(keyPair => $"{HttpUtility.UrlEncode(keyPair.Key?.ToString())}={HttpUtility.UrlEncode(keyPair.Value?.ToString())}"));
             string s = url.Contains("?") ? "&" : "?";
             return url + s + parUrl;
         }
@@ -405,7 +405,7 @@ namespace ServiceWeb
             Action<long> downloadProgress,
             Func<bool> cancelFunc)
         {
-            //创建本地文件写入流,如果之前有文件则追加
+            //创建本地文件写入流,续传时追加到已有文件
             using (var stream = await response.GetLocalResponseStreamAsync())
             {
                 if (cancelFunc?.Invoke() == true)
@@ -416,10 +416,11 @@ namespace ServiceWeb
                 byte[] bufferBytes = new byte[1024 * 10];
 
                 int readCount = 0;
-                long downloadSize = startDownloadIndex;
+                bool append = startDownloadIndex > 0 && (response as HttpWebResponse)?.StatusCode == HttpStatusCode.PartialContent;
+                long downloadSize = append ? startDownloadIndex : 0;
                 downloadProgress?.Invoke(downloadSize);
 
-                using (var fs = new FileStream(fileName, FileMode.Append, FileAccess.Write))
+                using (var fs = new FileStream(fileName, append ? FileMode.Append : FileMode.Create, FileAccess.Write))
                 {
                     while ((readCount = await stream.ReadAsync(bufferBytes, 0, bufferBytes.Length)) > 0)
                     {
