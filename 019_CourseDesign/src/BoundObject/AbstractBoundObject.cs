@@ -136,8 +136,17 @@ namespace CourseDesign.BoundObject
 
         public virtual void SetCache(string options, IJavascriptCallback callback)
         {
-            var courseDesignCacheInfo = options.JsonFromString<CourseDesignCacheInfo>();
-            new CourseDesignCache().SetCache(courseDesignCacheInfo);
+            try
+            {
+                var courseDesignCacheInfo = options.JsonFromString<CourseDesignCacheInfo>();
+                new CourseDesignCache().SetCache(courseDesignCacheInfo);
+                callback.NotifySuccess(msg: "设置成功");
+            }
+            catch (Exception e)
+            {
+                _log.Error(e);
+                callback.NotifyFail(msg: "设置失败");
+            }
         }
 
         private void OpenCourseTest(OpenWindowParam param)
