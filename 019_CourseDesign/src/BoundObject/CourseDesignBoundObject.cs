@@ -128,7 +128,7 @@ namespace CourseDesign.BoundObject
                 var info = options.JsonFromString<TransferFileInfo>();
                 // The filter comes from the extension without its dot, e.g. "report.pdf" gives
                 // ".pdf" and then "pdf". The suggested name keeps the original file name.
-                var ofd = new SaveFileDialog { Filter = _fileService.GetFilter(Path.GetExtension(info.FileName).Substring(1)), FileName = info.FileName };
+                var ofd = new SaveFileDialog { Filter = _fileService.GetFilter(Path.GetExtension(info.FileName).TrimStart('.')), FileName = info.FileName };
                 var result = ofd.ShowDialog(_window);
                 if (result != true) return;
                 // The download is awaited inside the dispatcher lambda, and the outer await waits
