@@ -106,6 +106,8 @@ namespace CourseDesign.Controls
         /// <param name="bitmap"></param>
         bool CreateGifAnimation(Bitmap bitmap)
         {
+            Dispose();
+            _isAnimate = false;
             if (ImageAnimator.CanAnimate(bitmap))
             {
                 _isAnimate = true;
@@ -136,7 +138,7 @@ namespace CourseDesign.Controls
             try
             {
                 souerceUri = new Uri(source, UriKind.RelativeOrAbsolute);
-                if (souerceUri.IsAbsoluteUri)
+                if (souerceUri.IsAbsoluteUri && souerceUri.IsFile)
                 {
                     AnimatedImageControl(source);
                     return;
@@ -242,6 +244,10 @@ namespace CourseDesign.Controls
                                          new UIPropertyMetadata(null, (s, e) =>
                                                                             {
                                                                                 ImageExtendControl thisControl = s as ImageExtendControl;
+                                                                                if (thisControl == null || thisControl.GifSource == null)
+                                                                                {
+                                                                                    return;
+                                                                                }
                                                                                 var source = thisControl.GifSource.ToString();
                                                                                 thisControl.CreateFromSourceString(source);
                                                                             }
