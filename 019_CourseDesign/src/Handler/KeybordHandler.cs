@@ -21,7 +21,7 @@ namespace CourseDesign.Handler
                     Keys key = (Keys)windowsKeyCode;
                     switch (key) {
                         case Keys.F5:
-                            if (modifiers == CefEventFlags.ControlDown)
+                            if ((modifiers & CefEventFlags.ControlDown) == CefEventFlags.ControlDown)
                             {
                                 //ctrl+f5强制刷新
                                 browser.Reload(true);
