@@ -54,7 +54,7 @@ namespace CourseDesign.Service.FileUpload
 			//获取文件的扩展名
 			var fileExtension = Path.GetExtension(filePath)
 				//直接返回点带.组合的字符串 .mp4
-				.Substring(1)
+				.TrimStart('.')
 				//转小写
 				.ToLower();
 
