@@ -127,7 +127,12 @@ namespace CourseDesign.Service
                     resultInfo.RecordInfo = recordInfo;
                 }
 
-                resultInfo.IsCancel = false;
+                if (resultInfo.IsCancel)
+                {
+                    Delete(resultInfo.RecordInfo);
+                    resultInfo.Result = TransferResult.Cancel;
+                    return;
+                }
                 resultInfo.Result = await UploadFile(resultInfo);
             }
             catch (Exception e)
