@@ -187,7 +187,10 @@ namespace CourseDesign.Service.Transfer
                 }
                 await Task.Delay(100);
             }
-            _completeResults.Clear();
+            lock (_lockObj)
+            {
+                _completeResults.Clear();
+            }
 
         }
 
