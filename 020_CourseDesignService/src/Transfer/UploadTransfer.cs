@@ -41,7 +41,7 @@ namespace CourseDesign.Service.Transfer
 			//创建记录信息
 			var recordInfo = await _transferService.CreateRecordInfo(source, key, fileInfo, filePath);
 			//通知转换状态
-			notifyInfo.Status = TransferStatus.ConvertFailed;
+			notifyInfo.Status = recordInfo == null ? TransferStatus.ConvertFailed : TransferStatus.WaitToSend;
 			OnNotify(source, key, notifyInfo);
 
 			//如果是空，则意味着创建失败
