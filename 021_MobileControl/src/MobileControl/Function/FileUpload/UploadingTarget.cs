@@ -36,7 +36,10 @@ namespace MobileControl.Function.FileUpload
             {
                 // Returns an array copy, so callers may loop over it while RemovePlatform changes
                 // the list.
-                return _platformTypes.ToArray();
+                lock (_lock)
+                {
+                    return _platformTypes.ToArray();
+                }
             }
         }
 
