@@ -188,6 +188,8 @@ namespace RalneNix.ViewModels
 
 		private int _chapterRequestId;
 
+		private int _classRequestId;
+
 		private readonly System.Collections.ObjectModel.ObservableCollection<Common.CustomControls.MultiComboBox.MultiCbxBaseData> _classDataSources = new System.Collections.ObjectModel.ObservableCollection<Common.CustomControls.MultiComboBox.MultiCbxBaseData>();
 		/// <summary>
 		/// 班级列表
@@ -850,10 +852,15 @@ namespace RalneNix.ViewModels
 		/// <param name="courseInfo">当前课程</param>
 		private async void GetClass(CourseInfo courseInfo)
 		{
+			var requestId = ++_classRequestId;
 			_classDataSources.Clear();
 			SelectClasses.Clear(); 
 
 			var classInfos = await _qAService.GetClassList(courseInfo.Id);
+			if (requestId != _classRequestId)
+			{
+				return;
+			}
 			//防止返回为NULL
 			if (classInfos == null)
 			{
