@@ -938,14 +938,17 @@ namespace MicroLecturerLive.ViewModel
             {
                 ComLogHelper.Info("进入房间-(主持人)开启摄像头采集");
             }
-            else
+            else if (item != null)
             {
                 item.IsOpenVideo = false;
             }
             TXTRTCHelper.Instance.startLocalAudio();
             if (!VoicesIsNull && IsPresenter)    //是否是主持人开麦克风
             {
-                item.IsOpenVoice = true;
+                if (item != null)
+                {
+                    item.IsOpenVoice = true;
+                }
                 ComLogHelper.Info("进入房间-开启摄麦克风采集");
             }
             else
