@@ -87,7 +87,7 @@ namespace SolreVia.UserControls
                                 {
                                     if (destItem != null)
                                     {
-                                        string strXmal = "<Image Source=\"" + cutPicPath +
+                                        string strXmal = "<Image Source=\"" + System.Security.SecurityElement.Escape(cutPicPath) +
                                                          "\" Stretch=\"Fill\" IsHitTestVisible=\"False\" xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\"/>";
 
                                         FrameworkElement feContent = System.Windows.Markup.XamlReader.Load(System.Xml.XmlReader.Create(new StringReader(strXmal))) as FrameworkElement;
