@@ -311,7 +311,7 @@ namespace SolreVia.UserControls
                 DialogHelper.ShowDialog("保存失败", "提示", true, false, "确定", "取消", Window.GetWindow(this));
             }
         }
-        public void SaveOK()
+        public async void SaveOK()
         {
             if (Constant.IsUpload)
             {
@@ -320,7 +320,7 @@ namespace SolreVia.UserControls
                 microLecturerServer.ShowMicroLecturer(1088);
                 return;
             }
-            Thread.Sleep(500);
+            await Task.Delay(500);
             saveToolTipText.Text = "板书内容文件保存成功";
             busyBox.IsActive = false;
             busyBox.Visibility = Visibility.Hidden;
