@@ -335,9 +335,9 @@ namespace SolreVia
                 BtnStop.Visibility = Visibility.Collapsed;
                 combobox.IsEnabled = true;
                 labRecordTime.Dispatcher.BeginInvoke(new Action(() => { labRecordTime.Content = "(一次录制最长时间为60秒)"; labRecordTime.UpdateLayout(); }), null);
-                waveSource.StopRecording();
                 if (waveSource != null)
                 {
+                    waveSource.StopRecording();
                     waveSource = null;
                 }
                 if (writer != null)
