@@ -145,6 +145,11 @@ namespace SolreVia.UserControls
             }
             catch (Exception)
             {
+                if (writer != null)
+                {
+                    writer.Dispose();
+                    writer = null;
+                }
                 SolreVia.Common.DialogHelper.ShowDialog("声音录制出现异常，请检查声音输入设备是否可用", "提示", true, false, "确定", "取消", null);
                 BtnAudioRecord.Visibility = Visibility.Visible;
                 BtnStop.Visibility = Visibility.Collapsed;
