@@ -456,10 +456,10 @@ namespace SolreVia
             else
             {
                 var valueArry = itemXML.Element("CropRect").Value.Split(',');
-                var x = Convert.ToDouble(valueArry[0]);
-                var y = Convert.ToDouble(valueArry[1]);
-                var width = Convert.ToDouble(valueArry[2]);
-                var height = Convert.ToDouble(valueArry[3]);
+                var x = Convert.ToDouble(valueArry[0], CultureInfo.InvariantCulture);
+                var y = Convert.ToDouble(valueArry[1], CultureInfo.InvariantCulture);
+                var width = Convert.ToDouble(valueArry[2], CultureInfo.InvariantCulture);
+                var height = Convert.ToDouble(valueArry[3], CultureInfo.InvariantCulture);
 
                 var rec = new System.Windows.Rect(x, y, width, height);
                 item.CropRect = rec;
