@@ -365,7 +365,7 @@ namespace SolreVia
             }
             catch
             {
-
+                RefreshInkBackground();
             }
 
         }
