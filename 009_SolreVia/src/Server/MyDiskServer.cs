@@ -504,16 +504,22 @@ namespace SolreVia.Server
         /// <param name="jsonFilePath"></param>
         private List<CloudDiskFileModel> DeserializeCloudDiskFileModelListJsonFile(string jsonFilePath)
         {
-            StreamReader sr = new StreamReader(jsonFilePath);
-            JsonSerializer serializer = new JsonSerializer();
-            serializer.Converters.Add(new JavaScriptDateTimeConverter());
-            serializer.NullValueHandling = NullValueHandling.Ignore;
-            JsonReader reader = new JsonTextReader(sr);
-            List<CloudDiskFileModel> item = new List<CloudDiskFileModel>();
-            item = serializer.Deserialize<List<CloudDiskFileModel>>(reader);
-
-            sr.Close();
-            sr.Dispose();
+            List<CloudDiskFileModel> item = null;
+            try
+            {
+                using (StreamReader sr = new StreamReader(jsonFilePath))
+                {
+                    JsonSerializer serializer = new JsonSerializer();
+                    serializer.Converters.Add(new JavaScriptDateTimeConverter());
+                    serializer.NullValueHandling = NullValueHandling.Ignore;
+                    JsonReader reader = new JsonTextReader(sr);
+                    item = serializer.Deserialize<List<CloudDiskFileModel>>(reader);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.Info("读取云盘文件列表" + jsonFilePath + "出现错误：" + ex.Message);
+            }
             return item;
         }
 
@@ -1143,7 +1149,7 @@ namespace SolreVia.Server
                     string timeStr = System.DateTime.Now.ToString("yyyyMMddHHmmss");
                     string fEx = fif.Extension.ToLower();
 
-                    string objectName = "clouddisk/thumbnail/" + fif.Length.ToString() + timeStr + fEx;
+                    string objectName = "clouddisk/thumbnail/" + fif.Length.ToString() + timeStr + taskItem.TaskID + fEx;
                     OssClient client = new OssClient(OSSConfigure.Endpoint, OSSConfigure.AccessID, OSSConfigure.AccessKey);
                     string localFilename = taskItem.thumbnailImagePath;
                     client.PutObject(OSSConfigure.BucketName, objectName, localFilename);
@@ -1584,7 +1590,7 @@ namespace SolreVia.Server
                     }
                     catch
                     {
-                        Constant.TORDENEXDiskFolder = String.Format("{0}\\{1}\\{2}", Environment.SpecialFolder.Personal, "微讲师云盘", Constant.Login_UserList[0].UserName + "的个人云盘");
+                        Constant.TORDENEXDiskFolder = String.Format("{0}\\{1}\\{2}", System.Environment.GetFolderPath(Environment.SpecialFolder.Personal), "微讲师云盘", Constant.Login_UserList[0].UserName + "的个人云盘");
                         Directory.CreateDirectory(Constant.TORDENEXDiskFolder);
                     }
                 }
@@ -2358,7 +2364,7 @@ namespace SolreVia.Server
                             }
                             catch
                             {
-                                Constant.TORDENEXDiskFolder = String.Format("{0}\\{1}\\{2}", Environment.SpecialFolder.Personal, "微讲师云盘", Constant.Login_UserList[0].UserName + "的个人云盘");
+                                Constant.TORDENEXDiskFolder = String.Format("{0}\\{1}\\{2}", System.Environment.GetFolderPath(Environment.SpecialFolder.Personal), "微讲师云盘", Constant.Login_UserList[0].UserName + "的个人云盘");
                                 Directory.CreateDirectory(Constant.TORDENEXDiskFolder);
                             }
 
@@ -2434,9 +2440,12 @@ namespace SolreVia.Server
 
                                     byte[] buf = new byte[32 * 1024];
                                     int read = 0;
-                                    while ((read = osso.Content.Read(buf, 0, buf.Length)) > 0)
+                                    using (Stream ossContent = osso.Content)
                                     {
-                                        stream.Write(buf, 0, read);
+                                        while ((read = ossContent.Read(buf, 0, buf.Length)) > 0)
+                                        {
+                                            stream.Write(buf, 0, read);
+                                        }
                                     }
                                     stream.Flush();
 
@@ -2528,6 +2537,9 @@ namespace SolreVia.Server
                       using (Stream stream = httpWebRequest.GetRequestStream())
                       {
                           stream.Write(buffer, 0, buffer.Length);
+                      }
+                      using (HttpWebResponse response = (HttpWebResponse)httpWebRequest.GetResponse())
+                      {
                       }
                       if (Constant.CurrentCloudDiskFileList.Find(i => i.id == model.id) != null)
                       {
