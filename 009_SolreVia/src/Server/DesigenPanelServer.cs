@@ -425,6 +425,10 @@ namespace SolreVia.Server
                     string filePath = PackageBoardContent(saveFolder, pictureFolder, fileName);
                     string strSegPath = SingFileUploadNotip(filePath);
                     string srtPdfPath = SingFileUpload(strPDF);
+                    if (string.IsNullOrEmpty(strSegPath) || string.IsNullOrEmpty(srtPdfPath))
+                    {
+                        return;
+                    }
                     //更新课程辅导资料
                     CourseChapterSourceInfo postModel = new CourseChapterSourceInfo();
                     postModel.fileName =  "板书笔记.pdf";
