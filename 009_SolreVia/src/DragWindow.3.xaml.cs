@@ -497,7 +497,7 @@ namespace SolreVia
                             DesignPanel.ink.Children.Remove(item);
 
                         foreach (VideoItem item in DesignPanel.ink.SelectedVideoItems.ToList())
-                            DesignPanel.ink.Children.Remove(item);
+                            item.Remove();
 
                         foreach (TextItem item in DesignPanel.ink.SelectedTextItems.ToList())
                             if (!item.IsEdit)
