@@ -28,7 +28,7 @@ namespace SolreVia
         {
             var param = JObject.Parse(options);
             //申请结果
-            IsSuccess = param.GetValue("success").ToObject<bool>();
+            IsSuccess = param.GetValue("success")?.ToObject<bool>();
             if (IsSuccess.HasValue && IsSuccess.Value && Constant.LoginParam.UserInfo != null)
             {
                 Constant.LoginParam.UserInfo.Name = param.GetValue("name").ToString();
