@@ -57,6 +57,16 @@ namespace MelteLio.Tests
         }
 
         [Fact]
+        public void ServiceJsonWithoutCharsetIsReadAsUtf8()
+        {
+            var json = "{\"msg\":\"积分已更新\"}";
+            using (var server = new LoopbackServer(r => (200, Encoding.UTF8.GetBytes(json), new Dictionary<string, string> { ["Content-Type"] = "application/json" })))
+            {
+                Assert.Equal(json, ServiceHelper.GetJson(server.Address + "/comms/microLecturer/updateUserIntegral?type=1"));
+            }
+        }
+
+        [Fact]
         public void SourceDownloadResumesFromWhatIsOnDisk()
         {
             var content = Enumerable.Range(0, 3000).Select(i => (byte)i).ToArray();

@@ -43,7 +43,7 @@ namespace MelteLio.Tests
                 Requests.Enqueue(ctx.Request);
                 var (status, body, headers) = _reply(ctx.Request);
                 ctx.Response.StatusCode = status;
-                ctx.Response.ContentType = "application/json; charset=utf-8";
+                ctx.Response.ContentType = headers != null && headers.TryGetValue("Content-Type", out var type) ? type : "application/json; charset=utf-8";
                 foreach (var header in headers ?? new Dictionary<string, string>())
                     ctx.Response.Headers[header.Key] = header.Value;
                 ctx.Response.OutputStream.Write(body, 0, body.Length);
