@@ -15,7 +15,7 @@ namespace SolreVia.CefSharpHandler
                 var key = (Keys)windowsKeyCode;
                 switch (key)
                 {
-                    case Keys.F5 when modifiers == CefEventFlags.ControlDown:
+                    case Keys.F5 when (modifiers & CefEventFlags.ControlDown) == CefEventFlags.ControlDown:
                         //强制刷新，忽略缓存
                         browser.Reload(true);
                         break;
