@@ -58,6 +58,18 @@ namespace LikeLiveFileUpload.Tests
         }
 
         [Fact]
+        public async Task File_without_an_extension_is_uploaded()
+        {
+            using (var host = new TransferHost())
+            {
+                await Upload(host, host.NewFile("README", 3000));
+
+                var done = await host.WaitFor(n => n.Status == TransferStatus.Success || n.Status == TransferStatus.Error);
+                Assert.Equal(TransferStatus.Success, done.Status);
+            }
+        }
+
+        [Fact]
         public async Task Large_file_resumes_its_multipart_upload_from_the_saved_record()
         {
             using (var host = new TransferHost())

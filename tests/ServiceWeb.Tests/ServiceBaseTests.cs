@@ -62,6 +62,18 @@ namespace ServiceWeb.Tests
         }
 
         [Fact]
+        public async Task A_token_with_url_characters_reaches_the_server_unchanged()
+        {
+            using (var server = new LoopbackServer((req, body) => (200, "{\"status\":0}")))
+            {
+                await Client(server, "a+b/c=").PostJsonWebService<Json_ResponseBase>("file", "{}");
+
+                var query = System.Web.HttpUtility.ParseQueryString(server.Requests.Single().url.Split('?')[1]);
+                Assert.Equal("a+b/c=", query["access_token"]);
+            }
+        }
+
+        [Fact]
         public async Task Form_post_sends_the_token_in_the_form()
         {
             using (var server = new LoopbackServer((req, body) => (200, "{\"status\":0}")))
