@@ -7,6 +7,7 @@ using Common.IM.TIMEntity.Message;
 using Common.IM.TIMEntity.Message.Elem;
 using Common.IM.TIMEnum;
 using MicroLecturer.IServices;
+using MicroLecturer.ViewModel;
 using Xunit;
 
 namespace MicroLecturer.Tests
@@ -38,6 +39,24 @@ namespace MicroLecturer.Tests
 
                 convs.ConvChangedById("course1");
                 Assert.Equal(0, convs.UnReadTotalCount);
+            }
+        }
+
+        [Fact]
+        public void A_closed_messenger_takes_no_more_messages()
+        {
+            using (var host = new MessengerHost())
+            {
+                var closed = host.StartMessenger();
+                // Its member panel holds WPF images (not built on Mono): an empty one takes the close.
+                closed.GroupAllViewModel = (UserGroupViewModel)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(UserGroupViewModel));
+                closed.CloseCompleted();
+                var reopened = host.StartMessenger();
+
+                Assert.True(host.Client("s1").SendMessage(Text("course1", "老师好")).Result);
+
+                MessengerHost.WaitFor(() => reopened.MessageConvListViewModel.GetConversation("course1")?.UnReadCount == 1);
+                Assert.Equal(0, closed.MessageConvListViewModel.GetConversation("course1")?.UnReadCount ?? 0);
             }
         }
 
