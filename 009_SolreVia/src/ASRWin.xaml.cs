@@ -59,7 +59,7 @@ namespace SolreVia
                 {
                     var newItem = new ComboBoxItem();
                     string deviceName = WaveIn.GetCapabilities(i).ProductName;
-                    string deviceNameNew = devicesFrName.Find(t => t.Contains(deviceName));
+                    string deviceNameNew = devicesFrName.Find(t => t.Contains(deviceName)) ?? deviceName;
                     newItem.Content = deviceNameNew;
                     newItem.Tag = deviceNameNew;  //设备名称
                     combobox.Items.Add(newItem);
@@ -311,6 +311,11 @@ namespace SolreVia
             }
             catch (Exception )
             {
+                if (writer != null)
+                {
+                    writer.Dispose();
+                    writer = null;
+                }
                 DialogHelper.ShowDialog("声音录制出现异常，请检查声音输入设备是否可用");
                 BtnAudioRecord.Visibility = Visibility.Visible;
                 BtnStop.Visibility = Visibility.Collapsed;
@@ -330,9 +335,9 @@ namespace SolreVia
                 BtnStop.Visibility = Visibility.Collapsed;
                 combobox.IsEnabled = true;
                 labRecordTime.Dispatcher.BeginInvoke(new Action(() => { labRecordTime.Content = "(一次录制最长时间为60秒)"; labRecordTime.UpdateLayout(); }), null);
-                waveSource.StopRecording();
                 if (waveSource != null)
                 {
+                    waveSource.StopRecording();
                     waveSource = null;
                 }
                 if (writer != null)
@@ -408,6 +413,15 @@ namespace SolreVia
         {
             try
             {
+                var stoppedSource = sender as WaveIn;
+                if (stoppedSource != null)
+                {
+                    stoppedSource.Dispose();
+                }
+                if (sender != waveSource)
+                {
+                    return;
+                }
                 if (waveSource != null)
                 {
                     waveSource = null;

@@ -145,6 +145,11 @@ namespace SolreVia.UserControls
             }
             catch (Exception)
             {
+                if (writer != null)
+                {
+                    writer.Dispose();
+                    writer = null;
+                }
                 SolreVia.Common.DialogHelper.ShowDialog("声音录制出现异常，请检查声音输入设备是否可用", "提示", true, false, "确定", "取消", null);
                 BtnAudioRecord.Visibility = Visibility.Visible;
                 BtnStop.Visibility = Visibility.Collapsed;
@@ -169,9 +174,10 @@ namespace SolreVia.UserControls
                     labRecordTime.Content = "(一次录制最长时间为60秒)";
                     labRecordTime.UpdateLayout();
                 }));
-                waveSource.StopRecording();
                 if (waveSource != null)
                 {
+                    waveSource.StopRecording();
+                    waveSource.Dispose();
                     waveSource = null;
                 }
                 if (writer != null)
@@ -282,6 +288,7 @@ namespace SolreVia.UserControls
             {
                 if (waveSource != null)
                 {
+                    waveSource.Dispose();
                     waveSource = null;
                 }
                 combobox.IsEnabled = true;
@@ -561,9 +568,9 @@ namespace SolreVia.UserControls
         private void BtnCopyText_Click(object sender, RoutedEventArgs e)
         {
             var f = ink.SelectedTextItems.ToList();
-            foreach (var item in f)
+            if (f.Count > 0)
             {
-                System.Windows.Forms.Clipboard.SetText(item.TextContent);
+                System.Windows.Forms.Clipboard.SetText(string.Join(Environment.NewLine, f.Select(item => item.TextContent)));
             }
         }
         #endregion
@@ -615,6 +622,7 @@ namespace SolreVia.UserControls
 
                     int widthNew = imgSource.Width;
                     int heightNew = imgSource.Height;
+                    imgSource.Dispose();
 
 
                     double leftnew = 0;
