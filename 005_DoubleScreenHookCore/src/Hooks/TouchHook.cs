@@ -1,5 +1,5 @@
 /*
- * Keeps one Form1 touch window on the WPF dispatcher thread and calls its Register or UnRegister
+ * Keeps one TouchForm touch window on the WPF dispatcher thread and calls its Register or UnRegister
  * as MoveHook raises MoveEvent. The window is rebuilt whenever Windows reports a display settings
  * change, so it follows the current monitor layout.
  */
@@ -9,7 +9,7 @@ namespace DoubleScreenHookCore.Hooks
 {
     public class TouchHook {
         private readonly MoveHook _moveHook;
-        private Form1 _touchForm;
+        private TouchForm _touchForm;
         public TouchHook(MoveHook moveHook) {
             _moveHook = moveHook;
             _moveHook.MoveEvent += MoveHookOnMoveEvent;
@@ -29,7 +29,7 @@ namespace DoubleScreenHookCore.Hooks
         /// exists.
         /// </summary>
         private void MoveHookOnMoveEvent(bool isRegister) {
-            Form1 form;
+            TouchForm form;
             lock (_lockObj) {
                 form = _touchForm;
                 if (form == null) {
@@ -62,7 +62,7 @@ namespace DoubleScreenHookCore.Hooks
 
         private void CreateForm() {
             System.Windows.Application.Current.Dispatcher.Invoke(() => {
-                _touchForm = new Form1(_moveHook);
+                _touchForm = new TouchForm(_moveHook);
                 _touchForm.Show();
                 lock (_lockObj) {
                     if (_pendingRegister) {

@@ -13,7 +13,7 @@ using DoubleScreenHookCore.Hooks;
 
 namespace DoubleScreenHookCore
 {
-    public class Form1 : Form
+    public class TouchForm : Form
     {
         private const int MaxTouchCount = 256;
         private const PointerFlags InjectFlags = PointerFlags.Down | PointerFlags.Update | PointerFlags.Up |
@@ -21,7 +21,7 @@ namespace DoubleScreenHookCore
         private readonly MoveHook _moveHook;
         private readonly MultiTouchHelper _multiTouchHelper;
 
-        public Form1(MoveHook moveHook)
+        public TouchForm(MoveHook moveHook)
         {
             _moveHook = moveHook;
             _multiTouchHelper = ServiceLocator.Current.GetInstance<MultiTouchHelper>();
