@@ -380,7 +380,6 @@ namespace SolreVia
                 this.ink.Strokes.Clear();
                 fs = new System.IO.FileStream(fileName, System.IO.FileMode.Open);
                 this.ink.Strokes = new StrokeCollection(fs);
-                if (fs != null) fs.Close();
             }
             catch
             {

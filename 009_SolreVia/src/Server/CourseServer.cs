@@ -522,8 +522,6 @@ namespace SolreVia.Server
                 serializer.NullValueHandling = NullValueHandling.Ignore;
                 JsonReader reader = new JsonTextReader(input);
                 var value = serializer.Deserialize<Dictionary<string, string>>(reader);
-                input.Close();
-                input.Dispose();
                 return value;
             }
         }

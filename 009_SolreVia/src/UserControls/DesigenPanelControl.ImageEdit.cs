@@ -837,8 +837,6 @@ namespace SolreVia.UserControls
                 serializer.NullValueHandling = NullValueHandling.Ignore;
                 JsonReader reader = new JsonTextReader(sw);
                 var filesMd5Pairs = serializer.Deserialize<Dictionary<string, string>>(reader);
-                sw.Close();
-                sw.Dispose();
                 return filesMd5Pairs;
             }
         }
