@@ -182,11 +182,10 @@ namespace MicroLecturerLive.ViewModel
         public void Remove(string imId)
         {
             JobManager.RemoveJob(imId.GetApplySpeakTimeoutJobName());
-            LiveUserItem item;
             var removed = false;
             _syncContext.Send(_ =>
             {
-                var index = SpeakItems.GetItem(imId, out item);
+                var index = SpeakItems.GetItem(imId, out LiveUserItem _);
                 if (index < 0)
                 {
                     return;

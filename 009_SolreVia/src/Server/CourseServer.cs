@@ -318,13 +318,10 @@ namespace SolreVia.Server
                 var downloadContext = LoadResumableDownloadContext(OSSConfigure.BucketName, objectName, metadata,
                 Path.GetDirectoryName(downloadFile), Constant.DowndloadPartSize);
 
-                // 本地文件已删除，所有分片需重新下载
-                if (!File.Exists(downloadFile))
+                // 本地文件已在上面删除，所有分片需重新下载
+                foreach (var p in downloadContext.PartContextList)
                 {
-                    foreach (var p in downloadContext.PartContextList)
-                    {
-                        p.IsCompleted = false;
-                    }
+                    p.IsCompleted = false;
                 }
 
                 int partsNum = downloadContext.PartContextList.Count;
