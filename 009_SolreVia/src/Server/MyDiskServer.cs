@@ -1195,7 +1195,6 @@ namespace SolreVia.Server
                         {
                             fs.Write(buf, 0, len);
                         }
-                        fs.Close();
                     }
                 }
             }
