@@ -23,7 +23,7 @@ namespace JaldeLia.Unzip
             Console.WriteLine("启动解压程序，开始启动通讯");
 
             UnzipServer unzipServer = new UnzipServer();
-            unzipServer.StartServer(name);
+            unzipServer.StartServer(name, processId.Value);
 
             Console.ReadKey();
         }
