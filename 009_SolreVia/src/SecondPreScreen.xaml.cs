@@ -464,7 +464,7 @@ namespace SolreVia
                 item.CropRect = rec;
             }
 
-            var content = XamlReader.Load(XmlReader.Create(new StringReader(itemXML.Element("Content").Value)));
+            var content = new Image { Source = (ImageSource)new ImageSourceConverter().ConvertFromString(item.ImgEditPath), Stretch = Stretch.Fill, IsHitTestVisible = false };
             item.Content = content;
             return item;
         }
@@ -490,7 +490,7 @@ namespace SolreVia
             InkCanvas.SetTop(item, Double.Parse(itemXML.Element("Top").Value, CultureInfo.InvariantCulture) + OffsetY);
 
             item.VideoSourcePath = itemXML.Element("VideoSourcePath").Value;
-            var content = XamlReader.Load(XmlReader.Create(new StringReader(itemXML.Element("Content").Value)));
+            var content = new MediaElement { Source = new Uri(item.VideoSourcePath), Stretch = Stretch.Fill };
             item.Content = content;
             return item;
         }
@@ -522,7 +522,7 @@ namespace SolreVia
 
             BrushConverter b = new BrushConverter();
             item.ItemForeground = (Brush)b.ConvertFromString(itemXML.Element("ItemForeground").Value);
-            var content = XamlReader.Load(XmlReader.Create(new StringReader(itemXML.Element("Content").Value)));
+            var content = new RichTextBox();
             item.Content = content;
             return item;
         }

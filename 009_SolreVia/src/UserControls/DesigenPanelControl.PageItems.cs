@@ -193,7 +193,7 @@ namespace SolreVia.UserControls
             }
 
 
-            var content = XamlReader.Load(XmlReader.Create(new StringReader(itemXML.Element("Content").Value)));
+            var content = new Image { Source = (ImageSource)new ImageSourceConverter().ConvertFromString(item.ImgEditPath), Stretch = Stretch.Fill, IsHitTestVisible = false };
             item.Content = content;
 
             return item;
@@ -212,7 +212,7 @@ namespace SolreVia.UserControls
             InkCanvas.SetTop(item, double.Parse(itemXML.Element("Top").Value, CultureInfo.InvariantCulture) + OffsetY);
             item.VideoSourcePath = itemXML.Element("VideoSourcePath").Value;
 
-            var content = XamlReader.Load(XmlReader.Create(new StringReader(itemXML.Element("Content").Value)));
+            var content = new MediaElement { Source = new Uri(item.VideoSourcePath), Stretch = Stretch.Fill };
             item.Content = content;
 
             return item;
@@ -234,7 +234,7 @@ namespace SolreVia.UserControls
             item.ItemFontSize = int.Parse(itemXML.Element("ItemFontSize").Value);
             var converter = new BrushConverter();
             item.ItemForeground = (Brush)converter.ConvertFromString(itemXML.Element("ItemForeground").Value);
-            var content = XamlReader.Load(XmlReader.Create(new StringReader(itemXML.Element("Content").Value)));
+            var content = new RichTextBox();
             item.Content = content;
 
             return item;
