@@ -21,6 +21,7 @@ namespace SolreVia.Server
         {
             t1 = new Thread(() => 
             {
+                bool isRecognized = false;
                 try
                 { 
                    
@@ -31,6 +32,7 @@ namespace SolreVia.Server
                     string text = GetStrText();
 
                     M_Action_BaiduAsrStr.Invoke(text);
+                    isRecognized = true;
 
                     //增加语音识别成功几次加积分
                     string fileUrl = Constant.RedirectUrl;
@@ -38,7 +40,8 @@ namespace SolreVia.Server
                 }
                 catch 
                 {
-                    M_Action_BaiduAsrStr.Invoke("");
+                    if (!isRecognized)
+                        M_Action_BaiduAsrStr.Invoke("");
                 }
 
 
@@ -95,6 +98,9 @@ namespace SolreVia.Server
                 p.StartInfo.RedirectStandardError = true;
                 p.StartInfo.FileName = "cmd.exe";
                 p.Start();
+                // 读走转换程序的输出，管道写满时它会停住，WaitForExit 就一直等下去
+                p.BeginOutputReadLine();
+                p.BeginErrorReadLine();
                 p.StandardInput.WriteLine(command);
                 p.StandardInput.AutoFlush = true;
                 p.WaitForExit();
