@@ -15,6 +15,7 @@ namespace SolreVia.Server
         {
             t1 = new Thread(() =>
             {
+                bool isRecognized = false;
                 try
                 {
                     if (File.Exists(picPath))
@@ -24,6 +25,7 @@ namespace SolreVia.Server
                         string result = baidu.GeneralBasicDemo("file", picPath);
 
                         M_Action_CutPic.Invoke(result);
+                        isRecognized = true;
                     }
 
 
@@ -34,7 +36,8 @@ namespace SolreVia.Server
                 }
                 catch 
                 {
-                    M_Action_CutPic.Invoke("");
+                    if (!isRecognized)
+                        M_Action_CutPic.Invoke("");
                 }
             });
             t1.Start();

@@ -109,6 +109,7 @@ namespace SolreVia.Server
         {
             t1 = new Thread(() =>
             {
+                bool isRecognized = false;
                 try
                 {
                     string param = string.Format("crop={0},{1},{2},{3}", rect.Left, rect.Top,
@@ -127,6 +128,7 @@ namespace SolreVia.Server
                         BaiduOCR baiduOCR = new BaiduOCR();
                         string text = baiduOCR.GeneralBasicDemo("file", picSavePath);
                         M_Action_CutPic(text);
+                        isRecognized = true;
                     }
                     string domain = Constant.RedirectUrl;
                     string api = "comms/microLecturer/updateUserIntegral";
@@ -134,7 +136,8 @@ namespace SolreVia.Server
                 }
                 catch
                 {
-                    M_Action_CutPic("");
+                    if (!isRecognized)
+                        M_Action_CutPic("");
                 }
             });
             t1.Start();
