@@ -163,6 +163,11 @@ namespace DoubleScreenHookCore.Hooks {
 
         private bool _isCheckPoint;
         /// <summary>
+        /// Counts the starts; a loop whose start is no longer the latest returns, so a stop and a new
+        /// start within its sleep leave one loop running.
+        /// </summary>
+        private volatile int _checkPointStart;
+        /// <summary>
         /// The flag keeps repeated starts from launching a second polling task while one is already
         /// running.
         /// </summary>
@@ -171,14 +176,15 @@ namespace DoubleScreenHookCore.Hooks {
                 return;
             }
             _isCheckPoint = true;
-            Task.Run(() => CheckChangePoint());
+            var start = ++_checkPointStart;
+            Task.Run(() => CheckChangePoint(start));
         }
 
         private void StopCheckChangePoint() {
             _isCheckPoint = false;
         }
 
-        private void CheckChangePoint() {
+        private void CheckChangePoint(int start) {
             // Reused across iterations as the out buffer for GetWindowRect.
             Rect r = default;
             try {
@@ -186,7 +192,7 @@ namespace DoubleScreenHookCore.Hooks {
                     // The sleep comes before the flag check, so a stop takes effect up to 100 ms
                     // later.
                     Thread.Sleep(100);
-                    if (_isCheckPoint == false) {
+                    if (_isCheckPoint == false || start != _checkPointStart) {
                         return;
                     }
                     if (_isDraging == true) {
@@ -217,7 +223,9 @@ namespace DoubleScreenHookCore.Hooks {
                     // still dragging into the main area from ending the handling too early.
                     if (ChangePointHelper.RectInArea(r, messageInfo.MainScreenArea)) {
                         Thread.Sleep(1000);
-                        if (_isDraging) {
+                        // A loop whose start was replaced during this wait returns at the top
+                        // instead of ending the new handling.
+                        if (_isDraging || start != _checkPointStart) {
                             continue;
                         }
                         // This clears _isCheckPoint, so the loop returns on its next pass after
@@ -230,7 +238,7 @@ namespace DoubleScreenHookCore.Hooks {
                 // Any exception restarts the loop by a recursive call after a short pause, with a
                 // fresh rectangle.
                 Thread.Sleep(100);
-                CheckChangePoint();
+                CheckChangePoint(start);
             }           
         }
     }
