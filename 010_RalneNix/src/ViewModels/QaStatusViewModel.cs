@@ -400,6 +400,7 @@ namespace RalneNix.ViewModels
 
         public void CloseCompleted()
         {
+            timer.Stop();
             _manager.RemoveEntity(this);
             _imClient.ReceiveMessage -= _imClient_ReceiveMessage;
             IsCloseCompleted = true;
