@@ -303,16 +303,17 @@ namespace MicroLecturerLive.View.UserControls.LiveClassRoom
                     if (presenter != null)
                     {
                         // This title is a fixed text set before the toggle and does not change
-                        // with the new state; only the icon follows Scrshare.
+                        // with the new state; only the icon follows Scrshare, as in
+                        // LiveDealStatusChange (the stop-sharing geometry while sharing).
                         presenter.Titlescrbtn = "分享屏幕";
                         presenter.Scrshare = !presenter.Scrshare;
                         if (presenter.Scrshare)
                         {
-                            (sender as Button).Tag = FindResource("SVG.Live.ScrShare") as System.Windows.Media.Geometry;
+                            (sender as Button).Tag = FindResource("SVG.Live.UnScrShare") as System.Windows.Media.Geometry;
                         }
                         else
                         {
-                            (sender as Button).Tag = FindResource("SVG.Live.UnScrShare") as System.Windows.Media.Geometry;
+                            (sender as Button).Tag = FindResource("SVG.Live.ScrShare") as System.Windows.Media.Geometry;
                         }
                     }
                 }
