@@ -180,7 +180,7 @@ namespace MicroLecturerLive.ViewModel
         {
             if (cameraIsNull != null) CameraIsNull = cameraIsNull.Value;
             if (hasMicrophone == false) Micshare = false;
-            LiveDealStatus?.Invoke(this, LiveDealType.UpdateDeviceState);
+            LiveDealStatus?.Invoke(this, LiveDealType.DeviceRefresh);
         }
 
         public void StopScrShareCommand()

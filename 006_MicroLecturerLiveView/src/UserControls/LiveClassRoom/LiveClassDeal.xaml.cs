@@ -56,6 +56,7 @@ namespace MicroLecturerLive.View.UserControls.LiveClassRoom
             {
                 // While sharing, the button shows the stop-sharing geometry and title; otherwise
                 // it shows the share geometry and title.
+                case LiveDealType.StopShareScreen:
                 case LiveDealType.Scrshare:
                     if (obj.Scrshare)
                     {
@@ -196,6 +197,9 @@ namespace MicroLecturerLive.View.UserControls.LiveClassRoom
                 // Rebuilds both device buttons from the current device lists and share flags,
                 // including whether each button is enabled.
                 case LiveDealType.DeviceRefresh:
+                    // A device change can come before the room has handed over its LiveViewModel.
+                    if (obj.LiveViewModel == null)
+                        break;
                     bool hasCamera = false;
                     string cameraTip = "无摄像头";
                     string micTip = "无麦克风";
