@@ -1004,7 +1004,7 @@ namespace SolreVia
                         Constant.myDiskServer.DeleteOrCannelTaskItem(taskId);
                     }
                     TaskItems.Remove(TaskItems.First(i => i.TaskID == taskId));
-                    CloudDiskFileModel model = CloudDiskFiles.First(i => i.id == taskId);
+                    CloudDiskFileModel model = Constant.CurrentCloudDiskFileList.Find(i => i.id == taskId);
                     if (!string.IsNullOrEmpty(model.UploadFilePath) && model.Status != 5 && model.Status != 6)
                     {
                         CloudDiskFiles.Remove(model);
