@@ -340,7 +340,13 @@ namespace RalneNix.ViewModels
         private async Task EndTaskId(bool isAutoEnd)
         {
             timer?.Stop();
-            await _qAService.EndQaTaskByTaskId(QaTaskId, isAutoEnd);
+            // 手动结束失败时任务仍在进行：提示后继续倒计时（到时的结束由服务器按时间处理）
+            if (!await _qAService.EndQaTaskByTaskId(QaTaskId, isAutoEnd) && !isAutoEnd)
+            {
+                DialogView.DialogHelper.ShowDialog("结束失败，请重试", ShowButtonFlag.OnlyYes, "确定", "确定", GetWindow());
+                timer?.Start();
+                return;
+            }
             var qaResultView = AutofacLocator.Current.Resolve<QaResultView>();
             RalneNixHelper.OpenQaResultWin(QaTaskId, _baseWindow);
             CloseModel.Close();
