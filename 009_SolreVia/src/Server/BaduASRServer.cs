@@ -164,7 +164,7 @@ namespace SolreVia.Server
             }
             catch (Exception ex)
             {
-                return "出现错误: 声音文件太大!";
+                return "识别失败,出现错误: 声音文件太大!";
             }
             var str = "";
             using (StreamReader streamReader = new StreamReader(httpWebResponse.GetResponseStream(), Encoding.UTF8))
@@ -193,10 +193,10 @@ namespace SolreVia.Server
                         end = "识别失败,语音服务器后端问题！";
                         break;
                     case 3304:
-                        end = "请求 GPS 过大，超过限额！";
+                        end = "识别失败,请求 GPS 过大，超过限额！";
                         break;
                     case 3305:
-                        end = "产品线当前日请求数超过限额！";
+                        end = "识别失败,产品线当前日请求数超过限额！";
                         break;
                     case 3307:
                         end = "识别失败,没有清晰语音！";
